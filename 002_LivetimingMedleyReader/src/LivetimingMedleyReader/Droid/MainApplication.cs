@@ -1,0 +1,87 @@
+using System;
+using System.Reactive.Linq;
+
+using Android.App;
+using Android.Gms.Common.Apis;
+using Android.Runtime;
+
+using Akavache;
+using AuditApp.Android;
+using AuditApp.Common;
+
+using LivetimingMedleyReader;
+
+using Plugin.InAppBilling;
+
+using SwimLaneLive;
+
+using Xamarin.Essentials;
+
+using SwimLaneLiveHub.APIv3.Data;
+using LiveTimingHub.APIv1.Common;
+
+namespace LivetimingMedleyReader.Droid
+{
+#if DEBUG
+    [Application(Debuggable = true)]
+#else
+    [Application(Debuggable = false)]
+#endif
+    public class MainApplication : Application
+    {
+        private readonly bool fake = false;
+
+        public MainApplication(IntPtr handle, JniHandleOwnership transer)
+          : base(handle, transer)
+        {
+            if (fake)
+            {
+                var reg = new Akavache.Sqlite3.Registrations();
+                string sql = typeof(Akavache.Sqlite3.SqlRawPersistentBlobCache).FullName;
+                string seql = typeof(Akavache.Sqlite3.SQLiteEncryptedBlobCache).FullName;
+            }
+
+            StartUp.Init();
+        }
+
+        public override void OnCreate()
+        {
+            base.OnCreate();
+            Akavache.Sqlite3.Registrations.Start("LivetimingMedleyReader", SQLitePCL.Batteries_V2.Init);
+            BlobCache.ApplicationName = "LivetimingMedleyReader";
+            BlobCache.EnsureInitialized();
+            BlobCache.ForcedDateTimeKind = DateTimeKind.Local;
+
+            try
+            {
+                BlobCache.LocalMachine.GetObject<string>("version").Subscribe(version =>
+                {
+                    if (string.IsNullOrEmpty(version) || version != "6.1.0")
+                    {
+                        BlobCache.LocalMachine.InvalidateAll();
+                    }
+                });
+
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+            finally
+            {
+                BlobCache.LocalMachine.InsertObject("version", "6.1.0");
+            }
+
+            AndroidPlaystoreAudit.Instance.TimeUntilPrompt = new TimeSpan(days: 30, 0, 0, 0);
+            AndroidPlaystoreAudit.Instance.UsesUntilPrompt = 10;
+            AndroidPlaystoreAudit.Instance.RemindLaterButtonText = "Remind me later";
+            AndroidPlaystoreAudit.Instance.RemindLaterTimeToWait = new TimeSpan(hours: 24, 0, 0);
+        }
+
+        public override void OnTerminate()
+        {
+            base.OnTerminate();
+            BlobCache.Shutdown().Wait();
+        }
+    }
+}
