@@ -74,6 +74,7 @@ namespace SwimLaneLive.Client
                             AllowAutoRedirect = false
                         })
                     .AddPolicyHandler(exponentialRetryPolicy);
+            services.AddTransient(sp => new SwimClubLogoService(sp.GetRequiredService<IPublicApiManager>(), sp.GetRequiredService<ILoggerFactory>().CreateLogger<SwimClubLogoService>()));
 
 
             services.AddRefitClient<IPublicStaticManager>().ConfigureHttpClient(c =>

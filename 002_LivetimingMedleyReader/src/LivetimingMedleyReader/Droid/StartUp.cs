@@ -64,7 +64,7 @@ namespace LivetimingMedleyReader.Droid
             // embedded JSON.
             services.AddSwimLaneLiveClient(ctx.Configuration);
             services.AddLivetimingHub();
-            services.AddSwimLaneLiveHubClientV3(ctx.Configuration);
+            services.AddDorriViaClientV3(ctx.Configuration);
 
             
             services.AddSingleton<BillingSupport>();
