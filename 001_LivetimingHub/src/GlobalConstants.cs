@@ -10,11 +10,12 @@ namespace LivetimingHub
         public static bool AppCenterLogging => false;
 
         /// <summary>
-        /// Each read builds a new Uri instance, so compare by value, not by reference.
+        /// Each read builds a new Uri instance, so compare by value, not by reference. The setting
+        /// LTM_SERVICE_URI points both addresses at another service.
         /// </summary>
-        public static Uri WebServiceUri => new("https://api.results-service.example");
+        public static Uri WebServiceUri => new(Environment.GetEnvironmentVariable("LTM_SERVICE_URI") ?? "https://api.results-service.example");
         
-        public static Uri BlobServiceUri => new("https://api.results-service.example/");
+        public static Uri BlobServiceUri => new(Environment.GetEnvironmentVariable("LTM_SERVICE_URI") ?? "https://api.results-service.example/");
 
         public static string NotificationHubListenConnectionString => "Endpoint=sb://notifications.example/;SharedAccessKeyName=DefaultListenSharedAccessSignature;SharedAccessKey=<SHARED_ACCESS_KEY>";
         public static string NotificationHubName => "<NOTIFICATION_HUB_NAME>";

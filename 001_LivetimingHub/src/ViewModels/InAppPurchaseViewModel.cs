@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Android.Runtime;
 using GalaSoft.MvvmLight.Messaging;
+using LivetimingHub.Messages;
 using LivetimingHub.Models;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.Extensions.Logging;

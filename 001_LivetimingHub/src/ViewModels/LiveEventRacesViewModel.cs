@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
 using LivetimingHub.Helpers;
+using LivetimingHub.Messages;
 using LivetimingHub.Models;
 using LivetimingHub.Services;
 using Microsoft.AppCenter.Analytics;
@@ -133,7 +134,7 @@ namespace LivetimingHub.ViewModels
 
                 foreach (var presentingLaneItem in eventRow.Races.ToList())
                 {
-                    presentingLiveEventItem.PresentingLaneItemCollection.Add(new PresentingLaneItem(presentingLaneItem));
+                    presentingLiveEventItem.PresentingLaneItemCollection.Add(new PresentingLaneItem(presentingLaneItem, 1));
                 }
 
                 presentingLiveEventCollection.Add(presentingLiveEventItem);

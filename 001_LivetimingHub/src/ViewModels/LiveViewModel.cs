@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
 using LivetimingHub.Helpers;
+using LivetimingHub.Messages;
 using LivetimingHub.Models;
 using LivetimingHub.Services;
 using Microsoft.AppCenter.Analytics;
@@ -303,6 +304,7 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
         LiveCancellationSource = new CancellationTokenSource();
 
         StartTask(LiveCancellationSource.Token);
+        base.ViewModelDidAppear();
     }
 
     public override void ViewModelDidDisappear()
@@ -329,6 +331,7 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
         LiveCancellationSource.Cancel();
 
         UiViewModelIsBussy = false;
+        base.ViewModelDidDisappear();
     }
 
     public PresentingLiveCollection PresentingLanes { get; } = new();
@@ -610,7 +613,7 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
                     if (PresentingLanes[i].FinalTime != race[i].FinalTime || PresentingLanes[i].FinalTimeDescription != race[i].FinalTimeDescription)
                     {
                         race[i].Lane = race[i].Lane + VmMeetEvents.MeetEvents.AdjustLaneNumbering;
-                        PresentingLanes[i].Update(race[i]);
+                        PresentingLanes[i].Update(race[i], 1);
                         if (IsRunning)
                         {
                             if (!PresentingLanes[i].IsRunning || PresentingLanes[i].RaceStartTimeTick != RaceStartDateTimeNowTimeOfDayTicks)

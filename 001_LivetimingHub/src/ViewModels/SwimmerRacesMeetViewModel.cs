@@ -13,7 +13,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using LivetimingHub.DTOModels;
 using LivetimingHub.Helpers;
-using LivetimingHub.Interfaces;
 using LivetimingHub.Models;
 using LivetimingHub.Services;
 using System.Net;

@@ -1,0 +1,11 @@
+using System.ComponentModel;
+
+namespace MvvmHelpers
+{
+    /// <summary>
+    /// An object whose bound properties raise PropertyChanged.
+    /// </summary>
+    public interface IObservableObject : INotifyPropertyChanged
+    {
+    }
+}

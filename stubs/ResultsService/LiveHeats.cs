@@ -1,0 +1,72 @@
+// Part of the results-service replacement: the live heat. The heats of the meet with races (by event, then
+// heat) are swum one after the other from the server's start, each for a fixed time, and over again; each
+// lane swims its lap times as time passes.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace ResultsService
+{
+    public class LiveHeats
+    {
+        readonly MeetData data;
+        readonly TimeSpan heatTime;
+        readonly DateTime started = DateTime.UtcNow;
+
+        public LiveHeats(MeetData data, TimeSpan heatTime)
+        {
+            this.data = data;
+            this.heatTime = heatTime;
+        }
+
+        TimeSpan Elapsed => DateTime.UtcNow - started;
+
+        long HeatIndex => (long)(Elapsed / heatTime);
+
+        public bool Has(string id) => Races(id) != null;
+
+        /// <summary>
+        /// Changes with every new heat.
+        /// </summary>
+        public int UpdateId => (int)HeatIndex + 1;
+
+        /// <summary>
+        /// The current heat's start as milliseconds since midnight, Central European Time.
+        /// </summary>
+        public int StartId => (int)TimeZoneInfo.ConvertTimeFromUtc(started + heatTime * HeatIndex, TimeZoneInfo.FindSystemTimeZoneById("CET")).TimeOfDay.TotalMilliseconds;
+
+        List<JsonNode> Races(string id) => data.Read("meets", id, "races")?.AsArray().ToList();
+
+        /// <summary>
+        /// The lanes of a heat (the current one when none is named). The current heat is being swum: each
+        /// lane has the laps it has swum by now and its final time once it has finished.
+        /// </summary>
+        public List<JsonNode> Heat(string id, int? eventNumber, int? heatNumber)
+        {
+            var races = Races(id);
+            var heats = races.Select(x => ((int)x["eventNumber"], (int)x["heatNumber"])).Distinct().OrderBy(x => x).ToList();
+            var current = heats[(int)(HeatIndex % heats.Count)];
+            var heat = (eventNumber ?? current.Item1, heatNumber ?? current.Item2);
+            var lanes = races.Where(x => ((int)x["eventNumber"], (int)x["heatNumber"]) == heat).OrderBy(x => (int)x["lane"]).ToList();
+            if (heat != current)
+                return lanes;
+            var swum = (int)(Elapsed - heatTime * HeatIndex).TotalMilliseconds;
+            foreach (var lane in lanes)
+            {
+                var laps = lane["estimatedLaps"].AsArray().Select(x => (int)x["time"]).ToList();
+                var done = laps.Where(x => x <= swum).ToList();
+                var finished = done.Count == laps.Count;
+                lane["rowSource"] = finished ? 4 : 3;
+                lane["updateId"] = UpdateId;
+                lane["laps"] = new JsonArray(done.Select(x => (JsonNode)new JsonObject { ["time"] = x }).ToArray());
+                lane["calculatedLapTimes"] = done.Count == 0 ? new JsonArray() : new JsonArray(new JsonArray(done.Select(x => (JsonNode)new JsonObject { ["time"] = x, ["step"] = 50 }).ToArray()));
+                lane["finalTime"] = finished ? laps.Last() : 0;
+            }
+            var order = lanes.Where(x => (int)x["finalTime"] > 0).OrderBy(x => (int)x["finalTime"]).ToList();
+            foreach (var lane in lanes)
+                lane["place"] = order.IndexOf(lane) + 1;
+            return lanes;
+        }
+    }
+}
