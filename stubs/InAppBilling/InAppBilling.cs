@@ -1,6 +1,6 @@
 // Billing stand-in for Plugin.InAppBilling (not served). It answers unpaid: the store connects, holds no
-// purchases and sells nothing, so a purchase returns nothing bought. Only a test's own call on
-// StandInBilling.Purchases may put a purchase in it.
+// purchases and a purchase returns nothing bought. Only a test's own call on
+// StandInBilling.Purchases may put a purchase in it. Product information describes the products asked for.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -68,7 +68,10 @@ namespace Plugin.InAppBilling
         public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType) =>
             Task.FromResult<IEnumerable<InAppBillingPurchase>>(Purchases.Where(x => x.ItemType == itemType).ToList());
 
+        /// <summary>
+        /// Describes each product asked for, under its own id.
+        /// </summary>
         public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds) =>
-            Task.FromResult(Enumerable.Empty<InAppBillingProduct>());
+            Task.FromResult<IEnumerable<InAppBillingProduct>>(productIds.Select(x => new InAppBillingProduct { ProductId = x, Name = x, Description = x }).ToList());
     }
 }

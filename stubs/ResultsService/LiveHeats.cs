@@ -39,30 +39,22 @@ namespace ResultsService
         List<JsonNode> Races(string id) => data.Read("meets", id, "races")?.AsArray().ToList();
 
         /// <summary>
-        /// The lanes of a heat (the current one when none is named). The current heat is being swum: each
-        /// lane has the laps it has swum by now and its final time once it has finished.
+        /// The lanes of a heat (the current one when none is named). Heats before the current one are
+        /// finished, the current one is being swum: each lane has the laps it has swum by now and its final
+        /// time once it has finished. A heat lasts its heat time or longer, so the slowest lane finishes in it.
         /// </summary>
         public List<JsonNode> Heat(string id, int? eventNumber, int? heatNumber)
         {
             var races = Races(id);
             var heats = races.Select(x => ((int)x["eventNumber"], (int)x["heatNumber"])).Distinct().OrderBy(x => x).ToList();
-            var current = heats[(int)(HeatIndex % heats.Count)];
-            var heat = (eventNumber ?? current.Item1, heatNumber ?? current.Item2);
+            var currentIndex = (int)(HeatIndex % heats.Count);
+            var heat = (eventNumber ?? heats[currentIndex].Item1, heatNumber ?? heats[currentIndex].Item2);
             var lanes = races.Where(x => ((int)x["eventNumber"], (int)x["heatNumber"]) == heat).OrderBy(x => (int)x["lane"]).ToList();
-            if (heat != current)
+            var index = heats.IndexOf(heat);
+            if (index > currentIndex)
                 return lanes;
-            var swum = (int)(Elapsed - heatTime * HeatIndex).TotalMilliseconds;
-            foreach (var lane in lanes)
-            {
-                var laps = lane["estimatedLaps"].AsArray().Select(x => (int)x["time"]).ToList();
-                var done = laps.Where(x => x <= swum).ToList();
-                var finished = done.Count == laps.Count;
-                lane["rowSource"] = finished ? 4 : 3;
-                lane["updateId"] = UpdateId;
-                lane["laps"] = new JsonArray(done.Select(x => (JsonNode)new JsonObject { ["time"] = x }).ToArray());
-                lane["calculatedLapTimes"] = done.Count == 0 ? new JsonArray() : new JsonArray(new JsonArray(done.Select(x => (JsonNode)new JsonObject { ["time"] = x, ["step"] = 50 }).ToArray()));
-                lane["finalTime"] = finished ? laps.Last() : 0;
-            }
+            var slowest = lanes.Max(x => x["estimatedLaps"].AsArray().Select(y => (int)y["time"]).DefaultIfEmpty(0).Max()) + 1000;
+            var swum = index < currentIndex ? int.MaxValue : (int)((Elapsed - heatTime * HeatIndex).TotalMilliseconds * Math.Max(1, slowest / heatTime.TotalMilliseconds));
             var order = lanes.Where(x => (int)x["finalTime"] > 0).OrderBy(x => (int)x["finalTime"]).ToList();
             foreach (var lane in lanes)
                 lane["place"] = order.IndexOf(lane) + 1;

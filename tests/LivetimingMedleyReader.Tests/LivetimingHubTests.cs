@@ -97,6 +97,19 @@ namespace LivetimingMedleyReader.Tests
         }
 
         [Fact]
+        public async Task ClubRacesShowTheClubsSwimmersAndTeams()
+        {
+            ChooseMeet();
+            var races = Resolve<ISwimmerRacesViewModel>();
+            races.SwimClubs.Add(new SwimClubItem { Id = 1, Name = "Bergen SK" });
+            await races.RefreshAsyncCommand.ExecuteAsync();
+            WaitFor(() => races.Presenting.Count == 4);
+
+            var lanes = races.Presenting.SelectMany(x => x.GroupCollection).SelectMany(x => x.PresentingLaneItemCollection).Select(x => x.RaceItemRaw.SwimClubName);
+            Assert.All(lanes, x => Assert.Equal("Bergen SK", x));
+        }
+
+        [Fact]
         public async Task SwimmerRacesShowTheChosenSwimmersRaces()
         {
             ChooseMeet();
@@ -110,22 +123,57 @@ namespace LivetimingMedleyReader.Tests
         }
 
         [Fact]
-        public void LiveShowsTheHeatBeingSwum()
+        public void LiveFollowsTheHeatBeingSwum()
         {
             ChooseMeet();
             var live = Resolve<ILiveViewModel>();
             live.ViewModelDidAppear();
             try
             {
-                WaitFor(() => live.PresentingLanes.Count == 2);
-                Assert.Equal((1, 1), (live.EventNumber, live.HeatNumber));
-                Assert.Equal(new[] { 3, 4 }, live.PresentingLanes.Select(x => x.RaceItemRaw.Lane));
+                WaitFor(() => live.PresentingLanes.Count > 0 && live.PresentingLanes.All(x => x.EventNumber == live.EventNumber && x.HeatNumber == live.HeatNumber));
+                var first = (live.EventNumber, live.HeatNumber);
+                WaitFor(() => (live.EventNumber, live.HeatNumber) != first && live.PresentingLanes.All(x => x.HeatNumber == live.HeatNumber && x.EventNumber == live.EventNumber));
                 Assert.True(live.ViewModelIsVisible);
             }
             finally
             {
                 live.ViewModelDidDisappear();
             }
+        }
+
+        [Fact]
+        public void FavouritesAndSelectionAreKept()
+        {
+            ChooseMeet();
+            var swimmers = Resolve<ISwimmersViewModel>();
+            swimmers.ViewModelDidAppear();
+            WaitFor(() => swimmers.FilteredSwimmers.Count == 9);
+            var per = swimmers.FilteredSwimmers.Single(x => x.FirstName == "Per");
+
+            swimmers.ToggleFavoriteSwimmerAsyncCommand.Execute(per);
+            WaitFor(() => swimmers.FavoriteSwimmers.Contains(per));
+            Assert.Contains("Per Berg 2007", LTMSettings.FavoriteSwimmers);
+            swimmers.ToggleFavoriteSwimmerAsyncCommand.Execute(per);
+            WaitFor(() => !LTMSettings.FavoriteSwimmers.Contains("Per Berg 2007"));
+
+            swimmers.ToggleCheckedSwimmerAsyncCommand.Execute(per);
+            WaitFor(() => swimmers.SelectedSwimmers.Count == 1);
+            Assert.True(swimmers.CheckBoxAllItemsStatus);
+            swimmers.ToggleCheckedSwimmerAsyncCommand.Execute(per);
+            WaitFor(() => swimmers.SelectedSwimmers.Count == 0);
+        }
+
+        [Fact]
+        public async Task InAppPurchaseListsProductsAndAPurchaseAnswersUnpaid()
+        {
+            var purchase = Resolve<IInAppPurchaseViewModel>();
+
+            await purchase.GetBillableProducts(new[] { "licence" });
+            await purchase.PurchaseItem("licence", string.Empty);
+
+            Assert.Equal("licence", purchase.InAppBillingProductCollection.Single().ProductId);
+            Assert.False(purchase.IsLicensed);
+            Assert.False(LTMSettings.SettingsIsLicensed);
         }
 
         [Fact]

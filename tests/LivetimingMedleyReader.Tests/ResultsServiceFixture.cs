@@ -21,7 +21,7 @@ namespace LivetimingMedleyReader.Tests
         {
             Xamarin.Essentials.FileSystem.AppDataDirectory = Directory.CreateTempSubdirectory("ltm-tests").FullName;
             Xamarin.Essentials.FileSystem.CacheDirectory = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "cache");
-            Server = ResultsService.ResultsServer.Build(new[] { "--urls", "http://127.0.0.1:0", "--ntp-port", "0" });
+            Server = ResultsService.ResultsServer.Build(new[] { "--urls", "http://127.0.0.1:0", "--ntp-port", "0", "--heat-seconds", "6" });
             Server.StartAsync().Wait();
             Uri = Server.Urls.First() + "/";
             // The settings that point the app's own addresses at the replacement.
