@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using LivetimingHub;
 using LivetimingHub.Helpers;
@@ -174,6 +175,26 @@ namespace LivetimingMedleyReader.Tests
             Assert.Equal("licence", purchase.InAppBillingProductCollection.Single().ProductId);
             Assert.False(purchase.IsLicensed);
             Assert.False(LTMSettings.SettingsIsLicensed);
+        }
+
+        [Fact]
+        public void CachedDataIsRefetchedOnlyWhenOnlineAndForcedOrOld()
+        {
+            var meetList = Resolve<LivetimingHub.Services.IMeetListRestService>();
+            int Answers(bool clearCache) => meetList.GetMeetListObservable("2025", System.Threading.CancellationToken.None, clearCache).ToEnumerable().Count();
+
+            Assert.Equal(1, Answers(false));
+            Assert.Equal(1, Answers(false));
+            Assert.Equal(2, Answers(true));
+            Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.None);
+            try
+            {
+                Assert.Equal(1, Answers(true));
+            }
+            finally
+            {
+                Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.Internet);
+            }
         }
 
         [Fact]
