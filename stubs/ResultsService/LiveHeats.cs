@@ -55,6 +55,17 @@ namespace ResultsService
                 return lanes;
             var slowest = lanes.Max(x => x["estimatedLaps"].AsArray().Select(y => (int)y["time"]).DefaultIfEmpty(0).Max()) + 1000;
             var swum = index < currentIndex ? int.MaxValue : (int)((Elapsed - heatTime * HeatIndex).TotalMilliseconds * Math.Max(1, slowest / heatTime.TotalMilliseconds));
+            foreach (var lane in lanes)
+            {
+                var laps = lane["estimatedLaps"].AsArray().Select(x => (int)x["time"]).ToList();
+                var done = laps.Where(x => x <= swum).ToList();
+                var finished = done.Count == laps.Count;
+                lane["rowSource"] = finished ? 4 : 3;
+                lane["updateId"] = UpdateId;
+                lane["laps"] = new JsonArray(done.Select(x => (JsonNode)new JsonObject { ["time"] = x }).ToArray());
+                lane["calculatedLapTimes"] = done.Count == 0 ? new JsonArray() : new JsonArray(new JsonArray(done.Select(x => (JsonNode)new JsonObject { ["time"] = x, ["step"] = 50 }).ToArray()));
+                lane["finalTime"] = finished ? laps.Last() : 0;
+            }
             var order = lanes.Where(x => (int)x["finalTime"] > 0).OrderBy(x => (int)x["finalTime"]).ToList();
             foreach (var lane in lanes)
                 lane["place"] = order.IndexOf(lane) + 1;

@@ -124,10 +124,12 @@ namespace LivetimingMedleyReader.Tests
         }
 
         [Fact]
-        public void LiveFollowsTheHeatBeingSwum()
+        public async Task LiveFollowsTheHeatBeingSwumAndTheEventListTakesItsResults()
         {
             ChooseMeet();
             var live = Resolve<ILiveViewModel>();
+            var eventRaces = Resolve<ILiveEventRacesViewModel>();
+            await eventRaces.RefreshAsyncCommand.ExecuteAsync();
             live.ViewModelDidAppear();
             try
             {
@@ -135,6 +137,10 @@ namespace LivetimingMedleyReader.Tests
                 var first = (live.EventNumber, live.HeatNumber);
                 WaitFor(() => (live.EventNumber, live.HeatNumber) != first && live.PresentingLanes.All(x => x.HeatNumber == live.HeatNumber && x.EventNumber == live.EventNumber));
                 Assert.True(live.ViewModelIsVisible);
+
+                // The heat change reaches the event list, which takes the finished heat's results.
+                WaitFor(() => eventRaces.Presenting.Single(x => (x.EventNumber, x.HeatNumber) == first).PresentingLaneItemCollection
+                    .All(x => x.RaceItemRaw.FinalTime == x.RaceItemRaw.EstimatedFinalTime && x.RaceItemRaw.Laps.Count == x.RaceItemRaw.NumberOfLaps));
             }
             finally
             {
