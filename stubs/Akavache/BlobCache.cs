@@ -51,7 +51,7 @@ namespace Akavache
             return Task.CompletedTask;
         }
 
-        internal static JsonSerializerOptions SerializerOptions => new JsonSerializerOptions { Converters = { new ForcedDateTimeConverter() } };
+        internal static readonly JsonSerializerOptions SerializerOptions = new JsonSerializerOptions { Converters = { new ForcedDateTimeConverter() } };
 
         /// <summary>
         /// Hands DateTime values back in ForcedDateTimeKind when one is set.
