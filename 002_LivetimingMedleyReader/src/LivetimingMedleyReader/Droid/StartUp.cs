@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using LivetimingMedleyReader.Droid.Helpers;
 using LivetimingMedleyReader.Droid.Services;
@@ -39,6 +40,16 @@ namespace LivetimingMedleyReader.Droid
                         $"ContentRoot={FileSystem.AppDataDirectory}"
                     });
                     config.AddJsonStream(stream);
+                    // The setting LTM_SERVICE_URI points every client at another service, such as
+                    // the results-service replacement.
+                    var serviceUri = Environment.GetEnvironmentVariable("LTM_SERVICE_URI");
+                    if (serviceUri != null)
+                        config.AddInMemoryCollection(new Dictionary<string, string>
+                        {
+                            ["SwimLaneLiveServerUri"] = serviceUri,
+                            ["LivetimingMedleyReaderStaticServerUri"] = serviceUri,
+                            ["DranoRaServerUri"] = serviceUri,
+                        });
                 })
                 .ConfigureServices((c, x) => ConfigureServices(c, x))
                 .ConfigureLogging(l => l

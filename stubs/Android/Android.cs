@@ -1,0 +1,67 @@
+// Plain stand-in for the phone and its Android SDK bindings (Android.App, Android.OS, Android.BillingClient.Api):
+// only the types and members the app's code calls.
+using System.Collections.Generic;
+
+namespace Android.App
+{
+    /// <summary>
+    /// A screen of the app.
+    /// </summary>
+    public class Activity
+    {
+    }
+}
+
+namespace Android.OS
+{
+    /// <summary>
+    /// Saved state and arguments: values by key.
+    /// </summary>
+    public class Bundle
+    {
+        readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+        public void PutString(string key, string value) => values[key] = value;
+
+        public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string : null;
+    }
+}
+
+namespace Android.BillingClient.Api
+{
+    public enum BillingResponseCode
+    {
+        ServiceTimeout = -3,
+        FeatureNotSupported = -2,
+        ServiceDisconnected = -1,
+        Ok = 0,
+        UserCancelled = 1,
+        ServiceUnavailable = 2,
+        BillingUnavailable = 3,
+        ItemUnavailable = 4,
+        DeveloperError = 5,
+        Error = 6,
+        ItemAlreadyOwned = 7,
+        ItemNotOwned = 8
+    }
+
+    /// <summary>
+    /// A product the store sells.
+    /// </summary>
+    public class SkuDetails
+    {
+        public string Sku { get; set; }
+        public string Title { get; set; }
+        public string Description { get; set; }
+        public string Price { get; set; }
+    }
+
+    /// <summary>
+    /// A product the user has bought.
+    /// </summary>
+    public class Purchase
+    {
+        public IList<string> Skus { get; set; } = new List<string>();
+        public string PurchaseToken { get; set; }
+    }
+}
