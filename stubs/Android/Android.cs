@@ -1,13 +1,60 @@
-// Plain stand-in for the phone and its Android SDK bindings (Android.App, Android.OS, Android.BillingClient.Api):
-// only the types and members the app's code calls.
+// Plain stand-in for the phone and its Android SDK bindings (Android.App, Android.Content, Android.OS,
+// Android.Runtime, Android.BillingClient.Api): only the types and members the app's code calls.
+using System;
 using System.Collections.Generic;
+using Android.Content;
+using Android.Runtime;
+
+namespace Android.Content
+{
+    /// <summary>
+    /// What the app runs in: the application or one of its activities.
+    /// </summary>
+    public class Context
+    {
+    }
+}
+
+namespace Android.Runtime
+{
+    public enum JniHandleOwnership
+    {
+        DoNotTransfer = 0,
+        TransferLocalRef = 1,
+        TransferGlobalRef = 2
+    }
+}
 
 namespace Android.App
 {
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ApplicationAttribute : Attribute
+    {
+        public bool Debuggable { get; set; }
+    }
+
+    /// <summary>
+    /// The running app. The host creates it once and calls OnCreate before any activity, OnTerminate at the end.
+    /// </summary>
+    public class Application : Context
+    {
+        public Application(IntPtr handle, JniHandleOwnership transfer) => Context = this;
+
+        public static Context Context { get; private set; }
+
+        public virtual void OnCreate()
+        {
+        }
+
+        public virtual void OnTerminate()
+        {
+        }
+    }
+
     /// <summary>
     /// A screen of the app.
     /// </summary>
-    public class Activity
+    public class Activity : Context
     {
     }
 }

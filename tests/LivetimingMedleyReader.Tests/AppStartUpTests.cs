@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Akavache;
 using Android.BillingClient.Api;
 using DorriVia.Client.V3.ViewModels;
 using LivetimingHub.ViewModels;
@@ -37,6 +39,22 @@ namespace LivetimingMedleyReader.Tests
 
             WaitFor(() => meetList.MeetObjectList.Count == 4 && awards.TopSwimmers.Count() == 5);
             Assert.NotEmpty(logo);
+        }
+
+        [Fact]
+        public void TheApplicationEmptiesTheCacheOfAnotherVersion()
+        {
+            var application = new MainApplication(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+            application.OnCreate();
+            application.OnTerminate();
+            BlobCache.LocalMachine.InsertObject("version", "6.0.0");
+            BlobCache.LocalMachine.InsertObject("/api/MeetList/1999", "stale");
+
+            new MainApplication(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer).OnCreate();
+
+            Assert.Equal("6.1.0", BlobCache.LocalMachine.GetObject<string>("version").Wait());
+            Assert.Null(BlobCache.LocalMachine.GetCreatedAt("/api/MeetList/1999").Wait());
+            Assert.Equal("LivetimingMedleyReader", BlobCache.ApplicationName);
         }
 
         [Fact]

@@ -2,12 +2,10 @@ using System;
 using System.Reactive.Linq;
 
 using Android.App;
-using Android.Gms.Common.Apis;
 using Android.Runtime;
 
 using Akavache;
 using AuditApp.Android;
-using AuditApp.Common;
 
 using LivetimingMedleyReader;
 
@@ -17,8 +15,6 @@ using SwimLaneLive;
 
 using Xamarin.Essentials;
 
-using SwimLaneLiveHub.APIv3.Data;
-using LiveTimingHub.APIv1.Common;
 
 namespace LivetimingMedleyReader.Droid
 {
