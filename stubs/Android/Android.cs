@@ -5,18 +5,13 @@ using System.Collections.Generic;
 using Android.Content;
 using Android.Runtime;
 
-namespace Android.Content
-{
-    /// <summary>
-    /// What the app runs in: the application or one of its activities.
-    /// </summary>
-    public class Context
-    {
-    }
-}
-
 namespace Android.Runtime
 {
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public sealed class GeneratedEnumAttribute : Attribute
+    {
+    }
+
     public enum JniHandleOwnership
     {
         DoNotTransfer = 0,
@@ -51,12 +46,6 @@ namespace Android.App
         }
     }
 
-    /// <summary>
-    /// A screen of the app.
-    /// </summary>
-    public class Activity : Context
-    {
-    }
 }
 
 namespace Android.OS
@@ -71,6 +60,34 @@ namespace Android.OS
         public void PutString(string key, string value) => values[key] = value;
 
         public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string : null;
+
+        public void PutBoolean(string key, bool value) => values[key] = value;
+
+        public bool GetBoolean(string key) => values.TryGetValue(key, out var value) && value is true;
+
+        public bool ContainsKey(string key) => values.ContainsKey(key);
+    }
+
+    public class PersistableBundle : Bundle
+    {
+    }
+
+    public static class Build
+    {
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+        }
+    }
+
+    public enum BuildVersionCodes
+    {
+        O = 26,
+        Q = 29
+    }
+
+    public class PowerManager
+    {
     }
 }
 

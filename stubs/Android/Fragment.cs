@@ -1,0 +1,252 @@
+// Plain stand-in for AndroidX.Fragment.App: fragments added, hidden, shown and removed by transactions, with
+// the lifecycle calls Android makes; dialog fragments shown over the activity.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Content.Res;
+using Android.OS;
+using Android.Views;
+
+namespace AndroidX.Fragment.App
+{
+    public class FragmentActivity : Android.App.Activity
+    {
+        public FragmentManager SupportFragmentManager { get; }
+
+        public FragmentActivity() => SupportFragmentManager = new FragmentManager(this);
+
+        internal override void PerformResume()
+        {
+            base.PerformResume();
+            foreach (var fragment in SupportFragmentManager.Fragments.ToList())
+                fragment.OnResume();
+        }
+
+        internal override void PerformPause()
+        {
+            foreach (var fragment in SupportFragmentManager.Fragments.ToList())
+                fragment.OnPause();
+            base.PerformPause();
+        }
+    }
+
+    public class Fragment
+    {
+        public FragmentActivity Activity { get; internal set; }
+        public Context Context => Activity;
+        public View View { get; internal set; }
+        public Bundle Arguments { get; set; }
+        public bool HasOptionsMenu { get; set; }
+        public bool RetainInstance { get; set; }
+        public string Tag { get; internal set; }
+        public bool IsAdded => Activity != null;
+        public bool IsHidden { get; internal set; }
+        public bool IsVisible => IsAdded && !IsHidden && View != null;
+        public FragmentManager FragmentManager => Activity?.SupportFragmentManager;
+        public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);
+        internal int ContainerId { get; set; }
+
+        public virtual void OnCreate(Bundle savedInstanceState)
+        {
+        }
+
+        public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
+
+        public virtual void OnViewCreated(View view, Bundle savedInstanceState)
+        {
+        }
+
+        public virtual void OnStart()
+        {
+        }
+
+        public virtual void OnResume()
+        {
+        }
+
+        public virtual void OnPause()
+        {
+        }
+
+        public virtual void OnDestroyView()
+        {
+        }
+
+        public virtual void OnHiddenChanged(bool hidden)
+        {
+        }
+
+        public virtual void OnSaveInstanceState(Bundle outState)
+        {
+        }
+
+        public virtual void OnConfigurationChanged(Configuration newConfig)
+        {
+        }
+
+        public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
+        {
+        }
+
+        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+    }
+
+    public class DialogFragment : Fragment
+    {
+        public Android.App.Dialog Dialog { get; internal set; }
+        public bool Cancelable { get; set; } = true;
+
+        public void Show(FragmentManager manager, string tag)
+        {
+            Dialog = new Android.App.Dialog();
+            manager.BeginTransaction().Add(0, this, tag).Commit();
+        }
+
+        public void Dismiss() => FragmentManager?.BeginTransaction().Remove(this).Commit();
+    }
+
+    public class FragmentManager
+    {
+        readonly FragmentActivity activity;
+        readonly List<Fragment> fragments = new List<Fragment>();
+        readonly Stack<List<(string Op, Fragment Fragment)>> backStack = new Stack<List<(string, Fragment)>>();
+
+        public FragmentManager(FragmentActivity activity) => this.activity = activity;
+
+        public IList<Fragment> Fragments => fragments.ToList();
+
+        public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
+
+        public Fragment FindFragmentByTag(string tag) => fragments.FirstOrDefault(x => x.Tag == tag);
+
+        /// <summary>
+        /// Undoes the last transaction put on the back stack.
+        /// </summary>
+        public bool PopBackStackImmediate()
+        {
+            if (backStack.Count == 0)
+                return false;
+            foreach (var (op, fragment) in Enumerable.Reverse(backStack.Pop()))
+            {
+                switch (op)
+                {
+                    case "add": Remove(fragment); break;
+                    case "remove": Add(fragment.ContainerId, fragment, fragment.Tag); break;
+                    case "hide": SetHidden(fragment, false); break;
+                    case "show": SetHidden(fragment, true); break;
+                }
+            }
+            return true;
+        }
+
+        internal void Run(List<(string Op, Fragment Fragment, int ContainerId, string Tag)> ops, bool addToBackStack)
+        {
+            foreach (var (op, fragment, containerId, tag) in ops)
+            {
+                switch (op)
+                {
+                    case "add": Add(containerId, fragment, tag); break;
+                    case "remove": Remove(fragment); break;
+                    case "hide": SetHidden(fragment, true); break;
+                    case "show": SetHidden(fragment, false); break;
+                }
+            }
+            if (addToBackStack)
+                backStack.Push(ops.Select(x => (x.Op, x.Fragment)).ToList());
+        }
+
+        void Add(int containerId, Fragment fragment, string tag)
+        {
+            fragment.Activity = activity;
+            fragment.Tag = tag;
+            fragment.ContainerId = containerId;
+            fragment.IsHidden = false;
+            fragments.Add(fragment);
+            fragment.OnCreate(null);
+            var container = activity.FindViewById<ViewGroup>(containerId);
+            var view = fragment.OnCreateView(LayoutInflater.From(activity), container, null);
+            fragment.View = view;
+            if (view != null && container != null && view.Parent == null)
+                container.AddView(view);
+            if (view != null)
+                fragment.OnViewCreated(view, null);
+            fragment.OnStart();
+            if (fragment.HasOptionsMenu && activity.OptionsMenu != null)
+                fragment.OnCreateOptionsMenu(activity.OptionsMenu, activity.MenuInflater);
+            fragment.OnResume();
+        }
+
+        void Remove(Fragment fragment)
+        {
+            if (!fragments.Remove(fragment))
+                return;
+            fragment.OnPause();
+            fragment.OnDestroyView();
+            if (fragment.View?.Parent is ViewGroup parent)
+                parent.RemoveView(fragment.View);
+            fragment.View = null;
+            fragment.Activity = null;
+        }
+
+        static void SetHidden(Fragment fragment, bool hidden)
+        {
+            if (fragment.IsHidden == hidden)
+                return;
+            fragment.IsHidden = hidden;
+            fragment.OnHiddenChanged(hidden);
+        }
+    }
+
+    public class FragmentTransaction
+    {
+        readonly FragmentManager manager;
+        readonly List<(string Op, Fragment Fragment, int ContainerId, string Tag)> ops = new List<(string, Fragment, int, string)>();
+        bool addToBackStack;
+
+        internal FragmentTransaction(FragmentManager manager) => this.manager = manager;
+
+        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
+        {
+            ops.Add(("add", fragment, containerViewId, tag));
+            return this;
+        }
+
+        public FragmentTransaction Remove(Fragment fragment)
+        {
+            ops.Add(("remove", fragment, 0, null));
+            return this;
+        }
+
+        public FragmentTransaction Hide(Fragment fragment)
+        {
+            ops.Add(("hide", fragment, 0, null));
+            return this;
+        }
+
+        public FragmentTransaction Show(Fragment fragment)
+        {
+            ops.Add(("show", fragment, 0, null));
+            return this;
+        }
+
+        public FragmentTransaction AddToBackStack(string name)
+        {
+            addToBackStack = true;
+            return this;
+        }
+
+        public int Commit()
+        {
+            manager.Run(ops, addToBackStack);
+            return 0;
+        }
+    }
+}
+
+namespace AndroidX.AppCompat.App
+{
+    public class AppCompatDialogFragment : AndroidX.Fragment.App.DialogFragment
+    {
+    }
+}
