@@ -90,6 +90,13 @@ namespace Android
             XElement.Load(Path.Combine(Folder, "values", "arrays.xml")).Elements("string-array")
                 .Single(x => (string)x.Attribute("name") == NameOf("Array", id)).Elements("item").Select(x => x.Value).ToArray();
 
+        public static int Color(int id)
+        {
+            var value = XElement.Load(Path.Combine(Folder, "values", "colors.xml")).Elements("color")
+                .Single(x => (string)x.Attribute("name") == NameOf("Color", id)).Value.TrimStart('#');
+            return unchecked((int)Convert.ToUInt32(value.Length == 6 ? "FF" + value : value, 16));
+        }
+
         public static string String(int id) =>
             XElement.Load(Path.Combine(Folder, "values", "strings.xml")).Elements("string")
                 .Single(x => (string)x.Attribute("name") == NameOf("String", id)).Value;
