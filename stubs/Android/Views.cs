@@ -54,7 +54,7 @@ namespace Android.Views
         public int Width { get; private set; }
         public Drawable Background { get; set; }
         public int BackgroundResource { get; private set; }
-        public Animation Animation { get; private set; }
+        public Animations.Animation Animation { get; private set; }
         public ViewGroup Parent { get; internal set; }
 
         public event EventHandler Click;
@@ -90,7 +90,7 @@ namespace Android.Views
             LayoutChange?.Invoke(this, new LayoutChangeEventArgs(l, r, oldRight));
         }
 
-        public void StartAnimation(Animation animation) => Animation = animation;
+        public void StartAnimation(Animations.Animation animation) => Animation = animation;
 
         public void ClearAnimation() => Animation = null;
 
