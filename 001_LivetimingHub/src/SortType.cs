@@ -9,6 +9,11 @@ namespace LivetimingHub
         Auto = 0,
         ByHeat = 1,
         ByClass = 2,
-        ByRace = 3
+        ByRace = 3,
+        // The names the app's screens use: Rank is the class order of the event races screen.
+        Heat = ByHeat,
+        Class = ByClass,
+        Race = ByRace,
+        Rank = ByClass
     }
 }

@@ -163,7 +163,7 @@ namespace Android.App
         High = 4
     }
 
-    public class NotificationChannel
+    public class NotificationChannel : IDisposable
     {
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
@@ -174,6 +174,10 @@ namespace Android.App
         public string Id { get; }
         public string Name { get; }
         public string Description { get; set; }
+
+        public void Dispose()
+        {
+        }
     }
 
     public class Notification

@@ -19,6 +19,8 @@ namespace LivetimingHub.Models
     /// </summary>
     public class DocumentCollection
     {
+        public string Name { get; set; }
+        public string Url { get; set; }
     }
 
     /// <summary>

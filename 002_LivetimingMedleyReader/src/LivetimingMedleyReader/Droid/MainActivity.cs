@@ -16,8 +16,6 @@ using Android.Content.Res;
 using Android.Gms.Common;
 using Android.OS;
 using Android.Runtime;
-using Android.Text;
-using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.App;

@@ -14,7 +14,6 @@ using Xamarin.Essentials;
 using LivetimingHub.Models;
 using LivetimingHub.ViewModels;
 using LivetimingMedleyReader.Droid.Adapters;
-using SwimLaneLiveHubClientV3.Models;
 using LivetimingHub;
 using AndroidButton = Android.Widget.Button;
 using Android.Animation;
@@ -30,9 +29,9 @@ using System.Reactive.Linq;
 using AndroidX.CardView.Widget;
 using System.Reactive.Concurrency;
 using AndroidOrientation = Android.Content.Res.Orientation;
-using AndroidOrientationBoth = Android.Content.Res.OrientationBoth;
 using Android.Content;
 using MvvmHelpers;
+using MvvmHelpers.Interfaces;
 using LivetimingMedleyReader.Droid.Helpers;
 using System.Collections.Specialized;
 using Fragment = AndroidX.Fragment.App.Fragment;
@@ -277,7 +276,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                         ev => _previousMeetEventItemButton.Click -= ev)
                     .Subscribe(e =>
                         {
-                            PreviousMeetEventItemButton_Click(e.Sender, e.EventArgs);
+                            PreviousMeetEventItemButton_Click(e.Sender, (EventArgs)e.EventArgs);
                         });
                 // The previous and next controls and the spinner show only in advanced navigation
                 // mode. The plain event description is shown otherwise.
@@ -296,7 +295,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                         ev => _nextMeetEventItemButton.Click -= ev)
                     .Subscribe(e =>
                         {
-                            NextMeetEventItemButton_Click(e.Sender, e.EventArgs);
+                            NextMeetEventItemButton_Click(e.Sender, (EventArgs)e.EventArgs);
                         });
 
                 _nextMeetEventItemButton.Visibility = LTMSettings.LiveAdvancedNavigation ? ViewStates.Visible : ViewStates.Gone;
