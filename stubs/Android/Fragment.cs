@@ -116,7 +116,23 @@ namespace AndroidX.Fragment.App
 
         public IList<Fragment> Fragments => fragments.ToList();
 
+        readonly Queue<Action> pending = new Queue<Action>();
+
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
+
+        internal void Enqueue(Action transaction)
+        {
+            pending.Enqueue(transaction);
+            Android.Phone.Current.Post(() => ExecutePendingTransactions());
+        }
+
+        public bool ExecutePendingTransactions()
+        {
+            var any = pending.Count > 0;
+            while (pending.Count > 0)
+                pending.Dequeue()();
+            return any;
+        }
 
         public Fragment FindFragmentByTag(string tag) => fragments.FirstOrDefault(x => x.Tag == tag);
 
@@ -125,6 +141,7 @@ namespace AndroidX.Fragment.App
         /// </summary>
         public bool PopBackStackImmediate()
         {
+            ExecutePendingTransactions();
             if (backStack.Count == 0)
                 return false;
             foreach (var (op, fragment) in Enumerable.Reverse(backStack.Pop()))
@@ -164,7 +181,7 @@ namespace AndroidX.Fragment.App
             fragment.IsHidden = false;
             fragments.Add(fragment);
             fragment.OnCreate(null);
-            var container = activity.FindViewById<ViewGroup>(containerId);
+            var container = containerId == 0 ? null : activity.FindViewById<ViewGroup>(containerId);
             var view = fragment.OnCreateView(LayoutInflater.From(activity), container, null);
             fragment.View = view;
             if (view != null && container != null && view.Parent == null)
@@ -194,6 +211,8 @@ namespace AndroidX.Fragment.App
             if (fragment.IsHidden == hidden)
                 return;
             fragment.IsHidden = hidden;
+            if (fragment.View != null)
+                fragment.View.Visibility = hidden ? ViewStates.Gone : ViewStates.Visible;
             fragment.OnHiddenChanged(hidden);
         }
     }
@@ -236,9 +255,12 @@ namespace AndroidX.Fragment.App
             return this;
         }
 
+        /// <summary>
+        /// As on Android, the transaction runs after the current work on the UI thread.
+        /// </summary>
         public int Commit()
         {
-            manager.Run(ops, addToBackStack);
+            manager.Enqueue(() => manager.Run(ops, addToBackStack));
             return 0;
         }
     }

@@ -142,6 +142,27 @@ namespace Android
             activities.Remove(activity);
         }
 
+        /// <summary>
+        /// The back button: an open alert dialog closes first, then a cancelable dialog fragment, else the
+        /// activity on top handles it.
+        /// </summary>
+        public void Back() => Post(() =>
+        {
+            if (Dialog != null)
+            {
+                Dialog = null;
+                return;
+            }
+            if (TopActivity is AndroidX.Fragment.App.FragmentActivity activity
+                && activity.SupportFragmentManager.Fragments.LastOrDefault(x => x is AndroidX.Fragment.App.DialogFragment) is AndroidX.Fragment.App.DialogFragment dialog)
+            {
+                if (dialog.Cancelable)
+                    dialog.Dismiss();
+                return;
+            }
+            TopActivity?.OnBackPressed();
+        });
+
         public void ShowDialog(AndroidX.AppCompat.App.AlertDialog dialog) => Dialog = dialog;
 
         public void DismissDialog(AndroidX.AppCompat.App.AlertDialog dialog)

@@ -71,7 +71,7 @@ namespace Android.Views
 
         public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
 
-        public View FindViewById(int id) => Descendants().FirstOrDefault(x => x.Id == id);
+        public View FindViewById(int id) => id == 0 ? null : Descendants().FirstOrDefault(x => x.Id == id);
 
         /// <summary>
         /// This view and every view inside it, depth first.

@@ -10,8 +10,17 @@ namespace Xamarin.Essentials
 {
     public static class FileSystem
     {
-        // The host sets the app's folders; by default they lie under LTM_APPDATA or the temp folder.
-        public static string AppDataDirectory { get; set; } = Environment.GetEnvironmentVariable("LTM_APPDATA") ?? Path.Combine(Path.GetTempPath(), "LivetimingMedleyReader");
+        static string appDataDirectory = Environment.GetEnvironmentVariable("LTM_APPDATA") ?? Path.Combine(Path.GetTempPath(), "LivetimingMedleyReader");
+
+        /// <summary>
+        /// The host sets the app's folders; by default they lie under LTM_APPDATA or the temp folder. As on
+        /// the phone, the folder exists.
+        /// </summary>
+        public static string AppDataDirectory
+        {
+            get => Directory.CreateDirectory(appDataDirectory).FullName;
+            set => appDataDirectory = value;
+        }
 
         public static string CacheDirectory { get; set; } = Path.Combine(AppDataDirectory, "cache");
     }
