@@ -62,7 +62,14 @@ namespace LivetimingMedleyReader.Start
             return shell;
         }
 
-        public void Stop() => application.OnTerminate();
+        /// <summary>
+        /// Ends the app; the UI thread's work goes back to running where it is posted.
+        /// </summary>
+        public void Stop()
+        {
+            application.OnTerminate();
+            MainThread.UiContext = null;
+        }
 
         /// <summary>
         /// Lets the phone catch up: queued work and the app's network answers.

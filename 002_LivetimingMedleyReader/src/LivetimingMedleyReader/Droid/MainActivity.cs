@@ -556,9 +556,9 @@ namespace LivetimingMedleyReader.Droid
             {
                 foreach (var item in VmMeet.MeetObjectList.ToList())
                 {
-                    if (item.GetType() == typeof(MeetItemModel))
+                    if (item.GetType() == typeof(MeetItem))
                     {
-                        ((MeetItemModel)item).Meet.IsLicensed = IsLicensed;
+                        ((MeetItem)item).IsLicensed = IsLicensed;
                     }
                 }
             }
@@ -972,9 +972,9 @@ namespace LivetimingMedleyReader.Droid
                 {
                     foreach (var item in VmMeet.MeetObjectList.ToList())
                     {
-                        if (item.GetType() == typeof(MeetItemModel))
+                        if (item.GetType() == typeof(MeetItem))
                         {
-                            ((MeetItemModel)item).Meet.IsLicensed = IsLicensed;
+                            ((MeetItem)item).IsLicensed = IsLicensed;
                         }
                     }
                 });
