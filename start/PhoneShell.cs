@@ -189,7 +189,10 @@ namespace LivetimingMedleyReader.Start
                     break;
                 case ExpandableListView expandable:
                     var parts = position.Split('.');
-                    expandable.ClickChild(int.Parse(parts[0]), int.Parse(parts[1]));
+                    if (parts.Length == 1)
+                        expandable.ClickGroup(int.Parse(parts[0]));
+                    else
+                        expandable.ClickChild(int.Parse(parts[0]), int.Parse(parts[1]));
                     break;
             }
         }

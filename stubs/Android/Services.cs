@@ -372,6 +372,15 @@ namespace Android.Widget
 
         public bool IsGroupExpanded(int groupPosition) => expanded.Contains(groupPosition);
 
+        /// <summary>
+        /// A tap on a group opens or closes it.
+        /// </summary>
+        public void ClickGroup(int groupPosition)
+        {
+            if (!expanded.Remove(groupPosition))
+                expanded.Add(groupPosition);
+        }
+
         public void ClickChild(int groupPosition, int childPosition) =>
             ChildClick?.Invoke(this, new ChildClickEventArgs(groupPosition, childPosition));
 
