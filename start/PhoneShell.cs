@@ -166,9 +166,14 @@ namespace LivetimingMedleyReader.Start
             if (view.Visibility != ViewStates.Visible)
                 yield break;
             yield return view;
-            if (view is ViewGroup group)
-                foreach (var child in group.Children.ToList().SelectMany(Visible))
-                    yield return child;
+            var children = view switch
+            {
+                RecyclerView recycler => recycler.Rows().Select(x => x.ItemView),
+                ViewGroup group => group.Children.ToList(),
+                _ => Enumerable.Empty<View>(),
+            };
+            foreach (var child in children.SelectMany(Visible))
+                yield return child;
         }
 
         void Item(string list, string position)
@@ -238,6 +243,11 @@ namespace LivetimingMedleyReader.Start
                 return;
             var fragment = (Fragment)Activator.CreateInstance(type);
             fragment.Arguments = new Android.OS.Bundle();
+            if (fragment is DialogFragment dialog)
+            {
+                dialog.Show(activity.SupportFragmentManager, fragmentName);
+                return;
+            }
             var transaction = activity.SupportFragmentManager.BeginTransaction();
             foreach (var other in activity.SupportFragmentManager.Fragments.ToList())
                 transaction.Hide(other);
@@ -265,7 +275,7 @@ namespace LivetimingMedleyReader.Start
             var text = view switch
             {
                 CheckBox box => $"[{(box.Checked ? "x" : " ")}] {box.Text}",
-                TextView textView => $"\"{textView.Text}\"",
+                TextView textView => $"\"{textView.Text}\"" + (textView.TypefaceStyle == Android.Graphics.TypefaceStyle.Normal ? "" : $" ({textView.TypefaceStyle.ToString().ToLowerInvariant()})"),
                 ImageView image when image.ImageResource != 0 => $"<{AppResources.NameOf("Drawable", image.ImageResource) ?? AppResources.NameOf("Mipmap", image.ImageResource)}>",
                 Spinner spinner when spinner.Adapter != null => $"[{(spinner.SelectedItemPosition >= 0 && spinner.SelectedItemPosition < spinner.Adapter.Count ? spinner.Adapter.GetItem(spinner.SelectedItemPosition) : "")}] of {spinner.Adapter.Count}",
                 SwipeRefreshLayout refresher when refresher.Refreshing => "(refreshing)",

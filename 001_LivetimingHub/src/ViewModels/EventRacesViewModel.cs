@@ -36,7 +36,23 @@ namespace LivetimingHub.ViewModels
 
         static IMeetInformationViewModel MeetInformationViewModel => (IMeetInformationViewModel)ServicesConfiguration.ServiceProvider.GetService(typeof(IMeetInformationViewModel));
 
-        public long RaceId { get; set; }
+        long _raceId;
+
+        /// <summary>
+        /// The event shown; changing it while the screen is shown loads that event's races.
+        /// </summary>
+        public long RaceId
+        {
+            get => _raceId;
+            set
+            {
+                if (_raceId == value)
+                    return;
+                _raceId = value;
+                if (ViewModelIsVisible)
+                    _ = Task.Run(() => LoadData());
+            }
+        }
 
         public SortType SortOrder
         {
