@@ -12,15 +12,15 @@ using Xunit;
 namespace LivetimingMedleyReader.Tests
 {
     /// <summary>
-    /// The app's screens through the start program's phone, on a fresh phone each.
+    /// The app on a fresh stand-in phone, driven through the start program's commands.
     /// </summary>
-    [Collection("service")]
-    public sealed class AppScreenTests : IDisposable
+    public abstract class PhoneTest : IDisposable
     {
+        protected const string Meet = "meet-item={\"medleyLivetimingPath\":\"M2026BERGEN\",\"name\":\"Kortbane-NM 2026\",\"location\":\"Bergen\",\"organizer\":\"Bergen SK\",\"poolSize\":3,\"lanes\":8,\"endDate\":\"2099-01-01T00:00:00Z\"}";
         readonly StringWriter output = new StringWriter();
-        PhoneShell shell;
+        protected PhoneShell shell;
 
-        public AppScreenTests(ResultsServiceFixture service)
+        protected PhoneTest()
         {
             Xamarin.Essentials.FileSystem.AppDataDirectory = Directory.CreateTempSubdirectory("ltm-phone").FullName;
             Xamarin.Essentials.FileSystem.CacheDirectory = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "cache");
@@ -29,44 +29,73 @@ namespace LivetimingMedleyReader.Tests
         /// <summary>
         /// Starts the app and answers the first start's notification question.
         /// </summary>
-        void Start(params string[] extras)
+        protected void Start(params string[] extras)
         {
-            shell = PhoneShell.Start(extras, output);
+            Launch(extras);
             shell.Run("tap notification_ok");
         }
 
-        string Screen()
+        protected void Launch(params string[] extras)
+        {
+            shell?.Stop();
+            shell = PhoneShell.Start(extras, output);
+        }
+
+        protected void Run(params string[] commands)
+        {
+            foreach (var command in commands)
+                shell.Run(command);
+        }
+
+        protected string Screen()
         {
             output.GetStringBuilder().Clear();
             shell.Run("screen");
             return output.ToString();
         }
 
+        /// <summary>
+        /// Waits up to ten seconds for the screen to show the text, and gives the screen.
+        /// </summary>
+        protected string ScreenWith(string text)
+        {
+            var screen = string.Empty;
+            Assert.True(shell.Phone.PumpUntil(() => (screen = Screen()).Contains(text), TimeSpan.FromSeconds(10)), $"no \"{text}\" on\n{screen}");
+            return screen;
+        }
+
         public void Dispose() => shell?.Stop();
+    }
+
+    [Collection("service")]
+    public sealed class AppScreenTests : PhoneTest
+    {
+        public AppScreenTests(ResultsServiceFixture service)
+        {
+        }
 
         [Fact]
         public void TheFirstStartShowsTheMeetChooserWithTheServicesMeets()
         {
             Start();
-            Assert.True(shell.Phone.PumpUntil(() => Screen().Contains("Kortbane-NM 2026"), TimeSpan.FromSeconds(10)));
+            var screen = ScreenWith("Kortbane-NM 2026");
 
-            var screen = Screen();
             Assert.Contains("includedcardmeetmonth_textview_headline \"March 2026\"", screen);
             Assert.Contains("includedcardmeetitem_textview_meetname \"Vårstevnet 2026\"", screen);
             Assert.Contains("swimmeetview_spinner_year_collection [2026]", screen);
 
             shell.Run($"item swimmeetview_spinner_year_collection {DateTime.Now.Year + 1 - 2025}");
-            Assert.True(shell.Phone.PumpUntil(() => Screen().Contains("Julestevnet 2025"), TimeSpan.FromSeconds(10)));
+            ScreenWith("Julestevnet 2025");
         }
 
         [Fact]
         public void UnlicensedAPurchaseAnswersUnpaidAndTheNavigationStaysLocked()
         {
             Start();
-            shell.Phone.PumpUntil(() => Screen().Contains("Kortbane-NM 2026"), TimeSpan.FromSeconds(10));
+            ScreenWith("Kortbane-NM 2026");
 
             shell.Run("item meetlistview_recyclerview 3");
-            Assert.True(shell.Phone.PumpUntil(() => Screen().Contains("purchaseTitleSting \"unlimited_access\""), TimeSpan.FromSeconds(10)));
+            ScreenWith("purchaseTitleSting \"unlimited_access\"");
             shell.Run("item purchase_recyclerview 2");
             shell.Run("menu navigation_live");
 
@@ -86,7 +115,7 @@ namespace LivetimingMedleyReader.Tests
             try
             {
                 Start();
-                shell.Phone.PumpUntil(() => Screen().Contains("Kortbane-NM 2026"), TimeSpan.FromSeconds(10));
+                ScreenWith("Kortbane-NM 2026");
 
                 shell.Run("item meetlistview_recyclerview 3");
 
@@ -103,7 +132,7 @@ namespace LivetimingMedleyReader.Tests
         [Fact]
         public void StartedWithAMeetTheMainScreenShowsIt()
         {
-            Start("meet-item={\"medleyLivetimingPath\":\"M2026BERGEN\",\"name\":\"Kortbane-NM 2026\",\"endDate\":\"2099-01-01T00:00:00Z\"}");
+            Start(Meet);
 
             Assert.StartsWith("== MainActivity \"Kortbane-NM 2026\"", Screen());
             Assert.DoesNotContain("meetlistview_recyclerview", Screen());
