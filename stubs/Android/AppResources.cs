@@ -61,6 +61,8 @@ namespace Android
             view.Id = Reference((string)element.Attribute(AndroidNs + "id"), "Id");
             if (Enum.TryParse<ViewStates>((string)element.Attribute(AndroidNs + "visibility"), true, out var visibility))
                 view.Visibility = visibility;
+            if (element.Attribute(AndroidNs + "background") is { } background)
+                view.Background = Drawable(Reference(background.Value, "Drawable"));
             if (view is Widget.TextView textView && element.Attribute(AndroidNs + "text") is { } text)
                 textView.Text = text.Value;
             if (view is IHasMenu hasMenu && element.Attribute(AppNs + "menu") is { } menu)
@@ -69,6 +71,17 @@ namespace Android
                 foreach (var child in element.Elements())
                     group.AddView(Build(context, child));
             return view;
+        }
+
+        /// <summary>
+        /// A drawable: an animation-list file gives an AnimationDrawable.
+        /// </summary>
+        static Graphics.Drawables.Drawable Drawable(int id)
+        {
+            var file = Path.Combine(Folder, "drawable", NameOf("Drawable", id) + ".xml");
+            return File.Exists(file) && XElement.Load(file).Name.LocalName == "animation-list"
+                ? new Graphics.Drawables.AnimationDrawable()
+                : new Graphics.Drawables.Drawable();
         }
 
         public static void InflateMenu(Context context, int menuRes, IMenu menu)

@@ -101,7 +101,26 @@ namespace GalaSoft.MvvmLight.Helpers
         {
             lastValue = readSource();
             updated = true;
-            targetProperty?.SetValue(targetOwner, convert(lastValue));
+            if (targetProperty != null && TryConvert(lastValue, out var value))
+                targetProperty.SetValue(targetOwner, value);
+        }
+
+        /// <summary>
+        /// The app's converter, else the value itself, its text or its conversion; a value that does not
+        /// convert leaves the target as it is until a converter comes.
+        /// </summary>
+        bool TryConvert(TSource source, out TTarget target)
+        {
+            try
+            {
+                target = convert(source);
+                return true;
+            }
+            catch (Exception ex) when (ex is InvalidCastException || ex is FormatException)
+            {
+                target = default;
+                return false;
+            }
         }
 
         static TTarget Convert(TSource value)
