@@ -155,6 +155,7 @@ namespace LivetimingMedleyReader.Start
         {
             var id = AppResources.IdOf("Id", name);
             return Roots().Reverse().SelectMany(Visible).OfType<T>().LastOrDefault(x => x.Id == id)
+                ?? Top?.OptionsMenu?.FindItem(id)?.ActionView as T
                 ?? throw new ArgumentException($"no {typeof(T).Name} {name} on screen");
         }
 

@@ -49,9 +49,9 @@ namespace AndroidX.AppCompat.Widget
 
         public class QueryTextSubmitEventArgs : EventArgs
         {
-            public QueryTextSubmitEventArgs(string query) => NewText = query;
+            public QueryTextSubmitEventArgs(string query) => Query = query;
 
-            public string NewText { get; }
+            public string Query { get; }
             public bool Handled { get; set; }
         }
     }

@@ -424,7 +424,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
             }
 
             var _rootviewImage = holder.FindCachedViewById<ImageView>(Resource.Id.rootviewImage);
-            if (item.Gender == 0)
+            if (item.Gender == Gender.F)
             {
                 // Blue icon when the swimmer or the swimmer's club is a favourite, grey otherwise.
                 // Any gender other than 0 or -1 gets the relay icon.
@@ -437,7 +437,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                     _rootviewImage.SetImageResource(Resource.Drawable.Female_Grey64);
                 }
             }
-            else if (item.Gender == -1)
+            else if (item.Gender == Gender.M)
             {
                 if (item.Favorite || item.FavoriteSwimClub)
                 {

@@ -208,6 +208,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 var temp = _checkBoxAllMenuItem.ActionView;
                 if (temp is CheckBox _checkBoxAllItems)
                 {
+                    this._checkBoxAllItems = _checkBoxAllItems;
                     _checkBoxAllItems.Click -= CheckBoxAllItems_Click;
                     _checkBoxAllItems.Click += CheckBoxAllItems_Click;
                     if (_checkBoxAllItems != null)
@@ -248,7 +249,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 // Collapses the search view on submit. The query is then put back without
                 // submitting again, so the filter keeps the text.
                 _searchView.OnActionViewCollapsed();
-                _searchView.SetQuery(e.NewText, false);
+                _searchView.SetQuery(e.Query, false);
             }            
         }
 
