@@ -39,8 +39,8 @@ namespace ResultsService
         List<JsonNode> Races(string id) => data.Read("meets", id, "races")?.AsArray().ToList();
 
         /// <summary>
-        /// The lanes of a heat (the current one when none is named). Heats before the current one are
-        /// finished, the current one is being swum: each lane has the laps it has swum by now and its final
+        /// The lanes of a heat (the current one when none is named). Heats already swum are finished, the
+        /// current one is being swum: each lane has the laps it has swum by now and its final
         /// time once it has finished. A heat lasts its heat time or longer, so the slowest lane finishes in it.
         /// </summary>
         public List<JsonNode> Heat(string id, int? eventNumber, int? heatNumber)
@@ -51,10 +51,12 @@ namespace ResultsService
             var heat = (eventNumber ?? heats[currentIndex].Item1, heatNumber ?? heats[currentIndex].Item2);
             var lanes = races.Where(x => ((int)x["eventNumber"], (int)x["heatNumber"]) == heat).OrderBy(x => (int)x["lane"]).ToList();
             var index = heats.IndexOf(heat);
-            if (index > currentIndex)
+            // Heats after the current one are still to come in the first round; after that they were
+            // swum in the round before.
+            if (index > currentIndex && HeatIndex < heats.Count)
                 return lanes;
             var slowest = lanes.Max(x => x["estimatedLaps"].AsArray().Select(y => (int)y["time"]).DefaultIfEmpty(0).Max()) + 1000;
-            var swum = index < currentIndex ? int.MaxValue : (int)((Elapsed - heatTime * HeatIndex).TotalMilliseconds * Math.Max(1, slowest / heatTime.TotalMilliseconds));
+            var swum = index != currentIndex ? int.MaxValue : (int)((Elapsed - heatTime * HeatIndex).TotalMilliseconds * Math.Max(1, slowest / heatTime.TotalMilliseconds));
             foreach (var lane in lanes)
             {
                 var laps = lane["estimatedLaps"].AsArray().Select(x => (int)x["time"]).ToList();
