@@ -66,6 +66,10 @@ namespace Android.OS
         public bool GetBoolean(string key) => values.TryGetValue(key, out var value) && value is true;
 
         public bool ContainsKey(string key) => values.ContainsKey(key);
+
+        internal void Put(string key, object value) => values[key] = value;
+
+        internal object Get(string key) => values.TryGetValue(key, out var value) ? value : null;
     }
 
     public class PersistableBundle : Bundle

@@ -133,6 +133,11 @@ namespace Android.App
             OnPostCreate(state, null);
             OptionsMenu = new Menu();
             OnCreateOptionsMenu(OptionsMenu);
+            OnRestored();
+        }
+
+        internal virtual void OnRestored()
+        {
         }
 
         internal virtual void PerformResume() => OnResume();
@@ -270,6 +275,10 @@ namespace AndroidX.AppCompat.App
         internal EventHandler<Android.Content.DialogClickEventArgs> ItemClick { get; set; }
         internal List<(string Text, EventHandler<Android.Content.DialogClickEventArgs> Handler)> Buttons { get; } = new List<(string, EventHandler<Android.Content.DialogClickEventArgs>)>();
 
+        public override string ToString() =>
+            $"{Title}" + (Items == null ? "" : ": " + string.Join(", ", Items.Select((x, i) => $"{i} {x}" + (i == CheckedItem ? " (chosen)" : ""))))
+            + string.Concat(Buttons.Select((x, i) => $" [button {-i - 1}: {x.Text}]"));
+
         /// <summary>
         /// Shows the dialog on the phone; the host answers it with item or tap.
         /// </summary>
@@ -283,7 +292,10 @@ namespace AndroidX.AppCompat.App
         public void Choose(int which)
         {
             if (which >= 0)
+            {
+                CheckedItem = which;
                 ItemClick?.Invoke(this, new Android.Content.DialogClickEventArgs(which));
+            }
             else
                 Buttons[-which - 1].Handler?.Invoke(this, new Android.Content.DialogClickEventArgs(which));
         }

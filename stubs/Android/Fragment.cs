@@ -16,6 +16,24 @@ namespace AndroidX.Fragment.App
 
         public FragmentActivity() => SupportFragmentManager = new FragmentManager(this);
 
+        /// <summary>
+        /// As on Android, the fragments of a recreated activity come back in its OnCreate, and their views
+        /// once it has its own.
+        /// </summary>
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            SupportFragmentManager.Restore(savedInstanceState);
+        }
+
+        protected override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            SupportFragmentManager.Save(outState);
+        }
+
+        internal override void OnRestored() => SupportFragmentManager.ExecutePendingTransactions();
+
         internal override void PerformResume()
         {
             base.PerformResume();
@@ -173,6 +191,35 @@ namespace AndroidX.Fragment.App
                 backStack.Push(ops.Select(x => (x.Op, x.Fragment)).ToList());
         }
 
+        /// <summary>
+        /// Keeps each fragment's kind, place, arguments and saved state for the activity's next instance.
+        /// </summary>
+        internal void Save(Bundle outState) => outState.Put("android:fragments", fragments.Select(x =>
+        {
+            var state = new Bundle();
+            x.OnSaveInstanceState(state);
+            return (x.GetType(), x.Tag, x.ContainerId, x.IsHidden, x.Arguments, state);
+        }).ToList());
+
+        internal void Restore(Bundle savedInstanceState)
+        {
+            if (savedInstanceState?.Get("android:fragments") is not List<(Type Type, string Tag, int ContainerId, bool Hidden, Bundle Arguments, Bundle State)> saved)
+                return;
+            foreach (var (type, tag, containerId, hidden, arguments, state) in saved)
+            {
+                var fragment = (Fragment)Activator.CreateInstance(type);
+                fragment.Arguments = arguments;
+                fragment.Activity = activity;
+                fragment.Tag = tag;
+                fragment.ContainerId = containerId;
+                fragment.IsHidden = hidden;
+                fragments.Add(fragment);
+                if (fragment is DialogFragment dialog)
+                    dialog.Dialog = new Android.App.Dialog();
+                pending.Enqueue(() => Create(fragment, state, false));
+            }
+        }
+
         void Add(int containerId, Fragment fragment, string tag)
         {
             fragment.Activity = activity;
@@ -180,18 +227,31 @@ namespace AndroidX.Fragment.App
             fragment.ContainerId = containerId;
             fragment.IsHidden = false;
             fragments.Add(fragment);
-            fragment.OnCreate(null);
-            var container = containerId == 0 ? null : activity.FindViewById<ViewGroup>(containerId);
-            var view = fragment.OnCreateView(LayoutInflater.From(activity), container, null);
+            Create(fragment, null, true);
+        }
+
+        /// <summary>
+        /// A fragment's creation; an added one resumes at once, a restored one with its activity.
+        /// </summary>
+        void Create(Fragment fragment, Bundle savedInstanceState, bool resume)
+        {
+            fragment.OnCreate(savedInstanceState);
+            var container = fragment.ContainerId == 0 ? null : activity.FindViewById<ViewGroup>(fragment.ContainerId);
+            var view = fragment.OnCreateView(LayoutInflater.From(activity), container, savedInstanceState);
             fragment.View = view;
             if (view != null && container != null && view.Parent == null)
                 container.AddView(view);
             if (view != null)
-                fragment.OnViewCreated(view, null);
+            {
+                fragment.OnViewCreated(view, savedInstanceState);
+                if (fragment.IsHidden)
+                    view.Visibility = ViewStates.Gone;
+            }
             fragment.OnStart();
             if (fragment.HasOptionsMenu && activity.OptionsMenu != null)
                 fragment.OnCreateOptionsMenu(activity.OptionsMenu, activity.MenuInflater);
-            fragment.OnResume();
+            if (resume)
+                fragment.OnResume();
         }
 
         void Remove(Fragment fragment)

@@ -128,6 +128,7 @@ namespace Android
                 return;
             activity.PerformPause();
             var state = activity.PerformSaveInstanceState();
+            Dialog = null;
             activity.PerformDestroy();
             var created = (Activity)Activator.CreateInstance(activity.GetType());
             created.Intent = activity.Intent;
@@ -136,8 +137,12 @@ namespace Android
             created.PerformResume();
         });
 
+        /// <summary>
+        /// An activity's end closes the dialog over it.
+        /// </summary>
         void Destroy(Activity activity)
         {
+            Dialog = null;
             activity.PerformDestroy();
             activities.Remove(activity);
         }

@@ -23,6 +23,9 @@ namespace LivetimingMedleyReader.Droid
     {
         const string TAG = "MyFirebaseMsgService";
 
+        // Token refreshes come to this service; the device registers anew with the new token.
+        public override void OnNewToken(string token) => new LTMFirebaseIIDService().OnNewToken(token);
+
         public override void OnMessageReceived(RemoteMessage message)
         {
             if (message is null)
@@ -64,7 +67,8 @@ namespace LivetimingMedleyReader.Droid
                                 .SetContentText(messageBody)
                                 .SetAutoCancel(true)
                                 .SetStyle(notificationStyle)
-                                .SetSound(defaultSoundUri);
+                                .SetSound(defaultSoundUri)
+                                .SetContentIntent(pendingIntent);
 
                 // Android 8.0 (API 26) and later drop notifications that have no channel, so the
                 // builder is tied to "primary_channel".
