@@ -259,26 +259,26 @@ namespace LivetimingMedleyReader.Droid
                 var pushMenuItem = leftNavigationViewMenu.FindItem(Resource.Id.action_bar_notification_my_events);
                 if (pushMenuItem != null)
                 {
-                    pushMenuItem.SetIcon(LTMSettings.PushNotificationCurrentMeetEvents ? Resource.Drawable.checkmark_32 : Resource.Drawable.checkmark_32_transparent);
+                    pushMenuItem.SetChecked(LTMSettings.PushNotificationCurrentMeetEvents).SetIcon(LTMSettings.PushNotificationCurrentMeetEvents ? Resource.Drawable.checkmark_32 : Resource.Drawable.checkmark_32_transparent);
                 }
 
                 var pushMenuItemFavorite = leftNavigationViewMenu.FindItem(Resource.Id.action_bar_notification_favorite);
                 if (pushMenuItemFavorite != null)
                 {
-                    pushMenuItemFavorite.SetIcon(LTMSettings.PushNotificationFavoriteSwimmer ? Resource.Drawable.checkmark_32 : Resource.Drawable.checkmark_32_transparent);
+                    pushMenuItemFavorite.SetChecked(LTMSettings.PushNotificationFavoriteSwimmer).SetIcon(LTMSettings.PushNotificationFavoriteSwimmer ? Resource.Drawable.checkmark_32 : Resource.Drawable.checkmark_32_transparent);
                 }
 
                 var pushMenuItemLiveAdvanced = leftNavigationViewMenu.FindItem(Resource.Id.action_bar_live_advanced_navigation);
                 if (pushMenuItemLiveAdvanced != null)
                 {
-                    pushMenuItemLiveAdvanced.SetIcon(LTMSettings.LiveAdvancedNavigation ? Resource.Drawable.checkmark_32 : Resource.Drawable.checkmark_32_transparent);
+                    pushMenuItemLiveAdvanced.SetChecked(LTMSettings.LiveAdvancedNavigation).SetIcon(LTMSettings.LiveAdvancedNavigation ? Resource.Drawable.checkmark_32 : Resource.Drawable.checkmark_32_transparent);
                 }
 
                 var syncWithBackendMenuItem = leftNavigationViewMenu.FindItem(Resource.Id.action_bar_favorite_swimmer_sync);
                 if (syncWithBackendMenuItem != null)
                 {
                     var favoriteSwimmers = (FavoriteSwimmers)StartUp.ServiceProvider.GetService(typeof(FavoriteSwimmers));
-                    syncWithBackendMenuItem.SetIcon(favoriteSwimmers.SyncFavoriteSwimmerKeys ? Resource.Drawable.checkmark_32 : Resource.Drawable.checkmark_32_transparent);
+                    syncWithBackendMenuItem.SetChecked(favoriteSwimmers.SyncFavoriteSwimmerKeys).SetIcon(favoriteSwimmers.SyncFavoriteSwimmerKeys ? Resource.Drawable.checkmark_32 : Resource.Drawable.checkmark_32_transparent);
                     if (favoriteSwimmers.SyncFavoriteSwimmerKeys)
                     {
                         MainThread.BeginInvokeOnMainThread(async () =>
