@@ -63,6 +63,21 @@ namespace LivetimingMedleyReader.Tests
         }
 
         [Fact]
+        public void TheNetworkBannerComesAndGoesAndBackReturnsToTheMainScreen()
+        {
+            ScreenWith("rootviewName \"Bergen SK\"");
+            Run("network off");
+            var offline = Screen();
+            Assert.Contains("statusMessageCard", offline);
+            Assert.Contains("rootviewName \"Bergen SK\"", offline);
+            Run("network on");
+            Assert.DoesNotContain("statusMessageCard", Screen());
+
+            Run("open MeetScheduleFragment", "back");
+            Assert.Contains("rootviewName \"Bergen SK\"", ScreenWith("refresher"));
+        }
+
+        [Fact]
         public void TheThemeChoiceIsKeptAndTheActivityRecreated()
         {
             var before = shell.Phone.TopActivity;

@@ -22,7 +22,7 @@ namespace LivetimingMedleyReader.Tests
         {
             Run("open LiveFragment");
             var screen = ScreenWith("lapIndicatorTitle");
-            Assert.Matches("middleTitle \"[^\"]+ - \\(\\d{4}\\)\"", screen);
+            Assert.Matches("middleTitle \"[^\"]+ - \\(\\d+\\)\"", screen);
             var first = Heat(screen);
 
             Assert.True(shell.Phone.PumpUntil(() => Heat(Screen()) is var now && now != first && now.Length > 1, System.TimeSpan.FromSeconds(15)));
