@@ -266,7 +266,8 @@ namespace LivetimingMedleyReader.Start
                 output.WriteLine($"[dialog] {dialog}");
         }
 
-        static string MenuText(IMenuItem item) => AppResources.NameOf("Id", item.ItemId) + (item.IsCheckable ? (item.IsChecked ? "[x]" : "[ ]") : "");
+        static string MenuText(IMenuItem item) => AppResources.NameOf("Id", item.ItemId) + (item.IsCheckable ? (item.IsChecked ? "[x]" : "[ ]") : "")
+            + (item is MenuItem { Icon: not 0 } withIcon ? $"<{AppResources.NameOf("Drawable", withIcon.Icon)}>" : "");
 
         void Print(View view, int depth)
         {
