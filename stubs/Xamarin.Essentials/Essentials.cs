@@ -113,6 +113,34 @@ namespace Xamarin.Essentials
     {
         public static SynchronizationContext UiContext { get; set; }
 
+        public static bool IsMainThread => UiContext == null || SynchronizationContext.Current == UiContext;
+
+        /// <summary>
+        /// Runs the action on the host's UI thread; the task ends when it has run.
+        /// </summary>
+        public static System.Threading.Tasks.Task InvokeOnMainThreadAsync(Action action)
+        {
+            if (IsMainThread)
+            {
+                action();
+                return System.Threading.Tasks.Task.CompletedTask;
+            }
+            var done = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            UiContext.Post(_ =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception ex)
+                {
+                    done.SetException(ex);
+                }
+            }, null);
+            return done.Task;
+        }
+
         public static void BeginInvokeOnMainThread(Action action)
         {
             if (UiContext == null)
