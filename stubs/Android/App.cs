@@ -131,9 +131,17 @@ namespace Android.App
             OnStart();
             OnPostCreate(state);
             OnPostCreate(state, null);
+            CreateOptionsMenu();
+            OnRestored();
+        }
+
+        /// <summary>
+        /// Builds the options menu anew, as Android does when the screen's fragments change.
+        /// </summary>
+        internal virtual void CreateOptionsMenu()
+        {
             OptionsMenu = new Menu();
             OnCreateOptionsMenu(OptionsMenu);
-            OnRestored();
         }
 
         internal virtual void OnRestored()

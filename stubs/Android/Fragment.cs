@@ -34,6 +34,16 @@ namespace AndroidX.Fragment.App
 
         internal override void OnRestored() => SupportFragmentManager.ExecutePendingTransactions();
 
+        /// <summary>
+        /// The menu holds the activity's items and those of the fragments that are shown.
+        /// </summary>
+        internal override void CreateOptionsMenu()
+        {
+            base.CreateOptionsMenu();
+            foreach (var fragment in SupportFragmentManager.Fragments.Where(x => x.IsVisible && x.HasOptionsMenu))
+                fragment.OnCreateOptionsMenu(OptionsMenu, MenuInflater);
+        }
+
         internal override void PerformResume()
         {
             base.PerformResume();
@@ -149,6 +159,8 @@ namespace AndroidX.Fragment.App
             var any = pending.Count > 0;
             while (pending.Count > 0)
                 pending.Dequeue()();
+            if (any && activity.OptionsMenu != null)
+                activity.CreateOptionsMenu();
             return any;
         }
 
@@ -172,6 +184,7 @@ namespace AndroidX.Fragment.App
                     case "show": SetHidden(fragment, true); break;
                 }
             }
+            activity.CreateOptionsMenu();
             return true;
         }
 
@@ -248,8 +261,6 @@ namespace AndroidX.Fragment.App
                     view.Visibility = ViewStates.Gone;
             }
             fragment.OnStart();
-            if (fragment.HasOptionsMenu && activity.OptionsMenu != null)
-                fragment.OnCreateOptionsMenu(activity.OptionsMenu, activity.MenuInflater);
             if (resume)
                 fragment.OnResume();
         }

@@ -56,6 +56,16 @@ namespace LivetimingMedleyReader.Tests
             ScreenWith("items_midtext \"Per Berg - (2007)\"");
             Run("item event_spinner 2");
             ScreenWith("event_spinner [200m medley kvinner]");
+
+            // An event without races keeps its header row, and with it the way on.
+            Run("item event_spinner 4");
+            ScreenWith("event_spinner [50m rygg menn]");
+            Run("tap previus_event");
+            ScreenWith("event_spinner [4x50m fri lag]");
+
+            // The screen's menu items go with it.
+            Run("back");
+            Assert.DoesNotContain("meny_eventraces", ScreenWith("rootviewName"));
         }
 
         [Fact]

@@ -30,13 +30,14 @@ namespace LivetimingMedleyReader.Tests
         public void RegistrationTagsFollowTheTwoSettingsAndTheFavourites()
         {
             LTMSettings.FavoriteSwimmers = new System.Collections.Generic.List<string> { "Ann Dahl 2008" };
-            Run("menu action_bar_notification_my_events");
+            Run("open NotificationDialogFragment", "tap notification_events", "tap notification_ok");
             Assert.True(shell.Phone.PumpUntil(() => Tags().Length == 3, TimeSpan.FromSeconds(5)), string.Join(",", Tags()));
             Assert.Equal(new[] { "MEETID:M2026BERGEN", "MEETEVENTS:M2026BERGEN", "ANN#DAHL#2008" }, Tags());
 
-            Run("menu action_bar_notification_favorite");
-            Assert.True(shell.Phone.PumpUntil(() => Tags().Length == 2, TimeSpan.FromSeconds(5)), string.Join(",", Tags()));
-            Assert.False(LTMSettings.PushNotificationFavoriteSwimmer);
+            // The drawer shows the dialog's choice, so its first tap turns the meet's events off.
+            Run("menu action_bar_notification_my_events");
+            Assert.True(shell.Phone.PumpUntil(() => Tags().Length == 1, TimeSpan.FromSeconds(5)), string.Join(",", Tags()));
+            Assert.Equal(new[] { "ANN#DAHL#2008" }, Tags());
         }
 
         [Fact]

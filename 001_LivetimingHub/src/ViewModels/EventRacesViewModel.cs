@@ -36,6 +36,8 @@ namespace LivetimingHub.ViewModels
 
         static IMeetInformationViewModel MeetInformationViewModel => (IMeetInformationViewModel)ServicesConfiguration.ServiceProvider.GetService(typeof(IMeetInformationViewModel));
 
+        static IMeetEventsViewModel MeetEventsViewModel => (IMeetEventsViewModel)ServicesConfiguration.ServiceProvider.GetService(typeof(IMeetEventsViewModel));
+
         long _raceId;
 
         /// <summary>
@@ -184,6 +186,9 @@ namespace LivetimingHub.ViewModels
                 SortType.ByHeat => PresentingGroupByHeat(races),
                 _ => PresentingGroupByRace(races),
             };
+            // An event without races keeps its header row, which holds the way to the other events.
+            if (list.Count == 0)
+                list.Add(new PresentingItem { EventText = MeetEventsViewModel?.MeetEvents?.Sessions.SelectMany(x => x.MeetEvents).FirstOrDefault(x => x.EventNumber == RaceId)?.EventDescription });
             MainThread.BeginInvokeOnMainThread(() => PresentingFlatCollection.ReplaceRange(list.Flatten()));
             Presenting.ReplaceRange(list);
         }

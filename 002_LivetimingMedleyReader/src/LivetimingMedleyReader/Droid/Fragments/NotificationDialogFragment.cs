@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
+using Google.Android.Material.Navigation;
 using LivetimingHub.Helpers;
 using Fragment = AndroidX.Fragment.App.DialogFragment;
 
@@ -26,6 +27,10 @@ namespace LivetimingMedleyReader.Droid.Fragments
             {
                 LTMSettings.PushNotificationCurrentMeetEvents = events.Checked;
                 LTMSettings.PushNotificationFavoriteSwimmer = favorites.Checked;
+                // The drawer's two items show the settings as now chosen.
+                var drawer = Activity.FindViewById<NavigationView>(Resource.Id.left_navigation_view)?.Menu;
+                drawer?.FindItem(Resource.Id.action_bar_notification_my_events)?.SetChecked(events.Checked).SetIcon(events.Checked ? Resource.Drawable.checkmark_32 : Resource.Drawable.checkmark_32_transparent);
+                drawer?.FindItem(Resource.Id.action_bar_notification_favorite)?.SetChecked(favorites.Checked).SetIcon(favorites.Checked ? Resource.Drawable.checkmark_32 : Resource.Drawable.checkmark_32_transparent);
                 Task.Run(() => new LTMFirebaseIIDService().SendRegistrationToServer(""));
                 Dismiss();
             };
