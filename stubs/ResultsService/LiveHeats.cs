@@ -27,9 +27,9 @@ namespace ResultsService
         public bool Has(string id) => Races(id) != null;
 
         /// <summary>
-        /// Changes with every new heat.
+        /// Changes with every new heat and with every new split in it.
         /// </summary>
-        public int UpdateId => (int)HeatIndex + 1;
+        public int UpdateId(string id) => (int)HeatIndex * 1000 + Swum(id, null, null).Sum(x => x["laps"].AsArray().Count) + 1;
 
         /// <summary>
         /// The current heat's start as milliseconds since midnight, Central European Time.
@@ -38,12 +38,22 @@ namespace ResultsService
 
         List<JsonNode> Races(string id) => data.Read("meets", id, "races")?.AsArray().ToList();
 
-        /// <summary>
-        /// The lanes of a heat (the current one when none is named). Heats already swum are finished, the
-        /// current one is being swum: each lane has the laps it has swum by now and its final
-        /// time once it has finished. A heat lasts its heat time or longer, so the slowest lane finishes in it.
-        /// </summary>
         public List<JsonNode> Heat(string id, int? eventNumber, int? heatNumber)
+        {
+            var lanes = Swum(id, eventNumber, heatNumber);
+            var updateId = UpdateId(id);
+            foreach (var lane in lanes)
+                lane["updateId"] = updateId;
+            return lanes;
+        }
+
+        /// <summary>
+        /// The lanes of a heat (the current one when none is named). Heats already swum are finished, later
+        /// ones hold their entries, the current one is being swum: each lane has the laps it has swum by
+        /// now, its latest split as its final time and, once it has finished, its place. A heat lasts its
+        /// heat time or longer, so the slowest lane finishes in it.
+        /// </summary>
+        List<JsonNode> Swum(string id, int? eventNumber, int? heatNumber)
         {
             var races = Races(id);
             var heats = races.Select(x => ((int)x["eventNumber"], (int)x["heatNumber"])).Distinct().OrderBy(x => x).ToList();
@@ -51,9 +61,8 @@ namespace ResultsService
             var heat = (eventNumber ?? heats[currentIndex].Item1, heatNumber ?? heats[currentIndex].Item2);
             var lanes = races.Where(x => ((int)x["eventNumber"], (int)x["heatNumber"]) == heat).OrderBy(x => (int)x["lane"]).ToList();
             var index = heats.IndexOf(heat);
-            // Heats after the current one are still to come in the first round; after that they were
-            // swum in the round before.
-            if (index > currentIndex && HeatIndex < heats.Count)
+            // Heats after the current one are still to come: they have their entries only.
+            if (index > currentIndex)
                 return lanes;
             var slowest = lanes.Max(x => x["estimatedLaps"].AsArray().Select(y => (int)y["time"]).DefaultIfEmpty(0).Max()) + 1000;
             var swum = index != currentIndex ? int.MaxValue : (int)((Elapsed - heatTime * HeatIndex).TotalMilliseconds * Math.Max(1, slowest / heatTime.TotalMilliseconds));
@@ -63,12 +72,11 @@ namespace ResultsService
                 var done = laps.Where(x => x <= swum).ToList();
                 var finished = done.Count == laps.Count;
                 lane["rowSource"] = finished ? 4 : 3;
-                lane["updateId"] = UpdateId;
                 lane["laps"] = new JsonArray(done.Select(x => (JsonNode)new JsonObject { ["time"] = x }).ToArray());
                 lane["calculatedLapTimes"] = done.Count == 0 ? new JsonArray() : new JsonArray(new JsonArray(done.Select(x => (JsonNode)new JsonObject { ["time"] = x, ["step"] = 50 }).ToArray()));
-                lane["finalTime"] = finished ? laps.Last() : 0;
+                lane["finalTime"] = done.LastOrDefault();
             }
-            var order = lanes.Where(x => (int)x["finalTime"] > 0).OrderBy(x => (int)x["finalTime"]).ToList();
+            var order = lanes.Where(x => (int)x["rowSource"] == 4).OrderBy(x => (int)x["finalTime"]).ToList();
             foreach (var lane in lanes)
                 lane["place"] = order.IndexOf(lane) + 1;
             return lanes;

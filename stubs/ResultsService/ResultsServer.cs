@@ -46,7 +46,7 @@ namespace ResultsService
                 data.Races(id, eventNumber, Numbers(swimclub), Numbers(swimmers)));
 
             // Live: the heats of the meet are swum one after the other, each for heat-seconds.
-            app.MapGet("/api/Live/{id}/updateId", (string id) => live.Has(id) ? Results.Json(live.UpdateId) : Results.NotFound());
+            app.MapGet("/api/Live/{id}/updateId", (string id) => live.Has(id) ? Results.Json(live.UpdateId(id)) : Results.NotFound());
             app.MapGet("/api/Live/{id}/startId", (string id) => live.Has(id) ? Results.Json(live.StartId) : Results.NotFound());
             app.MapGet("/api/LiveRaceCollection/{id}", (string id) => live.Has(id) ? Results.Json(live.Heat(id, null, null)) : Results.NotFound());
             app.MapGet("/api/LiveHeatRaceCollection/{id}/{eventNumber}/{heatNumber}", (string id, int eventNumber, int heatNumber) =>

@@ -15,17 +15,23 @@ namespace LivetimingMedleyReader.Tests
             Start(Meet);
         }
 
-        static string Heat(string screen) => Regex.Match(screen, "dayAndEventTime \"([^\\n]*)[^\\0]*?heat_number \"([^\"]*)\"").Groups is var g ? g[1].Value + " " + g[2].Value : "";
+        static string Heat(string screen) => Regex.Match(screen, "(?:dayAndEventTime \"|spinnerEventsDropdown \\[)([^\\n\\]]*)[^\\0]*?heat_number \"([^\"]*)\"").Groups is var g ? g[1].Value + " " + g[2].Value : "";
 
         [Fact]
         public void LiveShowsTheHeatAndFollowsItsChange()
         {
-            Run("open LiveFragment");
+            Run("menu action_bar_live_advanced_navigation", "open LiveFragment");
             var screen = ScreenWith("lapIndicatorTitle");
             Assert.Matches("middleTitle \"[^\"]+ - \\(\\d+\\)\"", screen);
             var first = Heat(screen);
 
             Assert.True(shell.Phone.PumpUntil(() => Heat(Screen()) is var now && now != first && now.Length > 1, System.TimeSpan.FromSeconds(15)));
+            // The lanes show their laps while the heat is swum.
+            Assert.True(shell.Phone.PumpUntil(() => Regex.IsMatch(Screen(), "rightTitle \"Lap \\d\"\\s+rightNumber \"\\d"), System.TimeSpan.FromSeconds(15)));
+
+            // A heat chosen from the spinner shows its rows, an entries-only relay heat too.
+            Run("item spinnerEventsDropdown 3");
+            ScreenWith("middleTitle \"Bergen SK Lag 1 - (0)\"");
         }
 
         [Fact]

@@ -428,11 +428,13 @@ namespace LivetimingMedleyReader.Droid.Fragments
 
                             if (VmMeetEvents.MeetEventsTitle.FindIndex(x => x.Contains(VmLive.EventDescription, StringComparison.OrdinalIgnoreCase)) > -1)
                             {
-                                // Setting the selection fires ItemSelected. The flag tells the
+                                // Setting another selection fires ItemSelected. The flag tells the
                                 // handler that this change came from the hub and not from the
-                                // user.
-                                _isUpdatingFromHub = true;
-                                liveCollectionViewSpinner?.SetSelection(VmMeetEvents.MeetEventsTitle.FindIndex(x => x.Contains(VmLive.EventDescription, StringComparison.OrdinalIgnoreCase)));
+                                // user; it stays clear when the selection stays, so the user's
+                                // next pick is not ignored.
+                                var hubIndex = VmMeetEvents.MeetEventsTitle.FindIndex(x => x.Contains(VmLive.EventDescription, StringComparison.OrdinalIgnoreCase));
+                                _isUpdatingFromHub = liveCollectionViewSpinner?.SelectedItemPosition != hubIndex;
+                                liveCollectionViewSpinner?.SetSelection(hubIndex);
                             }
                         });
 
