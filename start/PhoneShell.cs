@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using System.Reflection;
 using System.Text.Json;
 using Android;
@@ -17,6 +21,7 @@ using AndroidX.SwipeRefreshLayout.Widget;
 using Firebase.Messaging;
 using Google.Android.Material.BottomNavigation;
 using Google.Android.Material.Navigation;
+using LivetimingHub;
 using LivetimingMedleyReader.Droid;
 using LivetimingMedleyReader.Droid.Helpers;
 using Xamarin.Essentials;
@@ -28,7 +33,7 @@ namespace LivetimingMedleyReader.Start
     /// commands a person would give, and prints what the screen shows.
     /// Commands: screen; tap ID; item LIST_ID N (a row, a spinner entry, "G.C" in an expandable list, or an
     /// entry of the open dialog as "item dialog N"); menu ID (options, drawer or bottom navigation); text ID
-    /// TEXT; refresh ID; back; push KEY=VALUE... (body= makes it a notification); network on|off;
+    /// TEXT; refresh ID; back; drawer; push KEY=VALUE... (body= makes it a notification); network on|off;
     /// open FRAGMENT; wait MS; quit. Ids are resource names.
     /// </summary>
     public class PhoneShell
@@ -47,6 +52,11 @@ namespace LivetimingMedleyReader.Start
 
         public static PhoneShell Start(string[] extras, TextWriter output)
         {
+            if (LicenceServerUnreachable() is { } why)
+            {
+                output.WriteLine(why);
+                return null;
+            }
             var shell = new PhoneShell(output);
             Phone.Current = shell.phone;
             MainThread.UiContext = shell.phone.UiContext;
@@ -56,10 +66,40 @@ namespace LivetimingMedleyReader.Start
             var launcher = typeof(MainApplication).Assembly.GetTypes().Single(x => x.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             var intent = new Intent(shell.application, launcher);
             foreach (var extra in extras.Where(x => x.Contains('=')))
-                intent.PutExtra(extra.Substring(0, extra.IndexOf('=')), extra.Substring(extra.IndexOf('=') + 1));
+                intent.PutExtra(extra.Substring(0, extra.IndexOf('=')), WithoutLicence(extra.Substring(0, extra.IndexOf('=')), extra.Substring(extra.IndexOf('=') + 1)));
             shell.phone.StartActivity(intent);
             shell.Settle();
             return shell;
+        }
+
+        /// <summary>
+        /// Why the app may not start: it licenses itself when its licence server cannot be reached, so the phone
+        /// starts it only when that server gives an answer, whatever its status. Null when it answers.
+        /// </summary>
+        static string LicenceServerUnreachable()
+        {
+            try
+            {
+                using var client = new HttpClient();
+                using var receipt = new StringContent("{}", Encoding.UTF8, "application/json");
+                client.PostAsync(new Uri($"{GlobalConstants.WebServiceUri}api/GoogleIAPValidation"), receipt).Wait();
+                return null;
+            }
+            catch (Exception ex)
+            {
+                return $"The licence server at {GlobalConstants.WebServiceUri} does not answer ({ex.GetBaseException().Message}); start the results service and point LTM_SERVICE_URI at it.";
+            }
+        }
+
+        /// <summary>
+        /// A notification's tap and the push server carry no licence: a meet item loses its isLicensed.
+        /// </summary>
+        static string WithoutLicence(string key, string value)
+        {
+            if (key != "meet-item" || JsonNode.Parse(value) is not JsonObject meet)
+                return value;
+            meet.Remove("isLicensed");
+            return meet.ToJsonString();
         }
 
         /// <summary>
@@ -116,6 +156,16 @@ namespace LivetimingMedleyReader.Start
                         break;
                     case "back":
                         phone.Back();
+                        break;
+                    case "drawer":
+                        // The edge swipe opens the drawer, and another closes it.
+                        phone.Post(() => Roots().SelectMany(x => x.Descendants()).OfType<DrawerLayout>().ToList().ForEach(x =>
+                        {
+                            if (x.IsOpen)
+                                x.CloseDrawers();
+                            else
+                                x.OpenDrawer(0);
+                        }));
                         break;
                     case "network":
                         Connectivity.SetNetworkAccess(words[1] == "off" ? NetworkAccess.None : NetworkAccess.Internet);
@@ -227,7 +277,8 @@ namespace LivetimingMedleyReader.Start
         /// </summary>
         void Push(string pairs)
         {
-            var values = pairs.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(x => x.Split('=', 2)).ToDictionary(x => x[0], x => x.Length > 1 ? x[1] : string.Empty);
+            // A value runs on to the next " KEY=".
+            var values = Regex.Split(pairs.Trim(), @" +(?=[\w-]+=)").Select(x => x.Split('=', 2)).ToDictionary(x => x[0], x => x.Length > 1 ? WithoutLicence(x[0], x[1]) : string.Empty);
             var notification = values.ContainsKey("body") ? new RemoteMessage.Notification { Body = values["body"], Tag = values.GetValueOrDefault("tag") } : null;
             var data = values.Where(x => x.Key != "body" && x.Key != "tag").ToDictionary(x => x.Key, x => x.Value);
             new LTMFirebaseMessaging().OnMessageReceived(new RemoteMessage("push", data, notification));
@@ -292,8 +343,11 @@ namespace LivetimingMedleyReader.Start
             switch (view)
             {
                 case NavigationView navigation:
-                    if (navigation.Parent is DrawerLayout { IsOpen: true })
-                        output.WriteLine($"{indent}  drawer: " + string.Join(" ", navigation.Menu.Items.Select(MenuText)));
+                    if (navigation.Parent is not DrawerLayout { IsOpen: true })
+                        return;
+                    output.WriteLine($"{indent}  drawer: " + string.Join(" ", navigation.Menu.Items.Select(MenuText)));
+                    foreach (var child in navigation.Children.ToList())
+                        Print(child, inner);
                     return;
                 case RecyclerView recycler:
                     foreach (var row in recycler.Rows())

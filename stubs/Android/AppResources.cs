@@ -24,6 +24,12 @@ namespace Android
         public static string Folder { get; private set; }
 
         /// <summary>
+        /// The manifest's attribute (an android: one unless the name is "package").
+        /// </summary>
+        public static string Manifest(string name) =>
+            (string)XElement.Load(Path.Combine(Folder, "AndroidManifest.xml")).Attribute(name == "package" ? name : AndroidNs + name);
+
+        /// <summary>
         /// Reads the ids of the app's Resource class (its nested classes of const int) and where its files are.
         /// </summary>
         public static void Load(string folder, Type resourceClass)

@@ -18,7 +18,7 @@ namespace Android.Content
 
         public virtual Context ApplicationContext => Application.Context ?? this;
         public Resources Resources { get; } = new Resources();
-        public string PackageName => "no.welterix.andorid.livetimingmedleyreader";
+        public string PackageName => AppResources.Manifest("package");
         public PackageManager PackageManager { get; } = new PackageManager();
 
         public object GetSystemService(string name) => name switch
@@ -95,7 +95,8 @@ namespace Android.Content.PM
 
     public class PackageManager
     {
-        public PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo { VersionCode = 1, VersionName = "6.1.0" };
+        public PackageInfo GetPackageInfo(string packageName, int flags) =>
+            new PackageInfo { VersionCode = int.Parse(AppResources.Manifest("versionCode")), VersionName = AppResources.Manifest("versionName") };
     }
 }
 

@@ -105,6 +105,19 @@ namespace LivetimingMedleyReader.Tests
             Assert.False(LTMSettings.SettingsIsLicensed);
             Assert.False(StartUp.ServiceProvider.GetRequiredService<IMeetInformationViewModel>().IsLicensed);
             Assert.DoesNotContain("lanesRecyclerView", screen);
+
+            // Restore looks for an earlier purchase of the dialog's products; this test's own call makes one.
+            var purchase = new InAppBillingPurchase { ProductId = "unlimited_access", ItemType = ItemType.InAppPurchase, PurchaseToken = "token" };
+            StandInBilling.Purchases.Add(purchase);
+            try
+            {
+                shell.Run("tap purchase_button_restore");
+                Assert.True(shell.Phone.PumpUntil(() => StartUp.ServiceProvider.GetRequiredService<IInAppPurchaseViewModel>().IsLicensed, TimeSpan.FromSeconds(5)));
+            }
+            finally
+            {
+                StandInBilling.Purchases.Remove(purchase);
+            }
         }
 
         [Fact]
@@ -130,12 +143,32 @@ namespace LivetimingMedleyReader.Tests
         }
 
         [Fact]
-        public void StartedWithAMeetTheMainScreenShowsIt()
+        public void StartedWithAMeetTheMainScreenShowsItWithoutALicence()
         {
-            Start(Meet);
+            Start(Meet.Replace("}", ",\"isLicensed\":true}"));
 
             Assert.StartsWith("== MainActivity \"Kortbane-NM 2026\"", Screen());
             Assert.DoesNotContain("meetlistview_recyclerview", Screen());
+            Assert.False(StartUp.ServiceProvider.GetRequiredService<IMeetInformationViewModel>().IsLicensed);
+            Run("drawer");
+            Assert.Matches("version \"[^\"]*2026", Screen());
+        }
+
+        [Fact]
+        public void WithoutTheLicenceServerThePhoneDoesNotStartTheApp()
+        {
+            var serviceUri = Environment.GetEnvironmentVariable("LTM_SERVICE_URI");
+            Environment.SetEnvironmentVariable("LTM_SERVICE_URI", "http://127.0.0.1:9/");
+            try
+            {
+                var output = new StringWriter();
+                Assert.Null(PhoneShell.Start(Array.Empty<string>(), output));
+                Assert.Contains("does not answer", output.ToString());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LTM_SERVICE_URI", serviceUri);
+            }
         }
     }
 }

@@ -43,9 +43,11 @@ namespace LivetimingMedleyReader.Tests
         [Fact]
         public void APushedMeetSetsTheMeet()
         {
-            Run("push body=Julestevnet_starter_nå. meet-item={\"medleyLivetimingPath\":\"M2025OSLO\",\"name\":\"Julestevnet_2025\"}");
+            Run("push body=Julestevnet starter nå. meet-item={\"medleyLivetimingPath\":\"M2025OSLO\",\"name\": \"Julestevnet 2025\",\"isLicensed\":true}");
 
-            Assert.Equal("M2025OSLO", StartUp.ServiceProvider.GetRequiredService<IMeetInformationViewModel>().Id);
+            var meet = StartUp.ServiceProvider.GetRequiredService<IMeetInformationViewModel>();
+            Assert.Equal("M2025OSLO", meet.Id);
+            Assert.False(meet.IsLicensed);
         }
 
         [Fact]

@@ -211,6 +211,14 @@ namespace LivetimingMedleyReader.Droid
             {
                 ((TextView)button_restore).Text = LocalizedString.text_button_restore;
             }
+            if (button_restore != null)
+            {
+                // Restore looks for an earlier purchase of the products the dialog lists.
+                Observable.FromEventPattern(
+                    (EventHandler handler) => button_restore.Click += handler,
+                    (EventHandler handler) => button_restore.Click -= handler)
+                    .Subscribe(_ => Task.Run(() => ((IInAppPurchaseViewModel)StartUp.ServiceProvider.GetService(typeof(IInAppPurchaseViewModel))).WasItemPurchased(AppBillingProductCache.Select(x => x.Sku).ToArray())));
+            }
             if (((TextView)buttonCancel)?.Text != null)
             {
                 ((TextView)buttonCancel).Text = LocalizedString.text_button_cancel;
