@@ -54,6 +54,19 @@ namespace ResultsService
 
             // V3: the awards of a meet's swimmers.
             app.MapGet("/api/v3/AwardsMeetSwimmers/{id}", (string id) => data.Meet(id, "awards"));
+            // The awards of a swimmer by birth year and names, from the meets' award data: one entry per award race.
+            app.MapGet("/api/awardsswimmer/{birthYear}/{lastName}/{firstName}", (int birthYear, string lastName, string firstName) =>
+                Results.Json(Directory.GetDirectories(Path.Combine(data.Folder, "meets"))
+                    .SelectMany(x => data.Read("meets", Path.GetFileName(x), "awards")?.AsArray() ?? new JsonArray())
+                    .Where(x => (int)x["swimmerBirthYear"] == birthYear && (string)x["swimmerLastName"] == lastName && (string)x["swimmerFirstName"] == firstName)
+                    .SelectMany(x => x["awardCategory"].AsArray().SelectMany(category => category["award"].AsArray().SelectMany(award => award["awardRaces"].AsArray().Select(race => new
+                    {
+                        awardCategory = (string)category["awardCategory"],
+                        award = (string)award["award"],
+                        swimClubName = (string)race["swimClubName"],
+                        awardYear = (int)race["awardYear"],
+                        raceStroke = (string)race["raceStroke"],
+                    })))).ToList()));
 
             // Secured favourite swimmers, kept for the run; the token is not checked.
             app.MapGet("/securedapi/FavoriteSwimmers", () => { lock (favorites) return favorites.ToList(); });

@@ -1,10 +1,12 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using LivetimingHub;
 using LivetimingHub.Helpers;
 using LivetimingHub.Models;
+using LivetimingHub.Services;
 using LivetimingHub.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -38,6 +40,19 @@ namespace LivetimingMedleyReader.Tests
             Assert.Equal(new[] { "Vårstevnet 2026", "Kortbane-NM 2026" }, meetList.MeetObjectList.OfType<MeetItem>().Select(x => x.Name));
             Assert.Contains("2026", meetList.Years);
             Assert.Equal(2, meetList.MonthCollection.Count);
+        }
+
+        [Fact]
+        public async Task ASwimmersAwardsComeByBirthYearAndNames()
+        {
+            var awards = Resolve<ISwimmerAwardsRestService>();
+
+            var ann = await awards.GetAwardsObservable(2008, "Dahl", "Ann", CancellationToken.None).LastAsync();
+            var per = await awards.GetAwardsObservable(2007, "Berg", "Per", CancellationToken.None).LastAsync();
+            Assert.Equal(new[] { ("nm", "gold", 2025, "freestyle"), ("nm", "silver", 2024, "butterfly"), ("nmjr", "gold award", 2023, "freestyle") },
+                ann.Select(x => (x.AwardCategory, x.Award, x.AwardYear, x.RaceStroke)));
+            Assert.Equal(("bronze", "Oslo IL"), per.Select(x => (x.Award, x.SwimClubName)).Single());
+            Assert.Empty(await awards.GetAwardsObservable(2008, "Nobody", "Ann", CancellationToken.None).LastAsync());
         }
 
         [Fact]

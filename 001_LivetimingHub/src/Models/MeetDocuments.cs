@@ -28,5 +28,10 @@ namespace LivetimingHub.Models
     /// </summary>
     public class SwimmerTrophyModel
     {
+        public string AwardCategory { get; set; }
+        public string Award { get; set; }
+        public string SwimClubName { get; set; }
+        public int AwardYear { get; set; }
+        public string RaceStroke { get; set; }
     }
 }
