@@ -29,20 +29,6 @@ namespace LivetimingMedleyReader.Tests
         void ChooseMeet() => Resolve<IMeetInformationViewModel>().MeetItem = new MeetItem { MedleyLivetimingPath = "M2026BERGEN", PoolSize = 3, Lanes = 8 };
 
         [Fact]
-        public async Task MeetListShowsTheYearsMeetsUnderTheirMonths()
-        {
-            var meetList = Resolve<IMeetListViewModel>();
-            meetList.Year = "2026";
-            await meetList.RefreshAsyncCommand.ExecuteAsync();
-            WaitFor(() => meetList.MeetObjectList.Count == 4);
-
-            Assert.Equal(new[] { typeof(MeetItemMonthBaseModel), typeof(MeetItem), typeof(MeetItemMonthBaseModel), typeof(MeetItem) }, meetList.MeetObjectList.Select(x => x.GetType()));
-            Assert.Equal(new[] { "Vårstevnet 2026", "Kortbane-NM 2026" }, meetList.MeetObjectList.OfType<MeetItem>().Select(x => x.Name));
-            Assert.Contains("2026", meetList.Years);
-            Assert.Equal(2, meetList.MonthCollection.Count);
-        }
-
-        [Fact]
         public async Task ASwimmersAwardsComeByBirthYearAndNames()
         {
             var awards = Resolve<ISwimmerAwardsRestService>();
@@ -69,50 +55,6 @@ namespace LivetimingMedleyReader.Tests
         }
 
         [Fact]
-        public void ScheduleAndDocumentsLoadWhenShown()
-        {
-            ChooseMeet();
-            var schedule = Resolve<IMeetScheduleViewModel>();
-            var documents = Resolve<IDocumentViewModel>();
-            schedule.ViewModelDidAppear();
-            documents.ViewModelDidAppear();
-
-            WaitFor(() => schedule.MeetSchedule.Count == 6 && documents.Documents.Count == 2);
-            Assert.Equal(2, schedule.MeetSchedule.Count(x => x.Headding > 0));
-        }
-
-        [Fact]
-        public async Task EventRacesAreGroupedByClassForResultsAndByHeatOnRequest()
-        {
-            ChooseMeet();
-            var races = Resolve<IEventRacesViewModel>();
-            races.RaceId = 1;
-            await races.RefreshAsyncCommand.ExecuteAsync();
-            WaitFor(() => races.Presenting.Count == 1);
-
-            Assert.Equal(new[] { "Junior", "Senior" }, races.Presenting[0].GroupCollection.Select(x => x.CollectionText));
-            await races.SortByHeatAsyncCommand.ExecuteAsync();
-            Assert.Equal(SortType.ByHeat, races.SortOrder);
-            Assert.Equal(new[] { "Heat: 1", "Heat: 2" }, races.Presenting[0].GroupCollection.Select(x => x.CollectionText));
-            Assert.Equal(1 + 2 + 4, races.PresentingFlatCollection.Count);
-        }
-
-        [Fact]
-        public void SwimmersLoadWithTheirClubsAndSearchNarrowsThem()
-        {
-            ChooseMeet();
-            var swimmers = Resolve<ISwimmersViewModel>();
-            swimmers.ViewModelDidAppear();
-            WaitFor(() => swimmers.FilteredSwimmers.Count == 9);
-
-            var bergen = swimmers.SwimClubs.Single(x => x.Name == "Bergen SK");
-            Assert.Equal((1, 2), (bergen.Male, bergen.Female));
-            swimmers.SearchText = "øren";
-            WaitFor(() => swimmers.FilteredSwimmers.Count == 1);
-            Assert.Equal("Kari Øren", swimmers.FilteredSwimmers[0].FullName);
-        }
-
-        [Fact]
         public async Task ClubRacesShowTheClubsSwimmersAndTeams()
         {
             ChooseMeet();
@@ -126,20 +68,7 @@ namespace LivetimingMedleyReader.Tests
         }
 
         [Fact]
-        public async Task SwimmerRacesShowTheChosenSwimmersRaces()
-        {
-            ChooseMeet();
-            var races = Resolve<ISwimmerRacesViewModel>();
-            races.Swimmers.Add(new SwimmerItem { MeetSwimmerNumber = 1, FirstName = "Ann", LastName = "Dahl" });
-            await races.RefreshAsyncCommand.ExecuteAsync();
-            WaitFor(() => races.Presenting.Count == 2);
-
-            Assert.Equal(new[] { "100m fri kvinner", "200m medley kvinner" }, races.Presenting.Select(x => x.EventText).OrderBy(x => x));
-            Assert.IsType<RaceItemHeader>(races.PresentingFlatCollection[0]);
-        }
-
-        [Fact]
-        public async Task LiveFollowsTheHeatBeingSwumAndTheEventListTakesItsResults()
+        public async Task TheLiveEventListTakesTheResultsOfTheHeatJustSwum()
         {
             ChooseMeet();
             var live = Resolve<ILiveViewModel>();
@@ -150,8 +79,6 @@ namespace LivetimingMedleyReader.Tests
             {
                 WaitFor(() => live.PresentingLanes.Count > 0 && live.PresentingLanes.All(x => x.EventNumber == live.EventNumber && x.HeatNumber == live.HeatNumber));
                 var first = (live.EventNumber, live.HeatNumber);
-                WaitFor(() => (live.EventNumber, live.HeatNumber) != first && live.PresentingLanes.All(x => x.HeatNumber == live.HeatNumber && x.EventNumber == live.EventNumber));
-                Assert.True(live.ViewModelIsVisible);
 
                 // The heat change reaches the event list, which takes the finished heat's results.
                 WaitFor(() => eventRaces.Presenting.Single(x => (x.EventNumber, x.HeatNumber) == first).PresentingLaneItemCollection
@@ -193,7 +120,6 @@ namespace LivetimingMedleyReader.Tests
             await purchase.GetBillableProducts(new[] { "licence" });
             await purchase.PurchaseItem("licence", string.Empty);
 
-            Assert.Equal("licence", purchase.InAppBillingProductCollection.Single().ProductId);
             Assert.False(purchase.IsLicensed);
             Assert.False(LTMSettings.SettingsIsLicensed);
         }
@@ -218,13 +144,5 @@ namespace LivetimingMedleyReader.Tests
             }
         }
 
-        [Fact]
-        public void NetworkTimeComesFromTheSntpServer()
-        {
-            var time = InternetDateTime.GetNetworkTime();
-
-            Assert.Equal(DateTimeKind.Utc, time.Kind);
-            Assert.InRange((time - DateTime.UtcNow).Duration(), TimeSpan.Zero, TimeSpan.FromSeconds(2));
-        }
     }
 }

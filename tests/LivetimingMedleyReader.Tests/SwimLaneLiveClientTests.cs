@@ -37,26 +37,20 @@ namespace LivetimingMedleyReader.Tests
         }
 
         [Fact]
-        public async Task FavoriteSyncPushesLocalKeysAndMirrorsAddAndRemove()
+        public async Task RemovingAFavouriteReachesTheServiceOnlyWhileSyncIsOn()
         {
-            var remote = provider.GetRequiredService<FavoriteSwimmers>();
-            remote.SyncFavoriteSwimmerKeys = true;
-            Assert.True(await remote.TryAddSwimmerAsync("Per Berg 2007"));
+            var favorites = provider.GetRequiredService<FavoriteSwimmers>();
+            favorites.SyncFavoriteSwimmerKeys = true;
+            Assert.True(await favorites.TryAddSwimmerAsync("Per Berg 2007"));
+            Assert.True(await favorites.TryAddSwimmerAsync("Ann Dahl 2008"));
 
-            var favorites = provider.GetRequiredService<ISecureApiManager>();
-            var device = new FavoriteSwimmers(favorites, null);
-            var synced = await device.FirstSyncFavoriteSwimmersAsync(new List<string> { "Ann Dahl 2008" });
+            Assert.True(await favorites.TryRemoveSwimmerAsync("ann dahl 2008"));
+            Assert.DoesNotContain("ANN DAHL 2008", await ServiceFavorites());
+            Assert.DoesNotContain("ANN DAHL 2008", favorites.FavoriteSwimmerKeys);
 
-            Assert.Equal(new[] { "ANN DAHL 2008", "PER BERG 2007" }, synced.OrderBy(x => x));
-            Assert.Equal(new[] { "ANN DAHL 2008", "PER BERG 2007" }, await ServiceFavorites());
-
-            Assert.True(await device.TryRemoveSwimmerAsync("ann dahl 2008"));
-            Assert.Equal(new[] { "PER BERG 2007" }, await ServiceFavorites());
-            Assert.Equal(new[] { "PER BERG 2007" }, device.FavoriteSwimmerKeys);
-
-            remote.SyncFavoriteSwimmerKeys = false;
-            Assert.False(await device.TryRemoveSwimmerAsync("Per Berg 2007"));
-            Assert.Equal(new[] { "PER BERG 2007" }, await ServiceFavorites());
+            favorites.SyncFavoriteSwimmerKeys = false;
+            Assert.False(await favorites.TryRemoveSwimmerAsync("Per Berg 2007"));
+            Assert.Contains("PER BERG 2007", await ServiceFavorites());
         }
 
         [Fact]

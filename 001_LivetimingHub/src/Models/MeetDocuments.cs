@@ -20,7 +20,6 @@ namespace LivetimingHub.Models
     public class DocumentCollection
     {
         public string Name { get; set; }
-        public string Url { get; set; }
     }
 
     /// <summary>

@@ -8,7 +8,5 @@ namespace LivetimingHubRefitInternalGenerated
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Constructor | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Interface | AttributeTargets.Delegate)]
     sealed class PreserveAttribute : Attribute
     {
-        public bool AllMembers;
-        public bool Conditional;
     }
 }
