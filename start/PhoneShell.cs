@@ -65,8 +65,8 @@ namespace LivetimingMedleyReader.Start
             shell.application.OnCreate();
             var launcher = typeof(MainApplication).Assembly.GetTypes().Single(x => x.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             var intent = new Intent(shell.application, launcher);
-            foreach (var extra in extras.Where(x => x.Contains('=')))
-                intent.PutExtra(extra.Substring(0, extra.IndexOf('=')), WithoutLicence(extra.Substring(0, extra.IndexOf('=')), extra.Substring(extra.IndexOf('=') + 1)));
+            foreach (var pair in extras.Where(x => x.Contains('=')).Select(x => x.Split('=', 2)))
+                intent.PutExtra(pair[0], WithoutLicence(pair[0], pair[1]));
             shell.phone.StartActivity(intent);
             shell.Settle();
             return shell;
