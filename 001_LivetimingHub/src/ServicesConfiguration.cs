@@ -57,7 +57,7 @@ namespace LivetimingHub
             services.AddTransient<ISwimmerRacesViewModel, SwimmerRacesMeetViewModel>();
 			services.AddSingleton<IMeetInformationViewModel, MeetInformationViewModel>();
 			
-			var jitterer = new Random();
+			var jitterer = Random.Shared;
 
 			// Retries 5xx, 408, HttpRequestException and timeouts up to 3 times, so at most 4
 			// attempts. Waits are 2 s, 4 s, 8 s, each plus 0–999 ms of jitter, so about 14–17 s in

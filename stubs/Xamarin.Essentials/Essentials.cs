@@ -141,6 +141,16 @@ namespace Xamarin.Essentials
             return done.Task;
         }
 
+        /// <summary>
+        /// Starts the function on the host's UI thread; the task ends when the function's task has.
+        /// </summary>
+        public static async System.Threading.Tasks.Task InvokeOnMainThreadAsync(Func<System.Threading.Tasks.Task> funcTask)
+        {
+            System.Threading.Tasks.Task task = null;
+            await InvokeOnMainThreadAsync(() => { task = funcTask(); });
+            await task;
+        }
+
         public static void BeginInvokeOnMainThread(Action action)
         {
             if (UiContext == null)

@@ -69,5 +69,25 @@ namespace LivetimingMedleyReader.Tests
             Assert.Equal("silver", butterfly.AwardCategory.Single().Award.Single().Award);
             viewModel.ToggleStroke(false, "butterfly");
         }
+
+        [Fact]
+        public void ALateReplyForTheMeetChosenBeforeIsDropped()
+        {
+            var replies = new Replies();
+            var switching = new AwardsMeetSwimmersViewModel(replies, Microsoft.Extensions.Logging.Abstractions.NullLogger<DorriVia.Client.V3.Services.AwardsMeetSwimmersService>.Instance);
+            switching.LoadDataAsync("A");
+            switching.LoadDataAsync("B");
+
+            replies["B"].OnNext(viewModel.TopSwimmers.Where(x => x.SwimmerFirstName == "Ann").ToList());
+            replies["A"].OnNext(viewModel.TopSwimmers.ToList());
+
+            Assert.Equal(new[] { "Ann" }, Names(switching.TopSwimmers));
+        }
+
+        class Replies : System.Collections.Generic.Dictionary<string, System.Reactive.Subjects.Subject<System.Collections.Generic.IEnumerable<SwimmerAwardsModel>>>, DorriVia.Client.V3.Services.IAwardsMeetSwimmersService
+        {
+            public IObservable<System.Collections.Generic.IEnumerable<SwimmerAwardsModel>> GetAwardsMeetSwimmersObservable(string id, CancellationToken? cancellationToken, bool clearCache = false) =>
+                this[id] = new System.Reactive.Subjects.Subject<System.Collections.Generic.IEnumerable<SwimmerAwardsModel>>();
+        }
     }
 }

@@ -125,6 +125,36 @@ namespace LivetimingMedleyReader.Tests
         }
 
         [Fact]
+        public async Task ARefreshWithNothingChosenEndsAtOnce()
+        {
+            var documents = Resolve<IDocumentViewModel>();
+            var races = Resolve<ISwimmerRacesViewModel>();
+
+            await documents.RefreshAsyncCommand.ExecuteAsync();
+            await races.RefreshAsyncCommand.ExecuteAsync();
+
+            Assert.False(documents.UiViewModelIsBussy);
+            Assert.False(races.UiViewModelIsBussy);
+        }
+
+        [Fact]
+        public void RemovedItemsAreReportedWhereTheyStoodAndAllPropertiesChangedIsLogged()
+        {
+            var items = new System.Collections.ObjectModel.ObservableRangeCollection<string>(new[] { "a", "b", "c", "d" });
+            var mirror = items.ToList();
+            items.CollectionChanged += (_, e) =>
+            {
+                for (var i = 0; i < e.OldItems.Count; i++)
+                    mirror.RemoveAt(e.OldStartingIndex);
+            };
+
+            items.RemoveRange(new[] { "a", "c" });
+
+            Assert.Equal(new[] { "b", "d" }, mirror);
+            Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance.PropertyChangedNotification(new System.ComponentModel.PropertyChangedEventArgs(null));
+        }
+
+        [Fact]
         public void CachedDataIsRefetchedOnlyWhenOnlineAndForcedOrOld()
         {
             var meetList = Resolve<LivetimingHub.Services.IMeetListRestService>();

@@ -349,7 +349,7 @@ public static class LoggerExtensions {
     this ILogger logger,
     PropertyChangedEventArgs e,
     [CallerMemberName] string moduleName = "") =>
-        _propertyChangedNotification(logger, Thread.CurrentThread.ManagedThreadId, moduleName, e?.PropertyName ?? throw new ArgumentNullException(nameof(e)), null);
+        _propertyChangedNotification(logger, Thread.CurrentThread.ManagedThreadId, moduleName, (e ?? throw new ArgumentNullException(nameof(e))).PropertyName, null);
 
   /// <summary>
   /// Collections the changed notification.

@@ -39,7 +39,7 @@ namespace LivetimingHub.Services
                                                                async () => await ApiSwimLaneLiveV3.GetAwardsSwimmerAsync(birthYear, lastName, firstName, cancellationToken).ConfigureAwait(false),
                                                                offset => CacheEvaluator.NeedsUpdate(Logger,
                                                                                                    nameof(GetAwardsObservable),
-                                                                                                   $"{{birthYear}}/{{lastName}}/{{firstName}}",
+                                                                                                   $"{birthYear}/{lastName}/{firstName}",
                                                                                                    offset,
                                                                                                    LTMSettings.NetworkCacheTimeoutInSecondsGeneral,
                                                                                                    clearCache),

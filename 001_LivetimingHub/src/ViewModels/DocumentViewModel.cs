@@ -119,7 +119,7 @@ namespace LivetimingHub.ViewModels
             
             ViewModelLoadData?.Invoke();
             
-            // Cleared again in both the value and the error callback.
+            // Cleared again in both the value and the error callback, or at once without a meet.
             UiViewModelIsBussy = true;
             
             if(!string.IsNullOrEmpty(MeetInformationViewModel.Id))
@@ -191,6 +191,11 @@ namespace LivetimingHub.ViewModels
                             UiViewModelIsBussy = false;
 
                         });
+            }
+            else
+            {
+                UiViewModelIsBussy = false;
+                ViewModelDataLoaded?.Invoke();
             }
         }
 

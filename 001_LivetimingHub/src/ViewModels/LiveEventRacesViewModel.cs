@@ -255,14 +255,9 @@ namespace LivetimingHub.ViewModels
                     ["Call"] = nameof(_raceRestService.GetEventRacesObservable),
                     ["Id"] = MeetInformationViewModel.Id
                 });
-            }
-            finally
-            {
-                // Runs as soon as the subscription is set up, not when data arrives, so the busy
-                // flag clears and ViewModelLoadData is raised a second time before the request
-                // completes.
+                // The callbacks above clear the busy flag once data or an error arrives; a failed
+                // set-up clears it here.
                 UiViewModelIsBussy = false;
-                ViewModelLoadData?.Invoke();
             }
         }
 

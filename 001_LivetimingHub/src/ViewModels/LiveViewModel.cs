@@ -46,6 +46,7 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
     long _ltmServerTimeDelta;
     bool _isLive = true;
     bool _timeIsSet;
+    readonly CancellationTokenSource _serverTimeDeltaSubscription = new();
 
     #endregion
 
@@ -96,7 +97,7 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
         }, ex =>
         {
             Logger.ErrorException(ex);
-        }, CancellationToken.None);
+        }, _serverTimeDeltaSubscription.Token);
     }
     #endregion
 
@@ -167,7 +168,7 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
     }
     /// <summary>
     /// A changed heat always sends and disarms the message. An unchanged heat sends only if the
-    /// event setter armed it just before; otherwise it arms it.
+    /// event setter armed it just before.
     /// </summary>
     public int HeatNumber
     {
@@ -181,17 +182,10 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
                 Messenger.Default.Send(_liveHeatChangedMessage);
                 _liveHeatChangedMessage.MessageNeedsToBeSent = false;
             }
-            else
+            else if (_liveHeatChangedMessage.MessageNeedsToBeSent)
             {
-                if (_liveHeatChangedMessage.MessageNeedsToBeSent)
-                {
-                    _liveHeatChangedMessage.MessageNeedsToBeSent = false;
-                    Messenger.Default.Send(_liveHeatChangedMessage);
-                }
-                else
-                {
-                    _liveHeatChangedMessage.MessageNeedsToBeSent = true;
-                }
+                _liveHeatChangedMessage.MessageNeedsToBeSent = false;
+                Messenger.Default.Send(_liveHeatChangedMessage);
             }
         }
     }
@@ -348,8 +342,8 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
         {
             {"Action", nameof(StartRunning)},
             {"Id", MeetInformationViewModel.Id ?? string.Empty},
-            {"StartTimeTick", new DateTime(startTimeTick).ToShortDateString()},
-            {"TimeAtServerTick", new DateTime(timeAtServer).ToShortDateString()}
+            {"StartTimeTick", TimeSpan.FromMilliseconds(startTimeTick).ToString()},
+            {"TimeAtServerTick", TimeSpan.FromMilliseconds(timeAtServer).ToString()}
         });
         // Clamping makes the elapsed time zero instead of negative, so a start the server reports
         // ahead of its own clock begins at local now.
@@ -847,7 +841,8 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
                         var startId = await ApiSwimLaneLiveFunction.GetLiveStartId(MeetInformationViewModel.Id, CancellationToken.None).ConfigureAwait(false);
                         Logger.LogInformation("StartId: {startId}", startId);
                         // A lower start id stops the clock only while live. A higher one restarts
-                        // it from the new start.
+                        // it from the new start. Then a start id of 0 reports no race running and
+                        // a higher one a race running.
                         if (startId != prevStartId)
                         {
                             if (prevStartId > startId)
@@ -864,7 +859,8 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
                                 // delta; it must use the same unit as startId.
                                 StartRunning(startId, (int)(TimeZoneExtensions.CetNow(DateTime.UtcNow).TimeOfDay.TotalMilliseconds + _ltmServerTimeDelta));
                             }
-                            else if (startId == 0)
+
+                            if (startId == 0)
                             {
                                 LiveRaceIsNotRunning?.Invoke();
                             }
@@ -890,6 +886,7 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
                     {
                         retryCount = 0;
                         prevUpdateId = updateId;
+                        prevMaxFinalTime = maxFinalTime;
                         await Task.Delay(TimeSpan.FromSeconds(2) + stopwatch.Elapsed).ConfigureAwait(false);
                     }
                     else
@@ -931,9 +928,10 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
                             break;
                     }
 
-                    // Any failure stops the race clock; the loop then continues with the next poll
+                    // Any failure stops the race clock; the loop then waits 2 s before the next poll
                     // until cancelled.
                     StopRunning(nameof(StartTask));
+                    await Task.Delay(TimeSpan.FromSeconds(2)).ConfigureAwait(false);
                 }
             }
         }, cancellationToken);
@@ -945,12 +943,13 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
     #region IDisposable Support
 
     /// <summary>
-    /// Only the managed timer is released, and only when disposing.
+    /// The managed timer and the hourly server time subscription are released, only when disposing.
     /// </summary>
     protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {
+            _serverTimeDeltaSubscription.Cancel();
             _raceStopWatchTimer?.Dispose();
             _raceStopWatchTimer = null;
         }

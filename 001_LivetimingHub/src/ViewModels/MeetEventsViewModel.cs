@@ -208,8 +208,8 @@ namespace LivetimingHub.ViewModels
 
                         ViewModelDataLoaded?.Invoke();
                         break;
-                    // Transient network and parse failures are only logged. ViewModelDataLoaded is
-                    // not raised on these paths.
+                    // Transient network and parse failures are logged, and the load ends with
+                    // ViewModelDataLoaded.
                     case nameof(Polly.Timeout.TimeoutRejectedException):
                     case nameof(HttpRequestException):
                     case "IOException":
@@ -217,6 +217,7 @@ namespace LivetimingHub.ViewModels
                     case "WebException":
                     case "JsonException":
                         Logger.LogWarning(ex.Message, ex);
+                        ViewModelDataLoaded?.Invoke();
                         break;
                     case "TaskCanceledException":
                     case "OperationCanceledException":
@@ -272,19 +273,18 @@ namespace LivetimingHub.ViewModels
                     // ReplaceRange swaps all sessions in one change notification instead of one
                     // notification per item.
                     MeetEvents.Sessions.ReplaceRange(meetEvents.Sessions);
+                    // Sorted on the main thread after the copy, so it reads the new sessions.
+                    SortEvents();
                 });
-                // SortEvents runs on the calling thread and can execute before the main-thread
-                // copy above, so it may read the previous sessions.
-                SortEvents();
             }
         }
 
         private void SortEvents()
         {
             SortedMeetEventList.Clear();
-            // With no sessions the sorted list stays empty. An empty flattened event list would
-            // otherwise make Min throw.
-            if (MeetEvents?.Sessions?.Count == 0)
+            // With no events in any session the sorted list stays empty. An empty flattened event
+            // list would otherwise make Min throw.
+            if (MeetEvents?.Sessions?.SelectMany(x => x.MeetEvents).Any() == false)
             {
                 return;
             }

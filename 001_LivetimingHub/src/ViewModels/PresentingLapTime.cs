@@ -197,8 +197,8 @@ namespace LivetimingHub.ViewModels
             }
             else
             {
-                // Neither slower nor faster. A measured item is coded only when Step is -1 or 0.
-                // Any other Step keeps the previous code, which is 0 for a new item.
+                // Neither slower nor faster. A measured item is coded 19 when Step is -1, 99 when
+                // it is 0, and 0 for any other Step.
                 if (!item.IsComputed)
                 {
                     if (item.Step == -1)
@@ -208,6 +208,10 @@ namespace LivetimingHub.ViewModels
                     else if (item.Step == 0)
                     {
                         TimeTextColor = 99;
+                    }
+                    else
+                    {
+                        TimeTextColor = 0;
                     }
                 }
                 else 

@@ -23,7 +23,7 @@ namespace LivetimingHub.ViewModels
     [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
     public class SwimmerRacesMeetViewModel : BaseViewModel, ISwimmerRacesViewModel
     {
-        private static readonly string TAG = typeof(SwimmersViewModel).Name;
+        private static readonly string TAG = typeof(SwimmerRacesMeetViewModel).Name;
 
         private readonly IRacesRestService _raceRestService;
 
@@ -778,10 +778,12 @@ namespace LivetimingHub.ViewModels
             string swimmerIdsList = Swimmers != null ? string.Join(",", Swimmers?.Select(x => x.MeetSwimmerNumber)) : "";
             string swimClubIdsList = SwimClubs != null ? string.Join(",", SwimClubs?.Select(x => x.Id)) : "";
 
-            // With no swimmers and no clubs, this returns with the busy flag still set and without
-            // raising ViewModelDataLoaded.
+            // With no swimmers and no clubs, this clears the busy flag, raises ViewModelDataLoaded
+            // and returns.
             if (string.IsNullOrEmpty(swimmerIdsList) && string.IsNullOrEmpty(swimClubIdsList))
             {
+                UiViewModelIsBussy = false;
+                ViewModelDataLoaded?.Invoke();
                 return;
             }            
 

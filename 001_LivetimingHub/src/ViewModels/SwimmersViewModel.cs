@@ -350,7 +350,7 @@ namespace LivetimingHub.ViewModels
                     {
                         // A null or empty result clears the list, so a meet with no swimmers shows
                         // nothing instead of the previous meet's swimmers.
-                        if (!swimmers.Any())
+                        if (swimmers == null || !swimmers.Any())
                             Swimmers.Clear();
                     }
                 }
@@ -453,9 +453,8 @@ namespace LivetimingHub.ViewModels
             {
                 UiViewModelIsBussy = true;
 
-                // The toggle runs on the main thread, and this call returns as soon as the work is
-                // queued.
-                MainThread.BeginInvokeOnMainThread(async () =>
+                // The toggle runs on the main thread, and this call returns when it has run.
+                await MainThread.InvokeOnMainThreadAsync(async () =>
                 {
                     Logger.LogTrace($"[{Thread.CurrentThread.ManagedThreadId}] {nameof(ToggleFavoriteSwimmerAsyncCommand)} {swimmerCollectionItem?.Id}");
 

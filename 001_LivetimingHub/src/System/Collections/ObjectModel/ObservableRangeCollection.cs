@@ -160,7 +160,7 @@ namespace System.Collections.ObjectModel
 							continue;
 						
 						Items.RemoveAt(index);
-						if(removed.TryGetValue(index - 1, out var list) || removed.TryGetValue(index, out list))
+						if(removed.TryGetValue(index, out var list))
 							list.Add(item);
 						else 
 							removed[index] = new List<T> {item};

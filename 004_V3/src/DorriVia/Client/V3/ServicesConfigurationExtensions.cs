@@ -35,7 +35,7 @@ namespace DorriVia.Client.V3
             services.AddTransient<IAwardsMeetSwimmersService, AwardsMeetSwimmersService>();
 
             // One shared Random for the jitter, so each retry draws a different delay.
-            var jitterer = new Random();
+            var jitterer = Random.Shared;
 
             // Retries transient HTTP failures and Polly timeouts three times, waiting 2^attempt
             // seconds plus up to ten seconds of jitter: about 2, 4 and 8 seconds, each plus 0 to

@@ -216,12 +216,12 @@ namespace DorriVia.Client.V3.ViewModels
 
 		/// <summary>
 		/// Every space-separated token must occur somewhere in the name, gender words, birth year
-		/// and club names, ignoring case. An empty search matches everyone. Repeated spaces give
-		/// empty tokens, which match anything.
+		/// and club names, ignoring case. An empty search matches everyone. Repeated, leading and
+		/// trailing spaces give no tokens.
 		/// </summary>
 		private bool TextSearch(SwimmerAwardsModel swimmer)
 		{
-			var searchTokens = searchText.ToUpperInvariant().Split(' ');
+			var searchTokens = searchText.ToUpperInvariant().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 
 			if (searchTokens?.Length > 0 && !string.IsNullOrEmpty(searchTokens[0]))
 			{
@@ -383,6 +383,9 @@ namespace DorriVia.Client.V3.ViewModels
 			ViewModelLoadData?.Invoke();
 			AwardsMeetSwimmersService.GetAwardsMeetSwimmersObservable(id, CancellationToken.None).Subscribe(result =>
 			{
+				// A late reply for a meet no longer chosen is dropped.
+				if (CurrentId != id)
+					return;
 				topSwimmers = result;
 				SetInitialCategory();
 				ViewModelDataLoaded?.Invoke();
