@@ -36,7 +36,7 @@ namespace SwimLaneLive.Client
             services.AddSingleton<B2CAuthenticationService>();
             services.AddSingleton<FavoriteSwimmers>();
 
-            var jitterer = new Random();
+            var jitterer = Random.Shared;
             // This retries up to 3 times on network failures, 5xx, 408 or a Polly timeout. The
             // waits are 2^attempt seconds plus 0–999 ms jitter. For example, attempt 1 waits about
             // 2–3 s, attempt 2 about 4–5 s and attempt 3 about 8–9 s.

@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Refit;
 
-namespace SwimLaneLive.Client.Services
+namespace SwimLaneLive.Client.Services.RestRoutes
 {
     /// <summary>
     /// Both interfaces fetch a club logo as a PNG by club name; they differ only in the route

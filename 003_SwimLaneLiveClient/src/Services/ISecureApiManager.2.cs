@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Refit;
 
-namespace SwimLaneLive.Client.Services
+namespace SwimLaneLive.Client.Services.RestRoutes
 {
     /// <summary>
     /// Keys travel in the URL path, so callers pass the upper-cased form to match what is stored.

@@ -24,7 +24,7 @@ namespace SwimLaneLive.Client.Services
         /// </summary>
         public async Task<byte[]> DownloadSwimClubLogoAsync(string swimClubName, CancellationToken cancellationToken)
         {
-            HttpResponseMessage httpResponseMessage = await PublicApiManager.GetSwimClubLogoAsync(swimClubName, cancellationToken);
+            using HttpResponseMessage httpResponseMessage = await PublicApiManager.GetSwimClubLogoAsync(swimClubName, cancellationToken);
             if (httpResponseMessage.IsSuccessStatusCode)
             {
                 return await httpResponseMessage.Content.ReadAsByteArrayAsync();
