@@ -27,6 +27,13 @@ namespace LivetimingMedleyReader.Tests
 
             Assert.Equal("6.1.0", BlobCache.LocalMachine.GetObject<string>("version").Wait());
             Assert.Null(BlobCache.LocalMachine.GetCreatedAt("/api/MeetList/1999").Wait());
+
+            // A cache with no version at all is emptied too.
+            BlobCache.LocalMachine.InvalidateAll();
+            BlobCache.LocalMachine.InsertObject("/api/MeetList/1999", "stale");
+            new MainApplication(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer).OnCreate();
+            Assert.Equal("6.1.0", BlobCache.LocalMachine.GetObject<string>("version").Wait());
+            Assert.Null(BlobCache.LocalMachine.GetCreatedAt("/api/MeetList/1999").Wait());
         }
     }
 }

@@ -50,11 +50,13 @@ namespace LivetimingMedleyReader.Droid
 
             try
             {
-                BlobCache.LocalMachine.GetObject<string>("version").Subscribe(version =>
+                // A cache without a version counts as another version's; the version is stored once
+                // the cache is emptied, so the emptying never takes it.
+                BlobCache.LocalMachine.GetObject<string>("version").Catch(Observable.Return<string>(null)).Subscribe(version =>
                 {
                     if (string.IsNullOrEmpty(version) || version != "6.1.0")
                     {
-                        BlobCache.LocalMachine.InvalidateAll();
+                        BlobCache.LocalMachine.InvalidateAll().Subscribe(_ => BlobCache.LocalMachine.InsertObject("version", "6.1.0"));
                     }
                 });
 
@@ -62,10 +64,6 @@ namespace LivetimingMedleyReader.Droid
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
-            }
-            finally
-            {
-                BlobCache.LocalMachine.InsertObject("version", "6.1.0");
             }
 
             AndroidPlaystoreAudit.Instance.TimeUntilPrompt = new TimeSpan(days: 30, 0, 0, 0);
