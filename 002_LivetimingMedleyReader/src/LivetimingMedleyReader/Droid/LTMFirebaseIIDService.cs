@@ -86,7 +86,7 @@ namespace LivetimingMedleyReader.Droid
                 {
                     // Each character outside letters, digits and - _ @ # . : becomes '#', so "ÅSE"
                     // becomes "#SE"; hub tags allow only a limited character set.
-                    string pattern = @"[^\x41-\x7a0-9\-_@#.:]";
+                    string pattern = @"[^\x41-\x5a\x61-\x7a0-9\-_@#.:]";
                     string replacement = "#";
 
                     var chbv = Regex.Replace(item.ToUpperInvariant(), pattern, replacement);

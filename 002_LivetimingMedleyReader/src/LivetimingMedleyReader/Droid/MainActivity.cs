@@ -71,6 +71,7 @@ namespace LivetimingMedleyReader.Droid
         private bool _screenForcedOn;
         private bool _twoPanes;
         private bool _isCloseOpenFragmentsExceptMain;
+        private IDisposable _connectivitySubscription;
 
         private bool IsLicensed
         {
@@ -143,7 +144,7 @@ namespace LivetimingMedleyReader.Droid
                     var _statusMessageTextView = FindViewById<TextView>(Resource.Id.statusMessageTextView);
                     if(_statusMessageTextView != null)
                     {
-                        Observable.FromEventPattern<ConnectivityChangedEventArgs>(
+                        _connectivitySubscription = Observable.FromEventPattern<ConnectivityChangedEventArgs>(
                              x => Xamarin.Essentials.Connectivity.ConnectivityChanged += x,
                              x => Xamarin.Essentials.Connectivity.ConnectivityChanged -= x)
                             .Subscribe(e =>
@@ -572,6 +573,7 @@ namespace LivetimingMedleyReader.Droid
             VmMeet.MeetObjectList.CollectionChanged -= ObjectList_CollectionChanged;
 
             VmMeetEvents.MeetEvents.Sessions.CollectionChanged -= Sessions_CollectionChanged;
+            _connectivitySubscription?.Dispose();
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)
@@ -794,7 +796,7 @@ namespace LivetimingMedleyReader.Droid
             {
                 if (SupportFragmentManager?.Fragments?.Count > 1)
                 {
-                    for (int i = 0; i < SupportFragmentManager.Fragments.Count(); i++)
+                    for (int i = 0, count = SupportFragmentManager.Fragments.Count(); i < count; i++)
                     {
                         SupportFragmentManager.PopBackStackImmediate();
                     }
@@ -836,7 +838,7 @@ namespace LivetimingMedleyReader.Droid
             {
                 if (!_isCloseOpenFragmentsExceptMain)
                 {
-                    if (SupportFragmentManager.Fragments.Count > 0)
+                    if (SupportFragmentManager.Fragments.Count > 1)
                     {
                         CloseOpenFragmentsExceptMain();
                     }

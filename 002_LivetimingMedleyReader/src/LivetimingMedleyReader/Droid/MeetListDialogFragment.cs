@@ -37,6 +37,7 @@ namespace LivetimingMedleyReader.Droid
                 typeof(ILogger<MeetListDialogFragment>));
 
         private readonly List<Binding> _bindings = new();
+        private readonly System.Reactive.Disposables.CompositeDisposable _subscriptions = new();
 
         private Spinner Swimmeetview_spinnerYearCollection;
 
@@ -233,7 +234,7 @@ namespace LivetimingMedleyReader.Droid
                 }
 
 
-                Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+                _subscriptions.Add(Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
                         h => VmMeetList.MeetObjectList.CollectionChanged += h,
                         h => VmMeetList.MeetObjectList.CollectionChanged -= h)
                     .Subscribe(e =>
@@ -254,7 +255,7 @@ namespace LivetimingMedleyReader.Droid
                             }
                         }
                     });
-                });
+                }));
 
             }
             finally
@@ -287,7 +288,9 @@ namespace LivetimingMedleyReader.Droid
         {
             Logger.ModuleCalled(nameof(this.OnDestroyView));
             base.OnDestroyView();
+            _bindings.ForEach(x => x.Detach());
             _bindings.Clear();
+            _subscriptions.Clear();
         }
 
         public override void OnResume()
@@ -349,7 +352,7 @@ namespace LivetimingMedleyReader.Droid
 
                 if (meetLocation != null)
                 {
-                    _bindings.Add(this.VmMeetList.SetBinding(() => VmMeetList.IsLicensed).WhenSourceChanges(() =>
+                    holder.SaveBinding(meetLocation, this.VmMeetList.SetBinding(() => VmMeetList.IsLicensed).WhenSourceChanges(() =>
                     {
                         meetLocation.Text = (tmpItem.IsLicensed || this.VmMeetList.IsLicensed) ? tmpItem.Location : LocalizedString.text_needs_license;
                     }));

@@ -76,6 +76,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
         public override void OnDestroyView()
         {
             base.OnDestroyView();
+            _bindings.ForEach(x => x.Detach());
             _bindings.Clear();
         }
 

@@ -46,6 +46,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
             StartUp.ServiceProvider.GetService(typeof(Microsoft.Extensions.Logging.ILogger<EventRacesFragment>)) as Microsoft.Extensions.Logging.ILogger<EventRacesFragment>;
 
         private readonly List<Binding> Bindings = new List<Binding>();
+        private readonly System.Reactive.Disposables.CompositeDisposable _subscriptions = new();
         private ObservableMulticlassRecyclerAdapter<ObservableObject, CachingTouchViewHolder> PresentingAdapter;
         private IMenuItem _sortByClassMenuItem;
         private IMenuItem _sortByHeatMenuItem;
@@ -200,7 +201,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
 
             // The adapter rebuilds only on Add, Remove and Reset; Replace and Move notifications
             // do not redraw the list.
-            Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+            _subscriptions.Add(Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
                             x => VmEventRaces.PresentingFlatCollection.CollectionChanged += x,
                             x => VmEventRaces.PresentingFlatCollection.CollectionChanged -= x)
                         .Subscribe(ev =>
@@ -216,7 +217,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                                     PresentingAdapter?.NotifyDataSetChanged();
                                 }
                             });
-                        });
+                        }));
         }
 
         private void OnRefreshPulled(object sender, EventArgs e)
@@ -274,9 +275,10 @@ namespace LivetimingMedleyReader.Droid.Fragments
 
             base.OnDestroyView();
 
-            // Clearing the list drops the references that keep the view bindings alive once the
-            // view is gone.
+            // The view bindings and the list's subscription end once the view is gone.
+            Bindings.ForEach(x => x.Detach());
             Bindings.Clear();
+            _subscriptions.Clear();
         }
 
         public override void OnSaveInstanceState(Bundle outState)
@@ -986,9 +988,9 @@ namespace LivetimingMedleyReader.Droid.Fragments
                     && newView
                     .FindViewById(Resource.Id.names_recyclerview) is RecyclerView namesRecyclerView)
                 {
-                    // The current lap list visibility decides the direction. When the lap list was
-                    // hidden because there were too few laps, expanding shows it anyway.
-                    if (lapTimesRecyclerView.Visibility == ViewStates.Visible)
+                    // The item's new state decides the direction. When the lap list was hidden
+                    // because there were too few laps, expanding shows it anyway.
+                    if (!item.IsExpanded)
                     {
                         var outAnimation = AnimationUtils.LoadAnimation(Activity, Resource.Animation.fadeoutcard);
 

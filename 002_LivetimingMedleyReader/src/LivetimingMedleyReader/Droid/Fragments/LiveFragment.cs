@@ -63,6 +63,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
         // States
         private bool _showEstimatedFinalTime;
         private bool _isUpdatingFromHub;
+        private readonly System.Reactive.Disposables.CompositeDisposable _subscriptions = new();
 
         // Root layout for skeleton
         private LinearLayout SkeletonLayout;
@@ -142,9 +143,19 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 ((IBaseViewModel)VmLive).ViewModelDidDisappear();
             }
 
-            // The adapter is dropped on pause. It is recreated only in OnViewCreated, so until
-            // then the collection-change handler's null-conditional call does nothing.
+        }
+
+        public override void OnDestroyView()
+        {
+            Logger.ModuleCalled(nameof(OnDestroyView));
+            base.OnDestroyView();
+
+            // The adapter, bindings and the lanes' subscription end with the view; OnViewCreated
+            // makes them anew.
             _raceItemAdapter = null;
+            _bindings.ForEach(x => x.Detach());
+            _bindings.Clear();
+            _subscriptions.Clear();
         }
 
         public override void OnCreate(Bundle savedInstanceState)
@@ -231,7 +242,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 );
             }
 
-            var x = Observable
+            _subscriptions.Add(Observable
                 .FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
                     ev => VmLive.PresentingLanes.CollectionChanged += ev,
                     ev => VmLive.PresentingLanes.CollectionChanged -= ev)
@@ -263,7 +274,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                             _raceItemAdapter?.NotifyDataSetChanged();
                         };
                     });
-                });
+                }));
 
             // Previous button
             var _previousMeetEventItemButton = view.FindViewById<Android.Widget.ImageButton>(Resource.Id.previousMeetEventItemButton);

@@ -50,6 +50,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
         private ObservableRecyclerAdapter<SwimClubItem, CachingViewHolder> _swimClubItemAdapter;
         private ObservableRecyclerAdapter<SwimmerItem, CachingViewHolder> _swimmerItemAdapter;
         private bool _twoPanes;
+        private readonly System.Reactive.Disposables.CompositeDisposable _subscriptions = new();
 
         #endregion
 
@@ -161,9 +162,8 @@ namespace LivetimingMedleyReader.Droid.Fragments
                                 // Cast to ObservableCollection because CollectionChanged is needed
                                 // here. If the view model exposes another collection type, the
                                 // cast gives null and the add-handler throws when subscribing. The
-                                // three subscriptions are never disposed, so they live as long as
-                                // the collections raise events.
-                                Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+                                // three subscriptions end with the view (OnDestroyView).
+                                _subscriptions.Add(Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
                                         x => (VmSwimmer.FilteredSwimmers as ObservableCollection<SwimmerItem>).CollectionChanged += x, x => (VmSwimmer.FilteredSwimmers as ObservableCollection<SwimmerItem>).CollectionChanged -= x)
                                     .Subscribe(e =>
                                         MainThread.BeginInvokeOnMainThread(() =>
@@ -189,9 +189,9 @@ namespace LivetimingMedleyReader.Droid.Fragments
                                                     _mainCardViewSwimclub.Visibility = VmSwimmer.SwimClubs.Any() ? ViewStates.Visible : ViewStates.Gone;
                                                 }
                                             }
-                                        }));
+                                        })));
 
-                                Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+                                _subscriptions.Add(Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
                                         x => (VmSwimmer.FavoriteSwimmers as ObservableCollection<SwimmerItem>).CollectionChanged += x, x => (VmSwimmer.FavoriteSwimmers as ObservableCollection<SwimmerItem>).CollectionChanged -= x)
                                     .Subscribe(e =>
                                         MainThread.BeginInvokeOnMainThread(() =>
@@ -210,9 +210,9 @@ namespace LivetimingMedleyReader.Droid.Fragments
                                                     _swimmerItemAdapter?.NotifyDataSetChanged();
                                                 });
                                             }
-                                        }));
+                                        })));
 
-                                Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+                                _subscriptions.Add(Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
                                         x => (VmSwimmer.SwimClubs as ObservableCollection<SwimClubItem>).CollectionChanged += x, x => (VmSwimmer.SwimClubs as ObservableCollection<SwimClubItem>).CollectionChanged -= x)
                                     .Subscribe(e =>
                                         MainThread.BeginInvokeOnMainThread(() =>
@@ -231,7 +231,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                                                     _swimClubItemAdapter?.NotifyDataSetChanged();
                                                 });
                                             }
-                                        }));
+                                        })));
                             }
                         }
                     }
@@ -292,6 +292,14 @@ namespace LivetimingMedleyReader.Droid.Fragments
             base.OnPause();
 
             VmSwimmer.ViewModelDidDisappear();
+        }
+
+        public override void OnDestroyView()
+        {
+            Logger.ModuleCalled("OnDestroyView");
+            base.OnDestroyView();
+            MeetInformationViewModel.ModelUpdated -= MeetInformationViewModel_ModelUpdated;
+            _subscriptions.Clear();
         }
 
         #endregion

@@ -38,6 +38,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
         private EventExpandableListAdapter _eventAdapter;
 
         private bool _twoPanes;
+        private readonly System.Reactive.Disposables.CompositeDisposable _subscriptions = new();
         /// <summary>
         /// Resolved at field initialisation, before the constructor body runs.
         /// </summary>
@@ -99,9 +100,8 @@ namespace LivetimingMedleyReader.Droid.Fragments
             {
                 _eventAdapter = new EventExpandableListAdapter(Context, MeetEventSession);
                 
-                // The subscription is not disposed, so it stays attached to the view model's
-                // sessions after the view is destroyed.
-                Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+                // The subscription ends with the view (OnDestroyView).
+                _subscriptions.Add(Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
                         x => VmMeetEvents.MeetEvents.Sessions.CollectionChanged += x,
                         x => VmMeetEvents.MeetEvents.Sessions.CollectionChanged -= x)
                     .Subscribe(e =>
@@ -130,13 +130,20 @@ namespace LivetimingMedleyReader.Droid.Fragments
                                 }
                             }
                         });
-                    });
+                    }));
                 
                 _expandableListView.SetAdapter(_eventAdapter);
             }
             // Two-pane mode is detected by the layout: the details container only exists in the
             // wide layout.
             _twoPanes = Activity.FindViewById<FrameLayout>(Resource.Id.fragment_meet_events_details_container) != null ? true : false;
+        }
+
+        public override void OnDestroyView()
+        {
+            Logger.ModuleCalled("OnDestroyView");
+            base.OnDestroyView();
+            _subscriptions.Clear();
         }
 
         public void SetSearchText(string searchTextString)

@@ -27,6 +27,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 typeof(ILogger<MeetScheduleFragment>));
 
         private readonly List<Binding> _bindings = new List<Binding>();
+        private readonly System.Reactive.Disposables.CompositeDisposable _subscriptions = new();
 
         private ObservableRecyclerAdapter<MeetScheduleItem, CachingViewHolder> _meetScheduleItemAdapter;
 
@@ -90,7 +91,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 var layoutManager = new AndroidX.RecyclerView.Widget.LinearLayoutManager(Activity);
                 recyclerView.SetLayoutManager(layoutManager);
                 recyclerView.SetAdapter(_meetScheduleItemAdapter);
-                Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+                _subscriptions.Add(Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
                         x => VmMeetSchedule.MeetSchedule.CollectionChanged += x,
                         x => VmMeetSchedule.MeetSchedule.CollectionChanged -= x)
                     .Subscribe(e =>
@@ -106,7 +107,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                                 .Move)
                                 _meetScheduleItemAdapter?.NotifyDataSetChanged();
                         });
-                    });
+                    }));
             }
         }
 
@@ -129,8 +130,10 @@ namespace LivetimingMedleyReader.Droid.Fragments
         {
             Logger.ModuleCalled(nameof(OnDestroyView));
             base.OnDestroyView();
-            // Clearing the list drops the references to the bindings held for this view.
+            // The bindings and the list's subscription end with the view.
+            _bindings.ForEach(x => x.Detach());
             _bindings.Clear();
+            _subscriptions.Clear();
         }
 
         #region ISupportFragment

@@ -47,6 +47,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
         /// clears the list.
         /// </summary>
         private readonly List<GalaSoft.MvvmLight.Helpers.Binding> _bindings = new();
+        private readonly System.Reactive.Disposables.CompositeDisposable _subscriptions = new();
         private ISwimmerRacesViewModel VmSwimmerRaces { get; } = StartUp.ServiceProvider.GetService(typeof(ISwimmerRacesViewModel)) as ISwimmerRacesViewModel;
         private ISwimmersViewModel VmSwimmer = StartUp.ServiceProvider.GetService(typeof(ISwimmersViewModel)) as ISwimmersViewModel;
         private IMeetEventsViewModel VmMeetEvents = StartUp.ServiceProvider.GetService(typeof(IMeetEventsViewModel)) as IMeetEventsViewModel;
@@ -221,7 +222,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
             }
 
             //What to do when the list of presenting data changes
-            Observable
+            _subscriptions.Add(Observable
                 .FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>
                     (x => VmSwimmerRaces.PresentingFlatCollection.CollectionChanged += x,
                         x => VmSwimmerRaces.PresentingFlatCollection.CollectionChanged -= x)
@@ -242,7 +243,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                             Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() => { PresentingAdapter?.NotifyDataSetChanged(); });
                         }
                     });
-                });
+                }));
 
         }
         #endregion
@@ -258,8 +259,8 @@ namespace LivetimingMedleyReader.Droid.Fragments
             Logger.ModuleCalled(nameof(OnHiddenChanged));
             base.OnHiddenChanged(hidden);
 
-            // Hiding stops sort-icon updates and tells the view model it is off screen. On showing
-            // again, the handler is not re-added here; OnCreateOptionsMenu adds it back.
+            // Hiding stops sort-icon updates and tells the view model it is off screen; showing
+            // again starts them anew.
             if (hidden)
             {
                 VmSwimmerRaces.PropertyChanged -= VmSwimmerRaces_PropertyChanged; 
@@ -267,6 +268,8 @@ namespace LivetimingMedleyReader.Droid.Fragments
             }
             else
             {
+                VmSwimmerRaces.PropertyChanged -= VmSwimmerRaces_PropertyChanged;
+                VmSwimmerRaces.PropertyChanged += VmSwimmerRaces_PropertyChanged;
                 VmSwimmerRaces.ViewModelDidAppear();
             }
         }
@@ -284,8 +287,9 @@ namespace LivetimingMedleyReader.Droid.Fragments
         {
             Logger.ModuleCalled(nameof(OnResume));
             base.OnResume();
-            // Only appearance is signalled here. PropertyChanged is re-attached when the options
-            // menu is recreated.
+            // Sort-icon updates start again, once, as the options menu also attaches them.
+            VmSwimmerRaces.PropertyChanged -= VmSwimmerRaces_PropertyChanged;
+            VmSwimmerRaces.PropertyChanged += VmSwimmerRaces_PropertyChanged;
             VmSwimmerRaces.ViewModelDidAppear();
         }
 
@@ -296,9 +300,11 @@ namespace LivetimingMedleyReader.Droid.Fragments
         {
             Logger.ModuleCalled(nameof(OnDestroyView));
             base.OnDestroyView();
-            // Dropping the list releases the bindings to the destroyed views. New ones are made as
-            // the header row is bound again.
+            // The bindings and the list's subscription end with the destroyed views. The header
+            // row's bindings are replaced as it is bound again.
+            _bindings.ForEach(x => x.Detach());
             _bindings.Clear();
+            _subscriptions.Clear();
         }
         #endregion
 
@@ -685,7 +691,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
             {
                 // Binding<int, string> converts the count to its string form on each change.
                 var setBind = new Binding<int, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingStatsUp, statsUp, () => statsUp.Text, BindingMode.OneWay);
-                _bindings.Add(setBind);
+                holder.SaveBinding(statsUp, setBind);
             }
             var statsUpCardView = holder.FindCachedViewById<CardView>(LivetimingMedleyReader.Droid.Resource.Id.smStatsUpCardView);
             if(statsUpCardView != null)
@@ -693,7 +699,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 // WhenSourceChanges runs the action whenever the flag changes, switching the card
                 // between Visible and Gone. Gone removes the card from the layout rather than
                 // leaving a gap.
-                _bindings.Add(new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleStatsUp, BindingMode.OneWay).WhenSourceChanges(() =>
+                holder.SaveBinding(statsUpCardView, new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleStatsUp, BindingMode.OneWay).WhenSourceChanges(() =>
                 {
                     statsUpCardView.Visibility = VmSwimmerRaces.UiPresentingVisibleStatsUp ? ViewStates.Visible : ViewStates.Gone;
                 }));
@@ -704,12 +710,12 @@ namespace LivetimingMedleyReader.Droid.Fragments
             if (statsDown?.Text != null)
             {
                 var setBind = new Binding<int, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingStatsDown, statsDown, () => statsDown.Text, BindingMode.OneWay);
-                _bindings.Add(setBind);
+                holder.SaveBinding(statsDown, setBind);
             }
             var statsDownCardView = holder.FindCachedViewById<CardView>(LivetimingMedleyReader.Droid.Resource.Id.smStatsDownCardView);
             if(statsDownCardView != null)
             {
-                _bindings.Add(new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleStatsDown, BindingMode.OneWay).WhenSourceChanges(() =>
+                holder.SaveBinding(statsDownCardView, new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleStatsDown, BindingMode.OneWay).WhenSourceChanges(() =>
                 {
                     statsDownCardView.Visibility = VmSwimmerRaces.UiPresentingVisibleStatsDown ? ViewStates.Visible : ViewStates.Gone;
                 }));
@@ -720,12 +726,12 @@ namespace LivetimingMedleyReader.Droid.Fragments
             if (statsFlat?.Text != null)
             {
                 var setBind = new Binding<int, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingStatsFlat, statsFlat, () => statsFlat.Text, BindingMode.OneWay);
-                _bindings.Add(setBind);
+                holder.SaveBinding(statsFlat, setBind);
             }
             var statsFlatCardView = holder.FindCachedViewById<CardView>(LivetimingMedleyReader.Droid.Resource.Id.smStatsFlatCardView);
             if(statsFlatCardView != null)
             {
-                _bindings.Add(new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleStatsFlat, BindingMode.OneWay).WhenSourceChanges(() =>
+                holder.SaveBinding(statsFlatCardView, new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleStatsFlat, BindingMode.OneWay).WhenSourceChanges(() =>
                 {
                     statsFlatCardView.Visibility = VmSwimmerRaces.UiPresentingVisibleStatsFlat ? ViewStates.Visible : ViewStates.Gone;
                 }));
@@ -736,12 +742,12 @@ namespace LivetimingMedleyReader.Droid.Fragments
             if (awardsGold?.Text != null)
             {
                 var setBind = new Binding<int, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingAwardsGold, awardsGold, () => awardsGold.Text, BindingMode.OneWay);
-                _bindings.Add(setBind);
+                holder.SaveBinding(awardsGold, setBind);
             }
             var awardsGoldCardView = holder.FindCachedViewById<CardView>(LivetimingMedleyReader.Droid.Resource.Id.smAwardGoldCardView);
             if(awardsGoldCardView != null)
             {
-                _bindings.Add(new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleAwardsGold, BindingMode.OneWay).WhenSourceChanges(() =>
+                holder.SaveBinding(awardsGoldCardView, new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleAwardsGold, BindingMode.OneWay).WhenSourceChanges(() =>
                 {
                     awardsGoldCardView.Visibility = VmSwimmerRaces.UiPresentingVisibleAwardsGold ? ViewStates.Visible : ViewStates.Gone;
                 }));
@@ -752,12 +758,12 @@ namespace LivetimingMedleyReader.Droid.Fragments
             if (awardsSilver?.Text != null)
             {
                 var setBind = new Binding<int, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingAwardsSilver, awardsSilver, () => awardsSilver.Text, BindingMode.OneWay);
-                _bindings.Add(setBind);
+                holder.SaveBinding(awardsSilver, setBind);
             }
             var awardsSilverCardView = holder.FindCachedViewById<CardView>(LivetimingMedleyReader.Droid.Resource.Id.smAwardSilverCardView);
             if(awardsSilverCardView != null)
             {
-                _bindings.Add(new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleAwardsSilver, BindingMode.OneWay).WhenSourceChanges(() =>
+                holder.SaveBinding(awardsSilverCardView, new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleAwardsSilver, BindingMode.OneWay).WhenSourceChanges(() =>
                 {
                     awardsSilverCardView.Visibility = VmSwimmerRaces.UiPresentingVisibleAwardsSilver ? ViewStates.Visible : ViewStates.Gone;
                 }));
@@ -768,12 +774,12 @@ namespace LivetimingMedleyReader.Droid.Fragments
             if (awardsBronze?.Text != null)
             {
                 var setBind = new Binding<int, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingAwardsBronze, awardsBronze, () => awardsBronze.Text, BindingMode.OneWay);
-                _bindings.Add(setBind);
+                holder.SaveBinding(awardsBronze, setBind);
             }
             var awardsBronzeCardView = holder.FindCachedViewById<CardView>(LivetimingMedleyReader.Droid.Resource.Id.smAwardBronzeCardView);
             if(awardsBronzeCardView != null)
             {
-                _bindings.Add(new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleAwardsBronze, BindingMode.OneWay).WhenSourceChanges(() =>
+                holder.SaveBinding(awardsBronzeCardView, new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleAwardsBronze, BindingMode.OneWay).WhenSourceChanges(() =>
                 {
                     awardsBronzeCardView.Visibility = VmSwimmerRaces.UiPresentingVisibleAwardsBronze ? ViewStates.Visible : ViewStates.Gone;
                 }));
@@ -784,12 +790,12 @@ namespace LivetimingMedleyReader.Droid.Fragments
             if (awardsTop?.Text != null)
             {
                 var setBind = new Binding<int, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingAwardsTop, awardsTop, () => awardsTop.Text, BindingMode.OneWay);
-                _bindings.Add(setBind);
+                holder.SaveBinding(awardsTop, setBind);
             }
             var awardsTopCardView = holder.FindCachedViewById<CardView>(LivetimingMedleyReader.Droid.Resource.Id.smAwardTopCardView);
             if(awardsTopCardView != null)
             {
-                _bindings.Add(new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleAwardsTop, BindingMode.OneWay).WhenSourceChanges(() =>
+                holder.SaveBinding(awardsTopCardView, new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleAwardsTop, BindingMode.OneWay).WhenSourceChanges(() =>
                 {
                     awardsTopCardView.Visibility = VmSwimmerRaces.UiPresentingVisibleAwardsTop ? ViewStates.Visible : ViewStates.Gone;
                 }));
@@ -800,12 +806,12 @@ namespace LivetimingMedleyReader.Droid.Fragments
             if (rankedUp?.Text != null)
             {
                 var setBind = new Binding<int, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingRankedUp, rankedUp, () => rankedUp.Text, BindingMode.OneWay);
-                _bindings.Add(setBind);
+                holder.SaveBinding(rankedUp, setBind);
             }
             var rankedUpCardView = holder.FindCachedViewById<CardView>(LivetimingMedleyReader.Droid.Resource.Id.smRankedUpCardView);
             if(rankedUpCardView != null)
             {
-                _bindings.Add(new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleRankedUp, BindingMode.OneWay).WhenSourceChanges(() =>
+                holder.SaveBinding(rankedUpCardView, new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleRankedUp, BindingMode.OneWay).WhenSourceChanges(() =>
                 {
                     rankedUpCardView.Visibility = VmSwimmerRaces.UiPresentingVisibleRankedUp ? ViewStates.Visible : ViewStates.Gone;
                 }));
@@ -816,14 +822,14 @@ namespace LivetimingMedleyReader.Droid.Fragments
             if (rankedFlat?.Text != null)
             {
                 var setBind = new Binding<int, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingRankedFlat, rankedFlat, () => rankedFlat.Text, BindingMode.OneWay);
-                _bindings.Add(setBind);
+                holder.SaveBinding(rankedFlat, setBind);
             }
             var rankedFlatCardView = holder.FindCachedViewById<CardView>(LivetimingMedleyReader.Droid.Resource.Id.smRankedFlatCardView);
             // For this card, the existence test reads TextAlignment instead of comparing the view
             // with null.
             if(rankedFlatCardView?.TextAlignment != null)
             {
-                _bindings.Add(new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleRankedFlat, BindingMode.OneWay).WhenSourceChanges(() =>
+                holder.SaveBinding(rankedFlatCardView, new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleRankedFlat, BindingMode.OneWay).WhenSourceChanges(() =>
                 {
                     rankedFlatCardView.Visibility = VmSwimmerRaces.UiPresentingVisibleRankedFlat ? ViewStates.Visible : ViewStates.Gone;
                 }));
@@ -834,12 +840,12 @@ namespace LivetimingMedleyReader.Droid.Fragments
             if (rankedDown?.Text != null)
             {
                 var setBind = new Binding<int, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingRankedDown, rankedDown, () => rankedDown.Text, BindingMode.OneWay);
-                _bindings.Add(setBind);
+                holder.SaveBinding(rankedDown, setBind);
             }
             var rankedDownCardView = holder.FindCachedViewById<CardView>(LivetimingMedleyReader.Droid.Resource.Id.smRankedDownCardView);
             if(rankedDownCardView != null)
             {
-                _bindings.Add(new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleRankedDown, BindingMode.OneWay)
+                holder.SaveBinding(rankedDownCardView, new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiPresentingVisibleRankedDown, BindingMode.OneWay)
                     .WhenSourceChanges(() =>
                     {
                         rankedDownCardView.Visibility = VmSwimmerRaces.UiPresentingVisibleRankedDown ? ViewStates.Visible : ViewStates.Gone;
@@ -851,9 +857,9 @@ namespace LivetimingMedleyReader.Droid.Fragments
             {
                 // The title text and its visibility are bound separately, so an empty title can be
                 // hidden without clearing its text.
-                _bindings.Add(new Binding<string, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiTitle, textViewTitle, () => textViewTitle.Text, BindingMode.OneWay));
+                holder.SaveBinding(textViewTitle, new Binding<string, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiTitle, textViewTitle, () => textViewTitle.Text, BindingMode.OneWay));
                 var setBindVisible = new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiTitleVisible, BindingMode.OneWay);
-                _bindings.Add(setBindVisible.WhenSourceChanges(() =>
+                holder.SaveBinding("textViewTitleVisibility", setBindVisible.WhenSourceChanges(() =>
                 {
                     textViewTitle.Visibility = VmSwimmerRaces.UiTitleVisible ? ViewStates.Visible : ViewStates.Gone;
                 }));
@@ -862,9 +868,9 @@ namespace LivetimingMedleyReader.Droid.Fragments
             var textViewSubTitle = holder.FindCachedViewById<TextView>(LivetimingMedleyReader.Droid.Resource.Id.presenting_race_view_sub_title);
             if (textViewSubTitle?.Text != null)
             {
-                _bindings.Add(new Binding<string, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiSubTitle, textViewSubTitle, () => textViewSubTitle.Text, BindingMode.OneWay));
+                holder.SaveBinding(textViewSubTitle, new Binding<string, string>(VmSwimmerRaces, () => VmSwimmerRaces.UiSubTitle, textViewSubTitle, () => textViewSubTitle.Text, BindingMode.OneWay));
                 var setBindVisible = new Binding<bool, bool>(VmSwimmerRaces, () => VmSwimmerRaces.UiSubTitleVisible, BindingMode.OneWay);
-                _bindings.Add(setBindVisible.WhenSourceChanges(() =>
+                holder.SaveBinding("textViewSubTitleVisibility", setBindVisible.WhenSourceChanges(() =>
                 {
                     textViewSubTitle.Visibility = VmSwimmerRaces.UiSubTitleVisible ? ViewStates.Visible : ViewStates.Gone;
                 }));
@@ -1179,13 +1185,13 @@ namespace LivetimingMedleyReader.Droid.Fragments
 
             var pLaneLapTimeExpander = newView.FindViewById(LivetimingMedleyReader.Droid.Resource.Id.recyclerViewLaneTimes) as RecyclerView;
             var pTeamTimeExpander = newView.FindViewById(Resource.Id.recyclerViewTeamTimes) as RecyclerView;
-            // Both lists are toggled together, based on what is visible now rather than on the
-            // item flag, so no rebind is needed. Lap or team visibility rules from binding apply
-            // again only on the next bind.
+            // Both lists are toggled together, following the item flag just flipped, so no rebind
+            // is needed. Lap or team visibility rules from binding apply again only on the next
+            // bind.
             if (pLaneLapTimeExpander != null && pTeamTimeExpander != null)
             {
                 // Different setting on the accordions based on whether they are open or not
-                if (pLaneLapTimeExpander.Visibility == ViewStates.Visible)
+                if (pres?.IsExpanded == false)
                 {
                     var viewSlideUp = AnimationUtils.LoadAnimation(Activity, LivetimingMedleyReader.Droid.Resource.Animation.abc_slide_in_bottom);
                     if (viewSlideUp != null)

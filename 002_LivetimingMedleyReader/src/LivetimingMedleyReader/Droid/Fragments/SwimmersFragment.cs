@@ -34,6 +34,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
     public class SwimmersFragment : AndroidX.Fragment.App.Fragment, ISupportFragment
     {
         private readonly List<GalaSoft.MvvmLight.Helpers.Binding> _bindings = new List<GalaSoft.MvvmLight.Helpers.Binding>();
+        private readonly System.Reactive.Disposables.CompositeDisposable _subscriptions = new();
         private SearchView _searchView;
         private CheckBox _checkBoxAllItems;
         private bool _checkBoxAllItemsChecked;
@@ -123,7 +124,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 _bindings.Add(bindingObserver3);
             }
             // Observers (to update ui on model's change)
-            Observable.FromEventPattern<System.Collections.Specialized.NotifyCollectionChangedEventHandler, System.Collections.Specialized.NotifyCollectionChangedEventArgs>(
+            _subscriptions.Add(Observable.FromEventPattern<System.Collections.Specialized.NotifyCollectionChangedEventHandler, System.Collections.Specialized.NotifyCollectionChangedEventArgs>(
                     x => VmSwimmers.FilteredSwimmers.CollectionChanged += x,
                     x => VmSwimmers.FilteredSwimmers.CollectionChanged -= x)
                 .Subscribe(e =>
@@ -139,12 +140,12 @@ namespace LivetimingMedleyReader.Droid.Fragments
                             _swimmerCollectionItemAdapter?.NotifyDataSetChanged();
                         }
                     }));
-                });            
+                }));            
             // Once award data loads, rows are redrawn so medal icons replace the gender icons.
-            Observable.FromEvent(x => AwardsMeetSwimmersViewModel.ViewModelDataLoaded += x, x => AwardsMeetSwimmersViewModel.ViewModelDataLoaded -= x)
+            _subscriptions.Add(Observable.FromEvent(x => AwardsMeetSwimmersViewModel.ViewModelDataLoaded += x, x => AwardsMeetSwimmersViewModel.ViewModelDataLoaded -= x)
                 .Subscribe(e => {
                     MainThread.BeginInvokeOnMainThread(() => _swimmerCollectionItemAdapter?.NotifyDataSetChanged());
-                });
+                }));
 
             var TheList = view.FindViewById<RecyclerView>(Resource.Id.itemsListSwimmers);
             if (TheList != null)
@@ -279,6 +280,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
             }
             else
             {
+                AttachMenuHandlers();
                 _searchView?.SetQuery(SearchText, false);
                 VmSwimmers.ViewModelDidAppear();
                 // Load swimmers
@@ -311,6 +313,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
             Logger.ModuleCalled(nameof(OnResume));
             base.OnResume();
             VmSwimmers.ViewModelDidAppear();
+            AttachMenuHandlers();
             if (_checkBoxAllItems != null)
             {
                 // The checkbox is restored from the view model, which may have changed while the
@@ -323,13 +326,33 @@ namespace LivetimingMedleyReader.Droid.Fragments
             AwardsMeetSwimmersViewModel.LoadDataAsync(meetInformationViewModel.MeetItem.MedleyLivetimingPath);            
         }
 
+        /// <summary>
+        /// Attaches the search and select-all handlers that pause and hide remove, once each.
+        /// </summary>
+        private void AttachMenuHandlers()
+        {
+            if (_searchView != null)
+            {
+                _searchView.QueryTextChange -= SearchView_QueryTextChange;
+                _searchView.QueryTextChange += SearchView_QueryTextChange;
+                _searchView.QueryTextSubmit -= SearchView_QueryTextSubmit;
+                _searchView.QueryTextSubmit += SearchView_QueryTextSubmit;
+            }
+            if (_checkBoxAllItems != null)
+            {
+                _checkBoxAllItems.Click -= CheckBoxAllItems_Click;
+                _checkBoxAllItems.Click += CheckBoxAllItems_Click;
+            }
+        }
+
         public override void OnDestroyView()
         {
             Logger.ModuleCalled(nameof(OnDestroyView));
             base.OnDestroyView();            
-            // Dropping the bindings lets them be collected so they no longer update views that are
-            // gone.
-            _bindings?.Clear();           
+            // The bindings and subscriptions end, so they no longer update views that are gone.
+            _bindings?.ForEach(x => x.Detach());
+            _bindings?.Clear();
+            _subscriptions.Clear();           
             if (VmSwimmers != null)
             {
                 // Clears the busy flag so the next view does not start with a spinning refresher.
