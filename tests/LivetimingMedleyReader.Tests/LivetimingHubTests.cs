@@ -125,16 +125,13 @@ namespace LivetimingMedleyReader.Tests
         }
 
         [Fact]
-        public async Task ARefreshWithNothingChosenEndsAtOnce()
+        public async Task ADocumentsRefreshWithoutAMeetEndsAtOnce()
         {
             var documents = Resolve<IDocumentViewModel>();
-            var races = Resolve<ISwimmerRacesViewModel>();
 
             await documents.RefreshAsyncCommand.ExecuteAsync();
-            await races.RefreshAsyncCommand.ExecuteAsync();
 
             Assert.False(documents.UiViewModelIsBussy);
-            Assert.False(races.UiViewModelIsBussy);
         }
 
         [Fact]

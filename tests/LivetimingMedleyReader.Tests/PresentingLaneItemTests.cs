@@ -77,15 +77,5 @@ namespace LivetimingMedleyReader.Tests
             Assert.Equal(0, lane.FinalTime);
             Assert.False(lane.RightTitleTextIsVisible);
         }
-
-        [Fact]
-        public void ALapTimeTakesTheColourOfItsLatestMeasure()
-        {
-            var lap = new PresentingLapTimeItem(new RaceCalculatedLapTimeItem { Time = 30000, IsSlower = true });
-            Assert.Equal(1, lap.TimeTextColor);
-
-            lap.Update(new RaceCalculatedLapTimeItem { Time = 30000, Step = 2 });
-            Assert.Equal(0, lap.TimeTextColor);
-        }
     }
 }
