@@ -70,27 +70,27 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
         // order, so deltas are applied in request order.
         Observable.Interval(TimeSpan.FromHours(1)).StartWith(0).Select(_ => ApiSwimLaneLiveBlob.GetServerTimeDelta(CancellationToken.None)).Concat().Subscribe(delta =>
         {
-            var localTime = InternetDateTime.GetNetworkTime();
-            var ntpTime = DateTime.UtcNow;
+            var ntpTime = InternetDateTime.GetNetworkTime();
+            var localTime = DateTime.UtcNow;
             _ltmServerTimeDelta = 0;
             // The difference between the network time and the device clock is added to the server
             // delta in milliseconds. Example: device 500 ms ahead of network time and server delta
             // 1,200 gives -500 + 1,200 = 700. If the dates differ, only the server delta is used.
-            if (ntpTime > localTime && localTime.Date == ntpTime.Date)
+            if (localTime > ntpTime && ntpTime.Date == localTime.Date)
             {
-                _ltmServerTimeDelta = (int)(ntpTime - localTime).TotalMilliseconds * -1;
+                _ltmServerTimeDelta = (int)(localTime - ntpTime).TotalMilliseconds * -1;
                 _ltmServerTimeDelta = _ltmServerTimeDelta + delta;
             }
-            else if (ntpTime < localTime && localTime.Date == ntpTime.Date)
+            else if (localTime < ntpTime && ntpTime.Date == localTime.Date)
             {
-                _ltmServerTimeDelta = (int)(localTime - ntpTime).TotalMilliseconds;
+                _ltmServerTimeDelta = (int)(ntpTime - localTime).TotalMilliseconds;
                 _ltmServerTimeDelta = _ltmServerTimeDelta + delta;
             }
-            else if (localTime.Date != ntpTime.Date)
+            else if (ntpTime.Date != localTime.Date)
             {
                 _ltmServerTimeDelta = delta;
             }
-            Logger.LogWarning("{arg1} {arg2} {arg3}", ntpTime, localTime, TimeSpan.FromMilliseconds(_ltmServerTimeDelta));
+            Logger.LogWarning("{localTime} {ntpTime} {delta}", localTime, ntpTime, TimeSpan.FromMilliseconds(_ltmServerTimeDelta));
             // The polling loop ignores updates until this is set, so no race is started before a
             // delta exists.
             _timeIsSet = true;
@@ -199,7 +199,7 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
     /// The result is in milliseconds: ticks / 10,000. Example: 2.5 s = 25,000,000 ticks, which
     /// gives 2,500.
     /// </summary>
-    public long RaceElapsedTimeTicks => (DateTime.Now.TimeOfDay.Ticks - RaceStartDateTimeNowTimeOfDayTicks) / 10000;
+    public long RaceElapsedTimeTicks => (DateTime.Now.TimeOfDay.Ticks - RaceStartDateTimeNowTimeOfDayTicks) / TimeSpan.TicksPerMillisecond;
 
     public string StopWatchTimeText
     {
@@ -361,7 +361,7 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
             // Maps the server's start onto the local clock. Both arguments are milliseconds of the
             // day. Example: start 36,000,000 (10:00:00) and server 36,005,000 means 5,000 ms have
             // elapsed, so the start is placed 50,000,000 ticks before local now.
-            var now = (timeAtServer - startTimeTick) * 10000L > 0 ? DateTime.Now.TimeOfDay.Ticks - ((timeAtServer - startTimeTick) * 10000L) : DateTime.Now.TimeOfDay.Ticks;
+            var now = (timeAtServer - startTimeTick) * TimeSpan.TicksPerMillisecond > 0 ? DateTime.Now.TimeOfDay.Ticks - ((timeAtServer - startTimeTick) * TimeSpan.TicksPerMillisecond) : DateTime.Now.TimeOfDay.Ticks;
             // Re-anchors only when there is no start yet or the existing one is more than 2 s off,
             // so small differences between polls don't restart the lanes.
             if (RaceStartDateTimeNowTimeOfDayTicks == 0 || RaceStartDateTimeNowTimeOfDayTicks < now - TimeSpan.FromSeconds(2).Ticks || RaceStartDateTimeNowTimeOfDayTicks > now + TimeSpan.FromSeconds(2).Ticks)
@@ -439,14 +439,13 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
         Logger.ModuleWithIdCalled(MeetInformationViewModel.Id ?? string.Empty);
         Logger.LogDebug("[{ManagedThreadId}] {nameof}", Thread.CurrentThread.ManagedThreadId, nameof(OnLiveRaceCollectionUpdated));
 
-        CancellationToken cancellationToken = CancellationToken.None;
         ViewModelLoadData?.Invoke();
 
         // Polling only applies the live race while IsLive; a heat chosen with SetLiveHeat or the
         // heat commands sets it false and is not overwritten.
         if (IsLive && !string.IsNullOrEmpty(MeetInformationViewModel.Id))
         {
-            _ = _liveRaceCollectionRestService.GetLiveRaceObservable(MeetInformationViewModel.Id, cancellationToken)
+            _ = _liveRaceCollectionRestService.GetLiveRaceObservable(MeetInformationViewModel.Id, CancellationToken.None)
                 .Subscribe(liveRaceCollection =>
                 {
                     if (liveRaceCollection is not null)
@@ -532,8 +531,7 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
             return;
         }
 
-        CancellationToken cancellationToken = CancellationToken.None;
-        _ = _liveHeatRaceCollectionRestService.GetLiveHeatRaceCollectionObservable(MeetInformationViewModel.Id, eventNumber.ToString(CultureInfo.InvariantCulture), heatNumber.ToString(CultureInfo.InvariantCulture), cancellationToken)
+        _ = _liveHeatRaceCollectionRestService.GetLiveHeatRaceCollectionObservable(MeetInformationViewModel.Id, eventNumber.ToString(CultureInfo.InvariantCulture), heatNumber.ToString(CultureInfo.InvariantCulture), CancellationToken.None)
             .Subscribe(liveRaceCollection =>
             {
                 if (liveRaceCollection is not null)
@@ -631,8 +629,8 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
                     {
                         if (PresentingLanes.Max(x => x.FinalTime) > RaceElapsedTimeTicks)
                         {
-                            Logger.LogDebug("[{ManagedThreadId}] Max running time: {IntExtenstions} {LongExtensions} {RaceStartDateTimeNowTimeOfDayTicks} {nativeRunningTimeOfDay}", Thread.CurrentThread.ManagedThreadId, PresentingLanes.Max(x => x.FinalTime).TimeStampToString(), RaceElapsedTimeTicks.TimeStampToString(), RaceStartDateTimeNowTimeOfDayTicks, RaceStartDateTimeNowTimeOfDayTicks + ((RaceElapsedTimeTicks - PresentingLanes.Max(x => x.FinalTime)) * 10000));
-                            RaceStartDateTimeNowTimeOfDayTicks += (RaceElapsedTimeTicks - PresentingLanes.Max(x => x.FinalTime)) * 10000;
+                            Logger.LogDebug("[{ManagedThreadId}] Max running time: {IntExtenstions} {LongExtensions} {RaceStartDateTimeNowTimeOfDayTicks} {nativeRunningTimeOfDay}", Thread.CurrentThread.ManagedThreadId, PresentingLanes.Max(x => x.FinalTime).TimeStampToString(), RaceElapsedTimeTicks.TimeStampToString(), RaceStartDateTimeNowTimeOfDayTicks, RaceStartDateTimeNowTimeOfDayTicks + ((RaceElapsedTimeTicks - PresentingLanes.Max(x => x.FinalTime)) * TimeSpan.TicksPerMillisecond));
+                            RaceStartDateTimeNowTimeOfDayTicks += (RaceElapsedTimeTicks - PresentingLanes.Max(x => x.FinalTime)) * TimeSpan.TicksPerMillisecond;
                             PresentingLanes[i].StartRace(RaceStartDateTimeNowTimeOfDayTicks);
                         }
                     }
@@ -658,9 +656,7 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
 
                     foreach (var raceItem in race.ToList())
                     {
-                        var item = raceItem;
-                        var laneAdjusted = item.Lane + (VmMeetEvents?.MeetEvents?.AdjustLaneNumbering ?? 0);
-                        item.Lane = laneAdjusted;
+                        raceItem.Lane += VmMeetEvents?.MeetEvents?.AdjustLaneNumbering ?? 0;
                         var updatedPresentingLane = new PresentingLaneItem(raceItem, 1)
                         {
                             PressurePlates = VmMeetEvents?.MeetEvents?.PressurePlates ?? 1,
@@ -826,8 +822,7 @@ public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
 
         _ = Task.Run(async () =>
         {
-            var RaceIsRunning = true;
-            while (!cancellationToken.IsCancellationRequested & RaceIsRunning)
+            while (!cancellationToken.IsCancellationRequested)
             {
                 try
                 {

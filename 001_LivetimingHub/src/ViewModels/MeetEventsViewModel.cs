@@ -41,7 +41,7 @@ namespace LivetimingHub.ViewModels
 
         public MeetEventsViewModel(IMeetEventsRestService meetEventRestService, ILogger<MeetEventsViewModel> logger)
         {
-            Logger = logger; Logger.ClassInitialized("MeetEventsViewModel");
+            Logger = logger; Logger.ClassInitialized(nameof(MeetEventsViewModel));
             _meetEventRestService = meetEventRestService ?? throw new ArgumentNullException(nameof(meetEventRestService));
 
             MeetInformationViewModel.ModelUpdated += MeetInformationViewModel_ModelUpdated;
@@ -118,14 +118,14 @@ namespace LivetimingHub.ViewModels
 
         public MeetEventHeatItem GetPreviousMeetEventHeat(int eventNumber, int heatNumber)
         {
-            var nextMeetEventHeat = new MeetEventHeatItem(new MeetEventItem());
+            var previousMeetEventHeat = new MeetEventHeatItem(new MeetEventItem());
             var events = _meetEvents.Sessions.SelectMany(x => x.MeetEvents).ToList();
             var currentIndex = events.FindIndex(x => x.EventNumber == eventNumber);
 
             if (currentIndex < 0)
             {
-                nextMeetEventHeat.MeetEventItem.EventNumber = -1;
-                return nextMeetEventHeat;
+                previousMeetEventHeat.MeetEventItem.EventNumber = -1;
+                return previousMeetEventHeat;
             }
 
             var currentMeetEventItem = events[currentIndex];
@@ -133,18 +133,18 @@ namespace LivetimingHub.ViewModels
             // event 5 heat 1 becomes event 4 heat AntallHeat.
             if (heatNumber <= 1)
             {
-                nextMeetEventHeat.MeetEventItem = GetPreviousMeetEventItem(currentMeetEventItem);
+                previousMeetEventHeat.MeetEventItem = GetPreviousMeetEventItem(currentMeetEventItem);
                 // At the first event the same event comes back, so the heat number is kept as
                 // given.
-                nextMeetEventHeat.Heat = nextMeetEventHeat.MeetEventItem.EventNumber != currentMeetEventItem.EventNumber ? nextMeetEventHeat.MeetEventItem.AntallHeat : heatNumber;
+                previousMeetEventHeat.Heat = previousMeetEventHeat.MeetEventItem.EventNumber != currentMeetEventItem.EventNumber ? previousMeetEventHeat.MeetEventItem.AntallHeat : heatNumber;
             }
             else
             {
-                nextMeetEventHeat.MeetEventItem = currentMeetEventItem;
-                nextMeetEventHeat.Heat = heatNumber - 1;
+                previousMeetEventHeat.MeetEventItem = currentMeetEventItem;
+                previousMeetEventHeat.Heat = heatNumber - 1;
             }
 
-            return nextMeetEventHeat;
+            return previousMeetEventHeat;
         }
         
         public override void ViewModelDidAppear()
@@ -179,11 +179,11 @@ namespace LivetimingHub.ViewModels
             var cancellationToken = new CancellationToken();
             ViewModelLoadData?.Invoke();
             UiViewModelIsBussy = true;
-            _meetEventRestService.GetMeetEventObservable(MeetInformationViewModel.Id, cancellationToken, clearCache).Subscribe((returnedRace) =>
+            _meetEventRestService.GetMeetEventObservable(MeetInformationViewModel.Id, cancellationToken, clearCache).Subscribe(returnedMeetEvents =>
             {
                 if (!cancellationToken.IsCancellationRequested)
                 {
-                    UpdateMeetEvents(returnedRace);
+                    UpdateMeetEvents(returnedMeetEvents);
                 }
                 UiViewModelIsBussy = false;
                 ViewModelDataLoaded?.Invoke();
@@ -291,11 +291,11 @@ namespace LivetimingHub.ViewModels
 
             if (MeetEvents?.Sessions is not null)
             {
-                var minDate = MeetEvents.Sessions.Select(x => x).ToList().Select(x => x.MeetEvents).SelectMany(x => x).Min(x => x.EventDate);
+                var minDate = MeetEvents.Sessions.ToList().SelectMany(x => x.MeetEvents).Min(x => x.EventDate);
                 var index = 0;
                 // Events before today sort last, followed by date, session and event number. For
                 // example, a past day-1 event follows today's events.
-                foreach (var item in MeetEvents.Sessions.Select(x => x).ToList().Select(x => x.MeetEvents).SelectMany(x => x).OrderBy(x => x?.EventDate < DateTime.Now.Date ? 1 : 0).ThenBy(x => x.EventDate).ThenBy(x => x.Session).ThenBy(x => x.EventNumber).ToList())
+                foreach (var item in MeetEvents.Sessions.ToList().SelectMany(x => x.MeetEvents).OrderBy(x => x?.EventDate < DateTime.Now.Date ? 1 : 0).ThenBy(x => x.EventDate).ThenBy(x => x.Session).ThenBy(x => x.EventNumber).ToList())
                 {
                     index++;
                     SortedMeetEventList.Add(new EventSortingModel

@@ -386,10 +386,10 @@ namespace LivetimingHub.ViewModels
                 {
                     // Estimated minus qualifying time. Example: 62500 - 61000 = 1500, shown with a
                     // leading "+".
-                    var remaningTime = (RaceItemRaw.EstimatedFinalTime - RaceItemRaw.QualificationTime).TimeStampToString();
+                    var timeDifference = (RaceItemRaw.EstimatedFinalTime - RaceItemRaw.QualificationTime).TimeStampToString();
                     if (RaceItemRaw.EstimatedFinalTime - RaceItemRaw.QualificationTime > 0)
-                        return "+" + remaningTime;
-                    return remaningTime;
+                        return "+" + timeDifference;
+                    return timeDifference;
                 }
                     return "";
             }
@@ -559,7 +559,7 @@ namespace LivetimingHub.ViewModels
         /// factor 2, Speed 60000, 1 lap, 30000 ms past start plus FinalTime gives 2 + 30000 * 2 /
         /// 60000 = 3.0 lengths.
         /// </summary>
-        public float LengthsSwamNow => IsLaneReady ? (LapsSwamNow * _pressurePlateFactor) + ((System.DateTime.Now.TimeOfDay.Ticks / 10000) - ((RaceStartTimeTick / 10000) + FinalTime)) * ((float)_pressurePlateFactor / (float)Speed) : LapsSwamNow * _pressurePlateFactor;
+        public float LengthsSwamNow => IsLaneReady ? (LapsSwamNow * _pressurePlateFactor) + ((System.DateTime.Now.TimeOfDay.Ticks / TimeSpan.TicksPerMillisecond) - ((RaceStartTimeTick / TimeSpan.TicksPerMillisecond) + FinalTime)) * ((float)_pressurePlateFactor / Speed) : LapsSwamNow * _pressurePlateFactor;
         public string MetersSwam
         {
             get => _metersSwam;
@@ -635,11 +635,11 @@ namespace LivetimingHub.ViewModels
               : (NumberOfLengths * (PressurePlateDistance / _pressurePlateFactor)).ToString(CultureInfo.InvariantCulture);
         }
 
-        private bool _anitmationNeedsToStart = false;
+        private bool _animationNeedsToStart = false;
         public bool AnimationNeedsToStart
         {
-            get => _anitmationNeedsToStart;
-            set => UiSetProperty(ref _anitmationNeedsToStart, value);
+            get => _animationNeedsToStart;
+            set => UiSetProperty(ref _animationNeedsToStart, value);
         }
         /// <summary>
         /// Requires a running, ready lane that is not yet at its last length, has a swimmer, and
@@ -757,9 +757,9 @@ namespace LivetimingHub.ViewModels
                 {
                     var returnArray = new List<float>();
 
-                    var aEstimatedLapsCount = RaceItemRaw.EstimatedLaps.Count;
+                    var estimatedLapsCount = RaceItemRaw.EstimatedLaps.Count;
 
-                    if (aEstimatedLapsCount > 0 && AnimationReady)
+                    if (estimatedLapsCount > 0 && AnimationReady)
                     {
                         returnArray.Add(0);
                         returnArray.Add(DurationToFirstTurn);

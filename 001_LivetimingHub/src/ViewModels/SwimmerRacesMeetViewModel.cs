@@ -45,13 +45,13 @@ namespace LivetimingHub.ViewModels
             }
         }                
 
-        private void Clear([System.Runtime.CompilerServices.CallerMemberName]string callerMemeberName = "")
+        private void Clear([System.Runtime.CompilerServices.CallerMemberName]string callerMemberName = "")
         {
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 using (Logger.BeginScope(TAG))
                 {
-                    Logger.LogTrace($"[{Thread.CurrentThread.ManagedThreadId}] {nameof(Clear)} called from {callerMemeberName}");
+                    Logger.LogTrace($"[{Thread.CurrentThread.ManagedThreadId}] {nameof(Clear)} called from {callerMemberName}");
 
                     Presenting.Clear();
                     PresentingFlatCollection.Clear();
@@ -202,7 +202,7 @@ namespace LivetimingHub.ViewModels
                 {
                     // A title is visible only when it is not empty. Visibility updates only when
                     // the text actually changes.
-                    UiTitleVisible = string.IsNullOrEmpty(value) ? false : true;
+                    UiTitleVisible = !string.IsNullOrEmpty(value);
                 }
             }
         }
@@ -216,7 +216,7 @@ namespace LivetimingHub.ViewModels
             {
                 if (UiSetProperty(ref _subTitleString, value))
                 {
-                    UiSubTitleVisible = string.IsNullOrEmpty(value) ? false : true;
+                    UiSubTitleVisible = !string.IsNullOrEmpty(value);
                 }
             }
         }
@@ -601,7 +601,7 @@ namespace LivetimingHub.ViewModels
 
                 // This groups _race by event number so that each event can pick its own layout in
                 // the loop below.
-                var testing = _race.OrderBy(raceEventItem => raceEventItem.SortRating).ThenBy(raceEventItem => raceEventItem.EventNumber).ThenBy(raceEventItem => raceEventItem.EventNumber).
+                var raceEvents = _race.OrderBy(raceEventItem => raceEventItem.SortRating).ThenBy(raceEventItem => raceEventItem.EventNumber).ThenBy(raceEventItem => raceEventItem.EventNumber).
                     GroupBy(raceEventItem => raceEventItem.EventNumber).Select(raceEventGroup => new { RaceEventGroupKey = raceEventGroup.Key, Races = raceEventGroup.ToList() }).ToList();
 
                 PresentingCollection listToPresent = new();
@@ -611,7 +611,7 @@ namespace LivetimingHub.ViewModels
                 SortOrder = SortType.Auto;
                 RaisePropertyChanged(nameof(SortOrder));                
 
-                foreach (var race in testing.ToList())
+                foreach (var race in raceEvents.ToList())
                 {
                     if (cts.HasValue)
                     {
@@ -770,7 +770,7 @@ namespace LivetimingHub.ViewModels
         internal void LoadData(bool clearCache = false)
         {
             Logger.ModuleCalled();
-            CancellationToken viewModelLoadDataCancelletionToken = CancellationToken.None;
+            CancellationToken cancellationToken = CancellationToken.None;
 
             UiViewModelIsBussy = true;
             ViewModelLoadData?.Invoke();
@@ -789,17 +789,17 @@ namespace LivetimingHub.ViewModels
 
             // The single-swimmer endpoint is used when there is one swimmer or when any club is
             // chosen. Otherwise the multi-swimmer endpoint is used.
-            var csObservableTest = Swimmers == null || Swimmers.Count == 1 || (SwimClubs != null && SwimClubs.Any()) ?
-                 _raceRestService.GetSwimmerRacesObservable(MeetInformationViewModel.Id, "0", swimClubIdsList, swimmerIdsList, viewModelLoadDataCancelletionToken, clearCache)
-                 : _raceRestService.GetSwimmersRacesObservable(MeetInformationViewModel.Id, "0", swimClubIdsList, swimmerIdsList, viewModelLoadDataCancelletionToken, clearCache);
+            var racesObservable = Swimmers == null || Swimmers.Count == 1 || (SwimClubs != null && SwimClubs.Any()) ?
+                 _raceRestService.GetSwimmerRacesObservable(MeetInformationViewModel.Id, "0", swimClubIdsList, swimmerIdsList, cancellationToken, clearCache)
+                 : _raceRestService.GetSwimmersRacesObservable(MeetInformationViewModel.Id, "0", swimClubIdsList, swimmerIdsList, cancellationToken, clearCache);
 
-            csObservableTest.Subscribe(returnedRace =>
+            racesObservable.Subscribe(returnedRace =>
             {
-                if (!viewModelLoadDataCancelletionToken.IsCancellationRequested)
+                if (!cancellationToken.IsCancellationRequested)
                 {
                     if (returnedRace != null)
                     {
-                        UpdateRace(returnedRace, viewModelLoadDataCancelletionToken);
+                        UpdateRace(returnedRace, cancellationToken);
                     }
                 }
                 // Each value the observable pushes clears the busy flag and raises
@@ -819,7 +819,7 @@ namespace LivetimingHub.ViewModels
                        if (((Refit.ApiException)ex).StatusCode == HttpStatusCode.NotFound)
                        {
                            Logger.LogInformation(ex.Message, ex);
-                           UpdateRace(new HashSet<RaceItem>(), viewModelLoadDataCancelletionToken);
+                           UpdateRace(new HashSet<RaceItem>(), cancellationToken);
                        }
                        else
                        {
@@ -858,7 +858,7 @@ namespace LivetimingHub.ViewModels
            });
         }
 
-        private void UpdateRace(IEnumerable<RaceItem> raceCollection, CancellationToken UpdateRaceCTS)
+        private void UpdateRace(IEnumerable<RaceItem> raceCollection, CancellationToken cancellationToken)
         {
             using (Logger.BeginScope(TAG))
             {
@@ -894,19 +894,19 @@ namespace LivetimingHub.ViewModels
                     switch (SortOrder)
                     {
                         case SortType.ByClass:
-                            SortByClass(UpdateRaceCTS);
+                            SortByClass(cancellationToken);
                             break;
                         case SortType.ByHeat:
-                            SortByHeat(UpdateRaceCTS);
+                            SortByHeat(cancellationToken);
                             break;
                         case SortType.ByRace:
-                            SortByRace(UpdateRaceCTS);
+                            SortByRace(cancellationToken);
                             break;
                         case SortType.Auto:
-                            SortByAuto(UpdateRaceCTS);
+                            SortByAuto(cancellationToken);
                             break;
                         default:
-                            SortByAuto(UpdateRaceCTS);
+                            SortByAuto(cancellationToken);
                             break;
                     }                    
                 }
@@ -1051,9 +1051,9 @@ namespace LivetimingHub.ViewModels
             }
             // Min throws on an empty sequence, so this line fails if sessions exist but none holds
             // an event.
-            var startDate = meetEvents.Sessions.Select(x => x).SelectMany(x => x.MeetEvents).Min(x => x.EventDate);
+            var startDate = meetEvents.Sessions.SelectMany(x => x.MeetEvents).Min(x => x.EventDate);
 
-            List<EventSortingModel> sortingData = meetEvents.Sessions.Select(x => x).SelectMany(x => x.MeetEvents)
+            List<EventSortingModel> sortingData = meetEvents.Sessions.SelectMany(x => x.MeetEvents)
                 .OrderBy(x => x.EventDate < DateTime.Now.Date ? 1 : 0).ThenBy(x => x.Session).ThenBy(x => x.EventNumber)
                 .Select(x => new EventSortingModel()
                 {

@@ -17,8 +17,6 @@ using MvvmHelpers.Interfaces;
 using Refit;
 using SwimLaneLive.Client.Features.Favorites;
 using Xamarin.Essentials;
-using Boolean=System.Boolean;
-using IDisposable=System.IDisposable;
 
 namespace LivetimingHub.ViewModels
 {
@@ -73,7 +71,7 @@ namespace LivetimingHub.ViewModels
             Swimmers.CollectionChanged += (x, _) => SwimmersCollectionChanged();
 
             ToggleCheckedSwimmerAsyncCommand = new AsyncCommand<SwimmerItem>(ExecuteToggleCheckedSwimmerAsyncCommand, allowsMultipleExecutions:false);
-            ToggleCheckedSwimmerListAsyncCommand = new AsyncCommand<Boolean>(ExecuteToggleCheckedSwimmerListAsyncCommand, allowsMultipleExecutions:false);
+            ToggleCheckedSwimmerListAsyncCommand = new AsyncCommand<bool>(ExecuteToggleCheckedSwimmerListAsyncCommand, allowsMultipleExecutions:false);
             ToggleFavoriteSwimClubAsyncCommand = new AsyncCommand<SwimmerItem>(ExecuteToggleFavoriteSwimClubAsyncCommand, allowsMultipleExecutions:false);
             ToggleFavoriteSwimmerAsyncCommand = new AsyncCommand<SwimmerItem>(ExecuteToggleFavoriteSwimmerAsyncCommand, allowsMultipleExecutions:false);
 
@@ -273,13 +271,13 @@ namespace LivetimingHub.ViewModels
         /// Applies the stored favourite, selected and club choices to the fetched items before they
         /// replace Swimmers. That way the rebuild triggered by ReplaceRange already sees the flags.
         /// </summary>
-        private void UpdateSwimmerCollection(IEnumerable<SwimmerItem> swimmers, CancellationToken cancellationToken, [CallerMemberName] string callerMemgerName = "")
+        private void UpdateSwimmerCollection(IEnumerable<SwimmerItem> swimmers, CancellationToken cancellationToken, [CallerMemberName] string callerMemberName = "")
         {
             if (!cancellationToken.IsCancellationRequested)
             {
                 using (Logger.BeginScope(nameof(UpdateSwimmerCollection)))
                 {
-                    Logger.LogTrace($"[{Thread.CurrentThread.ManagedThreadId}] {nameof(UpdateSwimmerCollection)} called from {callerMemgerName} count of swimmers: {swimmers?.ToList().Count}");
+                    Logger.LogTrace($"[{Thread.CurrentThread.ManagedThreadId}] {nameof(UpdateSwimmerCollection)} called from {callerMemberName} count of swimmers: {swimmers?.ToList().Count}");
 
                     if (swimmers!=null && swimmers.Any())
                     {
@@ -550,8 +548,8 @@ namespace LivetimingHub.ViewModels
         #endregion //ToggleFavoriteSwimClubCommand
 
         #region ToggleCheckedSwimmerListAsyncCommand
-        public IAsyncCommand<Boolean> ToggleCheckedSwimmerListAsyncCommand { get; }
-        internal async Task ExecuteToggleCheckedSwimmerListAsyncCommand(Boolean checkBoxChecked)
+        public IAsyncCommand<bool> ToggleCheckedSwimmerListAsyncCommand { get; }
+        internal async Task ExecuteToggleCheckedSwimmerListAsyncCommand(bool checkBoxChecked)
         {
             try
             {
@@ -577,11 +575,11 @@ namespace LivetimingHub.ViewModels
         #endregion // ToggleCheckedSwimmerListAsyncCommand
 
         #region ToggleCheckedSwimmerListCommand
-        Command<Boolean> _toggleCheckedSwimmerListCommand;
+        Command<bool> _toggleCheckedSwimmerListCommand;
 
-        public Command<Boolean> ToggleCheckedSwimmerListCommand
+        public Command<bool> ToggleCheckedSwimmerListCommand
         {
-            get => _toggleCheckedSwimmerListCommand ?? (_toggleCheckedSwimmerListCommand = new Command<Boolean>(checkBoxChecked =>
+            get => _toggleCheckedSwimmerListCommand ?? (_toggleCheckedSwimmerListCommand = new Command<bool>(checkBoxChecked =>
             {
                 Logger.LogTrace($"[{Thread.CurrentThread.ManagedThreadId}] {nameof(ToggleCheckedSwimmerListCommand)} CheckBoxChecked: {checkBoxChecked}");
 
