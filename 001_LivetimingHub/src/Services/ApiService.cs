@@ -13,14 +13,14 @@ namespace LivetimingHub.Services
     /// </summary>
     public class ApiService<T> : IApiService<T>
     {
-        private Func<T> createClient { get; }
+        private Func<T> CreateClient { get; }
 
-        private Func<T> createBlobClient { get; }
+        private Func<T> CreateBlobClient { get; }
 
         public ApiService(IHttpClientFactory httpClientFactory)
         {
-            createClient = () => RestService.For<T>(httpClientFactory.CreateClient("webRestService"));
-            createBlobClient = () =>
+            CreateClient = () => RestService.For<T>(httpClientFactory.CreateClient("webRestService"));
+            CreateBlobClient = () =>
                                 {
                                     // Redirects are not followed, so a 3xx reaches Refit as is.
                                     // Gzip and deflate bodies are decompressed before
@@ -51,14 +51,13 @@ namespace LivetimingHub.Services
 
         public T GetRestApi()
         {
-            // A new Lazy per call keeps nothing between calls, so every call builds a fresh
-            // client.
-            return new Lazy<T>(() => createClient()).Value;
+            // Every call builds a fresh client.
+            return CreateClient();
         }
 
         public T GetBlobRestApi()
         {
-            return new Lazy<T>(() => createBlobClient()).Value;
+            return CreateBlobClient();
         }
     }
 }

@@ -27,7 +27,7 @@ namespace LivetimingHub.Services
             Logger = logger;
             ApiSwimLaneLiveBlob = apiSwimLaneLiveBlob ?? throw new ArgumentNullException(nameof(apiSwimLaneLiveBlob));
 
-            Logger.ClassInitialized("DocumentsRestService");
+            Logger.ClassInitialized(nameof(DocumentsRestService));
         }
 
         /// <summary>

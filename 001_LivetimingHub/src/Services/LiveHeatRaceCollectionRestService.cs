@@ -22,7 +22,7 @@ namespace LivetimingHub.Services
             IApiSwimLaneLiveFunction apiSwimLaneLiveFunction)
         {
             Logger = logger;
-            Logger.ClassInitialized("LiveHeatRaceCollectionRestService");
+            Logger.ClassInitialized(nameof(LiveHeatRaceCollectionRestService));
             ApiSwimLaneLiveFunction = apiSwimLaneLiveFunction ?? throw new ArgumentNullException(nameof(apiSwimLaneLiveFunction));
         }
 

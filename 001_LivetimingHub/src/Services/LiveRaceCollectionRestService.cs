@@ -22,7 +22,7 @@ namespace LivetimingHub.Services
             IApiSwimLaneLiveFunction apiSwimLaneLiveFunction)
         {
             Logger = logger;
-            Logger.ClassInitialized("LiveRaceCollectionRestService");
+            Logger.ClassInitialized(nameof(LiveRaceCollectionRestService));
             ApiSwimLaneLiveFunction = apiSwimLaneLiveFunction ?? throw new ArgumentNullException(nameof(apiSwimLaneLiveFunction));
         }
 

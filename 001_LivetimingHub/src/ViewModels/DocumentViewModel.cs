@@ -54,9 +54,9 @@ namespace LivetimingHub.ViewModels
             if(ViewModelIsVisible)
                 return;
             
-            Analytics.TrackEvent($"{nameof(DocumentViewModel)}", new Dictionary<string, string>
+            Analytics.TrackEvent(nameof(DocumentViewModel), new Dictionary<string, string>
             {
-                { "Action", $"{nameof(ViewModelDidAppear)}" },
+                { "Action", nameof(ViewModelDidAppear) },
                 { "Id", MeetInformationViewModel.Id }
             });
 
@@ -92,9 +92,9 @@ namespace LivetimingHub.ViewModels
         {
             base.ViewModelDidDisappear();
             
-            Analytics.TrackEvent($"{nameof(DocumentViewModel)}", new Dictionary<string, string>
+            Analytics.TrackEvent(nameof(DocumentViewModel), new Dictionary<string, string>
             {
-                { "Action", $"{nameof(ViewModelDidDisappear)}" },
+                { "Action", nameof(ViewModelDidDisappear) },
                 { "Id", MeetInformationViewModel.Id }
             });
         }
@@ -126,13 +126,13 @@ namespace LivetimingHub.ViewModels
             {
                 _documentRestService.GetDocumentObservable(MeetInformationViewModel.Id, cancellationToken, clearCache)
                     .Subscribe(
-                        returnedRace =>
+                        returnedDocuments =>
                         {
                             if(!cancellationToken.IsCancellationRequested)
                             {
                                 Logger.LogDebug($"[{Thread.CurrentThread.ManagedThreadId}] {"GetDocumentObservable"} returned");
                     
-                                UpdateDocuments(returnedRace);
+                                UpdateDocuments(returnedDocuments);
                             }
                             else
                             {

@@ -132,9 +132,9 @@ namespace LivetimingHub.ViewModels
                     HeatNumber = eventRow.HeatNumber
                 };
 
-                foreach (var presentingLaneItem in eventRow.Races.ToList())
+                foreach (var raceItem in eventRow.Races.ToList())
                 {
-                    presentingLiveEventItem.PresentingLaneItemCollection.Add(new PresentingLaneItem(presentingLaneItem, 1));
+                    presentingLiveEventItem.PresentingLaneItemCollection.Add(new PresentingLaneItem(raceItem, 1));
                 }
 
                 presentingLiveEventCollection.Add(presentingLiveEventItem);
@@ -331,25 +331,23 @@ namespace LivetimingHub.ViewModels
 
                                 // Only rows before the matched one are considered, from other
                                 // events, with a RowSource below 5; they are grouped per event and
-                                // each group keeps its highest RowSource. The anonymous member
-                                // named RowSource actually holds the event number.
+                                // each group keeps its highest RowSource.
                                 var eventList = _race.Take(raceEventIndex)
                                     .Where(x => x.EventNumber != eventHeatRaceRow.EventNumber &&
                                                 x.RowSource < 5)
                                     .GroupBy(x => x.EventNumber).Select(z => new
-                                        {RowSource = z.Key, MaxRowSource = z.Max(a => a.RowSource)}).ToList();
+                                        {EventNumber = z.Key, MaxRowSource = z.Max(a => a.RowSource)}).ToList();
 
                                 // An event whose highest RowSource is under 4 counts as not yet
                                 // finished. For example, rows for event 3 with RowSource 2 and 3
                                 // give a maximum of 3, so event 3 qualifies and a reload follows.
-                                var elementWithMinimumTotal = eventList
-                                    .Select(i => new {i.RowSource, i.MaxRowSource})
-                                    .Where(i => (int) i.MaxRowSource < 4).ToList();
+                                var unfinishedEvents = eventList
+                                    .Where(i => i.MaxRowSource < 4).ToList();
 
                                 // Any earlier event still below 4 triggers a full reload off the
                                 // calling thread. A reload that finishes while another is running
                                 // replaces the rows again, so the last one to finish wins.
-                                if (elementWithMinimumTotal.Count() > 0 && _race.Count > 0)
+                                if (unfinishedEvents.Count > 0 && _race.Count > 0)
                                 {
                                     Task.Run(() =>
                                     {
@@ -414,12 +412,12 @@ namespace LivetimingHub.ViewModels
                                                     // event and heat. Lanes with no loaded row are
                                                     // skipped, so live results only show after LoadData
                                                     // has filled the rows.
-                                                    var eventListIndex = _race.FirstOrDefault(x =>
+                                                    var raceRow = _race.FirstOrDefault(x =>
                                                         x.Lane == laneItem.Lane &&
                                                         x.EventNumber == laneItem.EventNumber &&
                                                         x.HeatNumber == laneItem.HeatNumber);
 
-                                                    if (eventListIndex == null)
+                                                    if (raceRow == null)
                                                     {
                                                         continue;
                                                     }
@@ -429,7 +427,7 @@ namespace LivetimingHub.ViewModels
                                                         // Updates the existing row in place instead of
                                                         // rebuilding the presented collection, so grouping
                                                         // and order stay unchanged.
-                                                        eventListIndex.UpdateLive(laneItem);
+                                                        raceRow.UpdateLive(laneItem);
                                                     }
                                                 }
 
