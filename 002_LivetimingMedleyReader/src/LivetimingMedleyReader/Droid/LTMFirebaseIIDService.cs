@@ -65,7 +65,7 @@ namespace LivetimingMedleyReader.Droid
 
             // Kode for å sette opp abonnement basert på LTMSettings
             List<string> tags = new List<string>();
-            var mevm = (IMeetEventsViewModel)StartUp.ServiceProvider.GetService(typeof(IMeetEventsViewModel));
+            var meetEventsViewModel = (IMeetEventsViewModel)StartUp.ServiceProvider.GetService(typeof(IMeetEventsViewModel));
 
             // The meet tags are added only when a current meet id exists and current-meet alerts
             // are switched on; ids are upper-cased for a stable tag format.
@@ -89,9 +89,9 @@ namespace LivetimingMedleyReader.Droid
                     string pattern = @"[^\x41-\x5a\x61-\x7a0-9\-_@#.:]";
                     string replacement = "#";
 
-                    var chbv = Regex.Replace(item.ToUpperInvariant(), pattern, replacement);
+                    var tag = Regex.Replace(item.ToUpperInvariant(), pattern, replacement);
 
-                    tags.Add(chbv);
+                    tags.Add(tag);
                 }
             }
 

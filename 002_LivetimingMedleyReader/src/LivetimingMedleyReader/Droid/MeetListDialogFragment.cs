@@ -114,7 +114,7 @@ namespace LivetimingMedleyReader.Droid
 
             this.VmMeetList.IsLicensed = LTMSettings.SettingsIsLicensed;
 
-            var Adapter = VmMeetList.MeetObjectList.GetObservableMulticlassRecyclerAdapter(
+            var adapter = VmMeetList.MeetObjectList.GetObservableMulticlassRecyclerAdapter(
                 BindViewHolder,
                 new[]
                     {
@@ -143,7 +143,7 @@ namespace LivetimingMedleyReader.Droid
                 using(var layoutManager = new LinearLayoutManager(Activity))
                 {
                     _recyclerView.SetLayoutManager(layoutManager);
-                    _recyclerView.SetAdapter(Adapter);
+                    _recyclerView.SetAdapter(adapter);
                 }
             }
 
@@ -156,7 +156,7 @@ namespace LivetimingMedleyReader.Droid
                         h => Swimmeetview_shoppingcartimage.Click -= h)
                     .Subscribe(c =>
                         {
-                            PurchaseDialogFragment productDialog = new(isLicensed => MainThread.BeginInvokeOnMainThread(() => Adapter.NotifyDataSetChanged()));
+                            PurchaseDialogFragment productDialog = new(isLicensed => MainThread.BeginInvokeOnMainThread(() => adapter.NotifyDataSetChanged()));
                             productDialog.Show(FragmentManager, "What ever");
                         });
             }
@@ -245,7 +245,7 @@ namespace LivetimingMedleyReader.Droid
                             || e.EventArgs.Action == NotifyCollectionChangedAction.Remove
                             || e.EventArgs.Action == NotifyCollectionChangedAction.Add)
                         {
-                            Adapter?.NotifyDataSetChanged();
+                            adapter?.NotifyDataSetChanged();
 
                             var collectionIndex = VmMeetList?.GetObjectCollectionIndex();
                             if(collectionIndex > -1 && _recyclerView != null)
@@ -309,8 +309,8 @@ namespace LivetimingMedleyReader.Droid
 
         private void BindViewHolder(CachingTouchViewHolder holder, object item, int position)
         {
-            holder.OnVeryLongPressCallback6 -= this.OnVeryLongPress;
-            holder.OnVeryLongPressCallback6 += this.OnVeryLongPress;
+            holder.OnVeryLongPressCallback -= this.OnVeryLongPress;
+            holder.OnVeryLongPressCallback += this.OnVeryLongPress;
 
             holder.OnLeftSwipeCallback -= this.OnSwipeLeft;
             holder.OnLeftSwipeCallback += this.OnSwipeLeft;

@@ -15,6 +15,6 @@ namespace LivetimingMedleyReader.Droid.Adapters
 
         public event Action OnLeftSwipeCallback;
         public event Action OnRightSwipeCallback;
-        public event Action<int, View, MotionEvent> OnVeryLongPressCallback6;
+        public event Action<int, View, MotionEvent> OnVeryLongPressCallback;
     }
 }

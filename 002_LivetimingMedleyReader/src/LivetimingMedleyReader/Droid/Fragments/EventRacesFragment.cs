@@ -163,9 +163,9 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 Resource.Color.androidx_secondary_text,
                 Resource.Color.androidx_bright_foreground_material_light);
 
-            var view1 = view.FindViewById<RecyclerView>(Resource.Id.presentation_recyclerview);
+            var presentationRecyclerView = view.FindViewById<RecyclerView>(Resource.Id.presentation_recyclerview);
 
-            if (view1 == null)
+            if (presentationRecyclerView == null)
             {
                 return;
             }
@@ -173,13 +173,13 @@ namespace LivetimingMedleyReader.Droid.Fragments
             // Two-way binding keeps the spinner and the busy flag in step, so a pull sets the flag
             // and a finished load hides the spinner. The binding is kept in Bindings so it stays
             // alive until OnDestroyView.
-            var b3 = new Binding<bool, bool>(VmEventRaces, () => VmEventRaces.UiViewModelIsBussy,
+            var refreshingBinding = new Binding<bool, bool>(VmEventRaces, () => VmEventRaces.UiViewModelIsBussy,
                 _refresher, () => _refresher.Refreshing, BindingMode.TwoWay);
-            Bindings.Add(b3);
+            Bindings.Add(refreshingBinding);
 
             using var layoutManager = new LinearLayoutManager(Activity);
-            view1.SetLayoutManager(layoutManager);
-            view1.SetAdapter(PresentingAdapter);
+            presentationRecyclerView.SetLayoutManager(layoutManager);
+            presentationRecyclerView.SetAdapter(PresentingAdapter);
 
             // The pull gesture runs both refreshes directly; OnRefreshPulled is not attached to
             // this event.

@@ -281,7 +281,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
 
             if (_previousMeetEventItemButton != null)
             {
-                var x1 = Observable
+                Observable
                     .FromEventPattern(
                         ev => _previousMeetEventItemButton.Click += ev,
                         ev => _previousMeetEventItemButton.Click -= ev)
@@ -300,7 +300,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
 
             if (_nextMeetEventItemButton != null)
             {
-                var x1 = Observable
+                Observable
                     .FromEventPattern(
                         ev => _nextMeetEventItemButton.Click += ev,
                         ev => _nextMeetEventItemButton.Click -= ev)
@@ -419,7 +419,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                         liveCollectionViewSpinner.SetSelection(VmMeetEvents.MeetEventsTitle.FindIndex(x => x == VmLive.EventDescription));
                     }
 
-                    var x1 = Observable
+                    Observable
                         .FromEventPattern<AdapterView.ItemSelectedEventArgs>(
                             ev => liveCollectionViewSpinner.ItemSelected += ev,
                             ev => liveCollectionViewSpinner.ItemSelected -= ev)
@@ -431,7 +431,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                     liveCollectionViewSpinner.Visibility = LTMSettings.LiveAdvancedNavigation ? ViewStates.Visible : ViewStates.Gone;
                 }
 
-                var x2 = this.SetBinding(
+                var eventDescriptionBinding = this.SetBinding(
                         () => this.VmLive.EventDescription)
                         .WhenSourceChanges(() =>
                         {
@@ -449,9 +449,9 @@ namespace LivetimingMedleyReader.Droid.Fragments
                             }
                         });
 
-                _bindings.Add(x2);
+                _bindings.Add(eventDescriptionBinding);
 
-                var y2 = this.SetBinding(
+                var pageTitleBinding = this.SetBinding(
                         () => VmLive.PageTitleText)
                         .WhenSourceChanges(() =>
                         {
@@ -463,7 +463,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                             }
                         });
 
-                _bindings.Add(y2);
+                _bindings.Add(pageTitleBinding);
             }
             finally
             {
@@ -1063,15 +1063,15 @@ namespace LivetimingMedleyReader.Droid.Fragments
                         {
                             // Starting is deferred until the frame view exists. If it is missing,
                             // AnimationNeedsToStart stays true, so a later bind can try again.
-                            var tempLayout = holder.FindCachedViewById<FrameLayout>(Resource.Id.lane_item_middleframeLayout);
+                            var laneItemMiddleFrameLayout = holder.FindCachedViewById<FrameLayout>(Resource.Id.lane_item_middleframeLayout);
 
-                            if (tempLayout != null)
+                            if (laneItemMiddleFrameLayout != null)
                             {
                                 // The flag is cleared before the animation starts. This means the
                                 // binding's own change notification does not start a second
                                 // animation.
                                 item.AnimationNeedsToStart = false;
-                                tempLayout.ClearAnimation();
+                                laneItemMiddleFrameLayout.ClearAnimation();
                                 AnimateLaneProgress(holder, item);
                             }
                         }
@@ -1092,34 +1092,34 @@ namespace LivetimingMedleyReader.Droid.Fragments
                                 RepeatCount = 0,
                             };
 
-                            var temp = holder.FindCachedViewById<FrameLayout>(Resource.Id.lane_item_middleframeLayout);
+                            var laneItemMiddleFrameLayout = holder.FindCachedViewById<FrameLayout>(Resource.Id.lane_item_middleframeLayout);
 
-                            if (temp != null)
+                            if (laneItemMiddleFrameLayout != null)
                             {
                                 MainThread.BeginInvokeOnMainThread(() =>
                                 {
-                                    temp.StartAnimation(firstStep);
-                                    temp.Visibility = ViewStates.Invisible;
+                                    laneItemMiddleFrameLayout.StartAnimation(firstStep);
+                                    laneItemMiddleFrameLayout.Visibility = ViewStates.Invisible;
                                 });
                             }
                         }
                     }));
 
-                var lapTimesRecyclerView1 = holder.FindCachedViewById<RecyclerView>(Resource.Id.lap_times_recycler_view);
+                var expandedLapTimesRecyclerView = holder.FindCachedViewById<RecyclerView>(Resource.Id.lap_times_recycler_view);
 
-                var teamRecyclerView1 = holder.FindCachedViewById<RecyclerView>(Resource.Id.lap_team_recycler_view);
+                var expandedTeamRecyclerView = holder.FindCachedViewById<RecyclerView>(Resource.Id.lap_team_recycler_view);
 
-                if(lapTimesRecyclerView1 != null)
+                if(expandedLapTimesRecyclerView != null)
                 {
                     // Lap times are shown only for expanded items that have more laps than team
                     // members. Team names are shown only for expanded items that have a team. This
                     // matches the logic in OnClickToggleExpand.
-                    lapTimesRecyclerView1.Visibility = item.Laps.Count > item.Team.Count ? item.IsExpanded ? ViewStates.Visible : ViewStates.Gone : ViewStates.Gone;
+                    expandedLapTimesRecyclerView.Visibility = item.Laps.Count > item.Team.Count ? item.IsExpanded ? ViewStates.Visible : ViewStates.Gone : ViewStates.Gone;
                 }
 
-                if (teamRecyclerView1 != null)
+                if (expandedTeamRecyclerView != null)
                 {
-                    teamRecyclerView1.Visibility = item.Team.Count > 0 ? item.IsExpanded ? ViewStates.Visible : ViewStates.Gone : ViewStates.Gone;
+                    expandedTeamRecyclerView.Visibility = item.Team.Count > 0 ? item.IsExpanded ? ViewStates.Visible : ViewStates.Gone : ViewStates.Gone;
                 }
             }
         }
@@ -1312,12 +1312,9 @@ namespace LivetimingMedleyReader.Droid.Fragments
 
                 if (item.AnimationReady && laneItemMiddleFrameLayout != null)
                 {
-                    var iteratortor = item.ElapsedLapPercent;
+                    var elapsedLapPercent = item.ElapsedLapPercent;
                     var factor = item.FirstEndPointFactor;
                     var finishHit = item.SecondEndPointFactor;
-                    var lengthsremaining = item.LengthsRemaning;
-                    var distanceToDestination = item.DurationSecondTurn;
-                    var distanceToFirstTurn = item.DurationToFirstTurn;
                     var durationArray = item.AnimationDurationArray;
                     float[] atXArray = new float[durationArray.Count];
                     float[] atYArray = new float[durationArray.Count];
@@ -1326,12 +1323,10 @@ namespace LivetimingMedleyReader.Droid.Fragments
 
                     List<Keyframe> keyframes = new List<Keyframe>();
 
-                    TextView textView1 = holder.FindCachedViewById<TextView>(Resource.Id.middleTitle);
+                    TextView middleTitleTextView = holder.FindCachedViewById<TextView>(Resource.Id.middleTitle);
 
-                    if (textView1 != null)
+                    if (middleTitleTextView != null)
                     {
-                        var temp = textView1.Width;
-
                         for (int i = 0; i < durationArray.Count; ++i)
                         {
                             // Each keyframe's time fraction is its cumulative duration over the
@@ -1346,7 +1341,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                                 // The first keyframe starts the bar where the swimmer already is,
                                 // as a fraction of the text width. This lets a restarted animation
                                 // resume partway down the lane instead of from the wall.
-                                atYArray[i] = 1 * iteratortor;
+                                atYArray[i] = 1 * elapsedLapPercent;
                             }
                             else
                             {
@@ -1363,11 +1358,11 @@ namespace LivetimingMedleyReader.Droid.Fragments
                             // The fraction is scaled by the current pixel width of middleTitle. If
                             // the view has not been laid out yet, its width is 0 and every
                             // keyframe collapses to x = 0.
-                            var temporary = Keyframe.OfFloat(atXArray[i], atYArray[i] * textView1.Width);
+                            var keyframe = Keyframe.OfFloat(atXArray[i], atYArray[i] * middleTitleTextView.Width);
 
-                            if (temporary != null)
+                            if (keyframe != null)
                             {
-                                keyframes.Add(temporary);
+                                keyframes.Add(keyframe);
                             }
                         }
                     }
@@ -1397,15 +1392,15 @@ namespace LivetimingMedleyReader.Droid.Fragments
                         colorAnimator.SetDuration((long)durationArray.Max());
                     }
 
-                    var keyshader1 = Keyframe.OfInt(0, Color.Argb(255, 255, 0, 0));
+                    var redStartKeyframe = Keyframe.OfInt(0, Color.Argb(255, 255, 0, 0));
                     // The color holds red until 99.99% of its duration, then snaps to blue at the
                     // end. This is a switch at the chosen turn, not a gradual fade.
-                    var keyshader2 = Keyframe.OfInt(0.9999f, Color.Argb(255, 255, 0, 0));
-                    var keyshader3 = Keyframe.OfInt(1, Color.Argb(255, 0, 0, 255));
+                    var redEndKeyframe = Keyframe.OfInt(0.9999f, Color.Argb(255, 255, 0, 0));
+                    var blueKeyframe = Keyframe.OfInt(1, Color.Argb(255, 0, 0, 255));
 
-                    if (keyshader1 != null && keyshader2 != null && keyshader3 != null)
+                    if (redStartKeyframe != null && redEndKeyframe != null && blueKeyframe != null)
                     {
-                        var colorAlphaHolder = PropertyValuesHolder.OfKeyframe("backgroundColor", keyshader1, keyshader2, keyshader3);
+                        var colorAlphaHolder = PropertyValuesHolder.OfKeyframe("backgroundColor", redStartKeyframe, redEndKeyframe, blueKeyframe);
 
                         if (colorAlphaHolder != null)
                         {
@@ -1419,16 +1414,16 @@ namespace LivetimingMedleyReader.Droid.Fragments
                         // Lane animators are keyed by LaneIndicatorText, so only one lane and one
                         // color animation run per lane at a time. The old pair is cancelled before
                         // the new one is added, which keeps Add from throwing on a duplicate key.
-                        if (_laneAnimatorSet.TryGetValue(item.LaneIndicatorText, out AnimatorSet temp1))
+                        if (_laneAnimatorSet.TryGetValue(item.LaneIndicatorText, out AnimatorSet runningLaneAnimator))
                         {
-                            temp1.Cancel();
+                            runningLaneAnimator.Cancel();
 
                             _laneAnimatorSet.Remove(item.LaneIndicatorText);
                         }
 
-                        if (_colorAnimatorSet.TryGetValue(item.LaneIndicatorText, out AnimatorSet temp2))
+                        if (_colorAnimatorSet.TryGetValue(item.LaneIndicatorText, out AnimatorSet runningColorAnimator))
                         {
-                            temp2.Cancel();
+                            runningColorAnimator.Cancel();
 
                             _colorAnimatorSet.Remove(item.LaneIndicatorText);
                         }
@@ -1507,16 +1502,16 @@ namespace LivetimingMedleyReader.Droid.Fragments
 
                 // Cancelling the sets here and removing them from the maps lets the next
                 // AnimateLaneProgress start fresh for this lane.
-                if (_laneAnimatorSet.TryGetValue(item.LaneIndicatorText, out AnimatorSet animatorSet1))
+                if (_laneAnimatorSet.TryGetValue(item.LaneIndicatorText, out AnimatorSet runningLaneAnimator))
                 {
-                    animatorSet1.Cancel();
+                    runningLaneAnimator.Cancel();
 
                     _laneAnimatorSet.Remove(item.LaneIndicatorText);
                 }
 
-                if (_colorAnimatorSet.TryGetValue(item.LaneIndicatorText, out AnimatorSet animatorSet2))
+                if (_colorAnimatorSet.TryGetValue(item.LaneIndicatorText, out AnimatorSet runningColorAnimator))
                 {
-                    animatorSet2.Cancel();
+                    runningColorAnimator.Cancel();
 
                     _colorAnimatorSet.Remove(item.LaneIndicatorText);
                 }
@@ -1541,53 +1536,53 @@ namespace LivetimingMedleyReader.Droid.Fragments
                         var skeletonItem = (ViewGroup)LayoutInflater.Inflate(Resource.Layout.view_skeleton_lane_item, null);
 
                         {
-                            if (skeletonItem?.FindViewById<TextView>(Resource.Id.skeleton_lane_indicator)?.Background is AnimationDrawable anim)
+                            if (skeletonItem?.FindViewById<TextView>(Resource.Id.skeleton_lane_indicator)?.Background is AnimationDrawable laneIndicatorAnimation)
                             {
-                                anim.SetEnterFadeDuration(10);
-                                anim.SetExitFadeDuration(5000);
-                                anim.Start();
+                                laneIndicatorAnimation.SetEnterFadeDuration(10);
+                                laneIndicatorAnimation.SetExitFadeDuration(5000);
+                                laneIndicatorAnimation.Start();
                             }
 
-                            if (skeletonItem?.FindViewById<ImageView>(Resource.Id.skeleton_left_image)?.Background is AnimationDrawable anim1)
+                            if (skeletonItem?.FindViewById<ImageView>(Resource.Id.skeleton_left_image)?.Background is AnimationDrawable leftImageAnimation)
                             {
-                                anim1.SetEnterFadeDuration(10);
-                                anim1.SetExitFadeDuration(5000);
-                                anim1.Start();
+                                leftImageAnimation.SetEnterFadeDuration(10);
+                                leftImageAnimation.SetExitFadeDuration(5000);
+                                leftImageAnimation.Start();
                             }
 
-                            if (skeletonItem?.FindViewById<TextView>(Resource.Id.skeleton_middle_time)?.Background is AnimationDrawable anim2)
+                            if (skeletonItem?.FindViewById<TextView>(Resource.Id.skeleton_middle_time)?.Background is AnimationDrawable middleTimeAnimation)
                             {
-                                anim2.SetEnterFadeDuration(10);
-                                anim2.SetExitFadeDuration(5000);
-                                anim2.Start();
+                                middleTimeAnimation.SetEnterFadeDuration(10);
+                                middleTimeAnimation.SetExitFadeDuration(5000);
+                                middleTimeAnimation.Start();
                             }
 
-                            if (skeletonItem?.FindViewById<TextView>(Resource.Id.skeleton_middle_lap)?.Background is AnimationDrawable anim4)
+                            if (skeletonItem?.FindViewById<TextView>(Resource.Id.skeleton_middle_lap)?.Background is AnimationDrawable middleLapAnimation)
                             {
-                                anim4.SetEnterFadeDuration(10);
-                                anim4.SetExitFadeDuration(5000);
-                                anim4.Start();
+                                middleLapAnimation.SetEnterFadeDuration(10);
+                                middleLapAnimation.SetExitFadeDuration(5000);
+                                middleLapAnimation.Start();
                             }
 
-                            if (skeletonItem?.FindViewById<TextView>(Resource.Id.skeleton_meter_swamed)?.Background is AnimationDrawable anim5)
+                            if (skeletonItem?.FindViewById<TextView>(Resource.Id.skeleton_meter_swamed)?.Background is AnimationDrawable meterSwamAnimation)
                             {
-                                anim5.SetEnterFadeDuration(10);
-                                anim5.SetExitFadeDuration(5000);
-                                anim5.Start();
+                                meterSwamAnimation.SetEnterFadeDuration(10);
+                                meterSwamAnimation.SetExitFadeDuration(5000);
+                                meterSwamAnimation.Start();
                             }
 
-                            if (skeletonItem?.FindViewById<TextView>(Resource.Id.skeleton_middle_time2)?.Background is AnimationDrawable anim6)
+                            if (skeletonItem?.FindViewById<TextView>(Resource.Id.skeleton_middle_time2)?.Background is AnimationDrawable middleTime2Animation)
                             {
-                                anim6.SetEnterFadeDuration(10);
-                                anim6.SetExitFadeDuration(5000);
-                                anim6.Start();
+                                middleTime2Animation.SetEnterFadeDuration(10);
+                                middleTime2Animation.SetExitFadeDuration(5000);
+                                middleTime2Animation.Start();
                             }
 
-                            if (skeletonItem?.FindViewById<ImageView>(Resource.Id.skeleton_right_image)?.Background is AnimationDrawable anim7)
+                            if (skeletonItem?.FindViewById<ImageView>(Resource.Id.skeleton_right_image)?.Background is AnimationDrawable rightImageAnimation)
                             {
-                                anim7.SetEnterFadeDuration(10);
-                                anim7.SetExitFadeDuration(5000);
-                                anim7.Start();
+                                rightImageAnimation.SetEnterFadeDuration(10);
+                                rightImageAnimation.SetExitFadeDuration(5000);
+                                rightImageAnimation.Start();
                             }
                         }
 

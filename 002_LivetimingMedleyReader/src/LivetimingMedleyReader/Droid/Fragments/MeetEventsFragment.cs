@@ -136,7 +136,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
             }
             // Two-pane mode is detected by the layout: the details container only exists in the
             // wide layout.
-            _twoPanes = Activity.FindViewById<FrameLayout>(Resource.Id.fragment_meet_events_details_container) != null ? true : false;
+            _twoPanes = Activity.FindViewById<FrameLayout>(Resource.Id.fragment_meet_events_details_container) != null;
         }
 
         public override void OnDestroyView()

@@ -172,7 +172,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
             // swim_meet_view, PresentingItem the body layout, PresentingItemCollection the header
             // layout, and PresentingLaneItem the lane layout. Reordering one array without the
             // other binds items into the wrong layout.
-            var PresentingAdapter = VmSwimmerRaces.PresentingFlatCollection.GetObservableMulticlassRecyclerAdapter(BindViewHolderPresentingFlatItem,
+            var presentingAdapter = VmSwimmerRaces.PresentingFlatCollection.GetObservableMulticlassRecyclerAdapter(BindViewHolderPresentingFlatItem,
                 new[] {typeof(RaceItemHeader), typeof(PresentingItem), typeof(PresentingItemCollection),typeof(PresentingLaneItem)},
                 new[] {
                     LivetimingMedleyReader.Droid.Resource.Layout.swim_meet_view,
@@ -218,7 +218,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 // only disposes the managed wrapper.
                 using var layoutManager = new LinearLayoutManager(Activity);
                 recyclerViewpresentingMessages.SetLayoutManager(layoutManager);
-                recyclerViewpresentingMessages.SetAdapter(PresentingAdapter);
+                recyclerViewpresentingMessages.SetAdapter(presentingAdapter);
             }
 
             //What to do when the list of presenting data changes
@@ -240,7 +240,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                             || e.EventArgs.Action == NotifyCollectionChangedAction.Remove
                         )
                         {
-                            Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() => { PresentingAdapter?.NotifyDataSetChanged(); });
+                            Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() => { presentingAdapter?.NotifyDataSetChanged(); });
                         }
                     });
                 }));
@@ -662,27 +662,27 @@ namespace LivetimingMedleyReader.Droid.Fragments
         private void BindViewSwimMeetView(CachingTouchViewHolder holder, RaceItemHeader item, int position)
         {
             //Statistics titile
-            var sv = holder.FindCachedViewById<TextView>(LivetimingMedleyReader.Droid.Resource.Id.titleStatsLine);
-            if (sv?.Text != null)
+            var statsTitle = holder.FindCachedViewById<TextView>(LivetimingMedleyReader.Droid.Resource.Id.titleStatsLine);
+            if (statsTitle?.Text != null)
             {
-                sv.Text = LocalizedString.text_stats;
-                sv.Visibility = ViewStates.Visible;
+                statsTitle.Text = LocalizedString.text_stats;
+                statsTitle.Visibility = ViewStates.Visible;
             }
 
             //Awards title
-            var av = holder.FindCachedViewById<TextView>(LivetimingMedleyReader.Droid.Resource.Id.titleAwardsLine);
-            if (av?.Text != null)
+            var awardsTitle = holder.FindCachedViewById<TextView>(LivetimingMedleyReader.Droid.Resource.Id.titleAwardsLine);
+            if (awardsTitle?.Text != null)
             {
-                av.Text = LocalizedString.text_awards;
-                av.Visibility = ViewStates.Visible;
+                awardsTitle.Text = LocalizedString.text_awards;
+                awardsTitle.Visibility = ViewStates.Visible;
             }
 
             //Ranking title
-            var rv = holder.FindCachedViewById<TextView>(LivetimingMedleyReader.Droid.Resource.Id.titleRankingLine);
-            if (rv?.Text != null)
+            var rankingTitle = holder.FindCachedViewById<TextView>(LivetimingMedleyReader.Droid.Resource.Id.titleRankingLine);
+            if (rankingTitle?.Text != null)
             {
-                rv.Text = LocalizedString.text_ranking;
-                rv.Visibility = ViewStates.Visible;
+                rankingTitle.Text = LocalizedString.text_ranking;
+                rankingTitle.Visibility = ViewStates.Visible;
             }
             
             // statistics up
@@ -1175,12 +1175,12 @@ namespace LivetimingMedleyReader.Droid.Fragments
             {
                 return;
             }
-            var pres = (PresentingLaneItem)member;
-            if (pres != null)
+            var laneItem = (PresentingLaneItem)member;
+            if (laneItem != null)
             {
                 // Flipping the flag on the item keeps the expanded state when the row is recycled
                 // and bound again.
-                pres.IsExpanded = !pres.IsExpanded;
+                laneItem.IsExpanded = !laneItem.IsExpanded;
             }
 
             var pLaneLapTimeExpander = newView.FindViewById(LivetimingMedleyReader.Droid.Resource.Id.recyclerViewLaneTimes) as RecyclerView;
@@ -1191,7 +1191,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
             if (pLaneLapTimeExpander != null && pTeamTimeExpander != null)
             {
                 // Different setting on the accordions based on whether they are open or not
-                if (pres?.IsExpanded == false)
+                if (laneItem?.IsExpanded == false)
                 {
                     var viewSlideUp = AnimationUtils.LoadAnimation(Activity, LivetimingMedleyReader.Droid.Resource.Animation.abc_slide_in_bottom);
                     if (viewSlideUp != null)

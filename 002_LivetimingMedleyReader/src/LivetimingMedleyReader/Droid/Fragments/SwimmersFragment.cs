@@ -120,8 +120,8 @@ namespace LivetimingMedleyReader.Droid.Fragments
                         await VmSwimmers.RefreshAsyncCommand.ExecuteAsync().ConfigureAwait(true);
                     });
                 // Manual binding that control the refresher when bussy flag change.
-                var bindingObserver3 = VmSwimmers.SetBinding(() => VmSwimmers.UiViewModelIsBussy, _refresher, () => _refresher.Refreshing, BindingMode.OneWay);
-                _bindings.Add(bindingObserver3);
+                var refreshingBinding = VmSwimmers.SetBinding(() => VmSwimmers.UiViewModelIsBussy, _refresher, () => _refresher.Refreshing, BindingMode.OneWay);
+                _bindings.Add(refreshingBinding);
             }
             // Observers (to update ui on model's change)
             _subscriptions.Add(Observable.FromEventPattern<System.Collections.Specialized.NotifyCollectionChangedEventHandler, System.Collections.Specialized.NotifyCollectionChangedEventArgs>(
@@ -147,13 +147,13 @@ namespace LivetimingMedleyReader.Droid.Fragments
                     MainThread.BeginInvokeOnMainThread(() => _swimmerCollectionItemAdapter?.NotifyDataSetChanged());
                 }));
 
-            var TheList = view.FindViewById<RecyclerView>(Resource.Id.itemsListSwimmers);
-            if (TheList != null)
+            var swimmersRecyclerView = view.FindViewById<RecyclerView>(Resource.Id.itemsListSwimmers);
+            if (swimmersRecyclerView != null)
             {
                 using (var linearLayoutManager = new LinearLayoutManager(Activity))
                 {
-                    TheList.SetLayoutManager(linearLayoutManager);
-                    TheList.SetAdapter(_swimmerCollectionItemAdapter);
+                    swimmersRecyclerView.SetLayoutManager(linearLayoutManager);
+                    swimmersRecyclerView.SetAdapter(_swimmerCollectionItemAdapter);
                 }
             }
             // Two-pane mode is detected from the activity layout. It decides where the races
@@ -172,10 +172,10 @@ namespace LivetimingMedleyReader.Droid.Fragments
             {
                 // The list is copied before the loop because the commands may change
                 // FilteredSwimmers while it is iterated. The commands are not awaited.
-                foreach (var z in VmSwimmers.FilteredSwimmers.ToList())
+                foreach (var swimmer in VmSwimmers.FilteredSwimmers.ToList())
                 {
-                    z.Selected = _checkBoxAllItems?.Checked ?? false;
-                    VmSwimmers.ToggleCheckedSwimmerAsyncCommand.ExecuteAsync(z);
+                    swimmer.Selected = _checkBoxAllItems?.Checked ?? false;
+                    VmSwimmers.ToggleCheckedSwimmerAsyncCommand.ExecuteAsync(swimmer);
                 }
             }
             return base.OnOptionsItemSelected(item);
@@ -206,8 +206,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
             _checkBoxAllMenuItem = menu.FindItem(Resource.Id.menu_checkbox_all);
             if (_checkBoxAllMenuItem != null)
             {
-                var temp = _checkBoxAllMenuItem.ActionView;
-                if (temp is CheckBox _checkBoxAllItems)
+                if (_checkBoxAllMenuItem.ActionView is CheckBox _checkBoxAllItems)
                 {
                     this._checkBoxAllItems = _checkBoxAllItems;
                     _checkBoxAllItems.Click -= CheckBoxAllItems_Click;
@@ -217,7 +216,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                         _checkBoxAllItems.Checked = _checkBoxAllItemsChecked;
                         // The checkbox follows the view model state. It is toggled on the main
                         // thread only when the two differ, so an extra Click event is not raised.
-                        var bindingObserver5 = VmSwimmers.SetBinding(() => VmSwimmers.CheckBoxAllItemsStatus, BindingMode.OneWay)
+                        var checkBoxAllItemsStatusBinding = VmSwimmers.SetBinding(() => VmSwimmers.CheckBoxAllItemsStatus, BindingMode.OneWay)
                         .WhenSourceChanges(() =>
                         {
                             MainThread.BeginInvokeOnMainThread(() =>
@@ -228,12 +227,12 @@ namespace LivetimingMedleyReader.Droid.Fragments
                                 }
                             });
                         });                        
-                        _bindings.Add(bindingObserver5);
+                        _bindings.Add(checkBoxAllItemsStatusBinding);
                     }
                     // Shows or hides the select-all menu item as the enabled flag changes.
-                    var bindingObserver2 = VmSwimmers.SetBinding(() => VmSwimmers.CheckBoxAllItemsEnabled, BindingMode.OneWay)
+                    var checkBoxAllItemsEnabledBinding = VmSwimmers.SetBinding(() => VmSwimmers.CheckBoxAllItemsEnabled, BindingMode.OneWay)
                     .WhenSourceChanges(() => _checkBoxAllMenuItem.SetVisible(VmSwimmers.CheckBoxAllItemsEnabled)); 
-                    _bindings.Add(bindingObserver2);
+                    _bindings.Add(checkBoxAllItemsEnabledBinding);
                 }
             }
             base.OnCreateOptionsMenu(menu, inflater);            
@@ -671,15 +670,15 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 else
                 {
                     // Get the fragment, it is cached
-                    var oF = ((SwimmerRacesFragment)Activity.SupportFragmentManager.FindFragmentByTag("SwimmerRacesFragment"));
-                    oF.SetMeetAndSwimmers(swimmersList);
+                    var swimmerRacesFragment = ((SwimmerRacesFragment)Activity.SupportFragmentManager.FindFragmentByTag("SwimmerRacesFragment"));
+                    swimmerRacesFragment.SetMeetAndSwimmers(swimmersList);
                     if (swimmersList.Count == 1)
                     {
-                        oF.SetTitles(clickedSwimmer.FullName, clickedSwimmer.SwimClubName);
+                        swimmerRacesFragment.SetTitles(clickedSwimmer.FullName, clickedSwimmer.SwimClubName);
                     }
                     else
                     {
-                        oF.SetTitles(string.Empty, "");
+                        swimmerRacesFragment.SetTitles(string.Empty, "");
                     }
                 }
             }
