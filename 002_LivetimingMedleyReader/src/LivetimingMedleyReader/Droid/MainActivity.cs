@@ -66,7 +66,7 @@ namespace LivetimingMedleyReader.Droid
         private static readonly string TAG = typeof(MainActivity).Name;
 
         private MainActionBarDrawerToggle _mainActivityToggle;
-        private bool _bootomMenuProgramaticallySelected;
+        private bool _bottomMenuProgrammaticallySelected;
         private bool _isLicensed;
         private bool _screenForcedOn;
         private bool _twoPanes;
@@ -413,9 +413,9 @@ namespace LivetimingMedleyReader.Droid
                             _screenForcedOn = false;
                         }
 
-                        if (_bootomMenuProgramaticallySelected)
+                        if (_bottomMenuProgrammaticallySelected)
                         {
-                            _bootomMenuProgramaticallySelected = false;
+                            _bottomMenuProgrammaticallySelected = false;
                             return;
                         }
                         if (!SupportFragmentManagerEx.IsFragmentVisible(SupportFragmentManager, nameof(SwimmerRacesFragment) + "_main")
@@ -815,7 +815,7 @@ namespace LivetimingMedleyReader.Droid
                     var bottomNavigationView = FindViewById<BottomNavigationView>(Resource.Id.nav_view);
                     if (bottomNavigationView != null)
                     {
-                        _bootomMenuProgramaticallySelected = true;
+                        _bottomMenuProgrammaticallySelected = true;
                         bottomNavigationView.SelectedItemId = Resource.Id.navigation_home;
                     }
                 }

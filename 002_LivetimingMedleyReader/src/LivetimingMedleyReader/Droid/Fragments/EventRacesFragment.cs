@@ -20,6 +20,7 @@ using LivetimingHub.Models;
 using LivetimingHub.ViewModels;
 using LivetimingMedleyReader.Droid.Adapters;
 using LivetimingMedleyReader.Droid.Helpers;
+using LivetimingMedleyReader.Droid.ViewInit;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.Extensions.Logging;
 using MvvmHelpers;
@@ -859,11 +860,11 @@ namespace LivetimingMedleyReader.Droid.Fragments
                             // colour, so a recycled view never keeps an older colour.
                             switch (item.MiddleDetailRightTextColor)
                             {
-                                case 1:
+                                case SwimmingTimeTxtColor.PositiveLongTime:
                                     middleResultRightTextView.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.androidx_link)));
                                     break;
 
-                                case 2:
+                                case SwimmingTimeTxtColor.Positive:
                                     middleResultRightTextView.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.androidx_red)));
                                     break;
 
@@ -939,27 +940,27 @@ namespace LivetimingMedleyReader.Droid.Fragments
             // cleared for other values, so a recycled view that once showed 99 stays bold.
             switch (item.TimeTextColor)
             {
-                case 1:
+                case SwimmingTimeTxtColor.PositiveLongTime:
                     lapTimeView.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.androidx_link)));
                     break;
 
-                case 2:
+                case SwimmingTimeTxtColor.Positive:
                     lapTimeView.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.androidx_red)));
                     break;
 
-                case 11:
+                case SwimmingTimeTxtColor.Unknown:
                     lapTimeView.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.androidx_tertiary_text_dark)));
                     break;
 
-                case 12:
+                case SwimmingTimeTxtColor.NotSwimming:
                     lapTimeView.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.androidx_tertiary_text_dark)));
                     break;
 
-                case 19:
+                case SwimmingTimeTxtColor.Dsq:
                     lapTimeView.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.androidx_tertiary_text_dark)));
                     break;
 
-                case 99:
+                case SwimmingTimeTxtColor.ShowDsqWithCode:
                     lapTimeView.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.androidx_selected_avalanche)));
                     lapTimeView.SetTypeface(lapTimeView.Typeface, TypefaceStyle.Bold);
 

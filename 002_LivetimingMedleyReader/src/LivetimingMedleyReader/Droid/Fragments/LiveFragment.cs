@@ -33,6 +33,7 @@ using Android.Content;
 using MvvmHelpers;
 using MvvmHelpers.Interfaces;
 using LivetimingMedleyReader.Droid.Helpers;
+using LivetimingMedleyReader.Droid.ViewInit;
 using System.Collections.Specialized;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using Android.Graphics.Drawables;
@@ -972,12 +973,12 @@ namespace LivetimingMedleyReader.Droid.Fragments
                         {
                             switch (item.MiddleDetailRightTextColor)
                             {
-                                case 1:
+                                case SwimmingTimeTxtColor.PositiveLongTime:
                                     // Values 1 and 2 select the red and green colors. Any other
                                     // value falls back to the normal text color.
                                     middleRightText.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.hyttConfirmRed)));
                                     break;
-                                case 2:
+                                case SwimmingTimeTxtColor.Positive:
                                     middleRightText.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.livetimingGreen)));
                                     break;
                                 default:
@@ -1186,27 +1187,27 @@ namespace LivetimingMedleyReader.Droid.Fragments
                         {
                             switch (item.TimeTextColor)
                             {
-                                case 1:
+                                case SwimmingTimeTxtColor.PositiveLongTime:
                                     lapTime.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.hyttConfirmRed)));
                                     break;
 
-                                case 2:
+                                case SwimmingTimeTxtColor.Positive:
                                     lapTime.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.livetimingGreen)));
                                     break;
 
-                                case 11:
+                                case SwimmingTimeTxtColor.Unknown:
                                     lapTime.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.iconColor)));
                                     break;
 
-                                case 12:
+                                case SwimmingTimeTxtColor.NotSwimming:
                                     lapTime.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.textSecondaryColor)));
                                     break;
 
-                                case 19:
+                                case SwimmingTimeTxtColor.Dsq:
                                     lapTime.SetTextColor(new Color(ContextCompat.GetColor(Context, Resource.Color.textColor)));
                                     break;
 
-                                case 99:
+                                case SwimmingTimeTxtColor.ShowDsqWithCode:
                                     lapTime.SetTextColor(Color.Black);
                                     break;
 
