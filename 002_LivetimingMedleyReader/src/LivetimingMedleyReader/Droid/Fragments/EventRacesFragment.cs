@@ -561,13 +561,13 @@ namespace LivetimingMedleyReader.Droid.Fragments
         private void BindViewHolderPresentingItem(
             CachingTouchViewHolder holder, PresentingItem item, int position)
         {
-            var previusButton = holder.FindCachedViewById<ImageButton>(Resource.Id.previus_event);
+            var previousButton = holder.FindCachedViewById<ImageButton>(Resource.Id.previus_event);
 
-            if (previusButton != null)
+            if (previousButton != null)
             {
                 // Remove-then-add keeps one click handler per button when the header is rebound.
-                previusButton.Click -= _previousMeetEventItemButton_Click;
-                previusButton.Click += _previousMeetEventItemButton_Click;
+                previousButton.Click -= _previousMeetEventItemButton_Click;
+                previousButton.Click += _previousMeetEventItemButton_Click;
             }
 
             var nextButton = holder.FindCachedViewById<ImageButton>(Resource.Id.next_event);
@@ -703,14 +703,14 @@ namespace LivetimingMedleyReader.Droid.Fragments
 
             var namesRecyclerView = holder.FindCachedViewById<RecyclerView>(Resource.Id.names_recyclerview);
 
-            var namesRecyclerAadapter =
+            var namesRecyclerAdapter =
                 item.Team.GetRecyclerAdapter(BindViewHolderPresentingTeamNames, Resource.Layout.listview_presentationresultnames);
 
             if (namesRecyclerView != null)
             {
                 using var layoutManager = new LinearLayoutManager(Activity);
                 namesRecyclerView.SetLayoutManager(layoutManager);
-                namesRecyclerView.SetAdapter(namesRecyclerAadapter);
+                namesRecyclerView.SetAdapter(namesRecyclerAdapter);
 
                 // Names are shown only when expanded and the team is not empty.
                 namesRecyclerView.Visibility = (item.Team.Count > 0)

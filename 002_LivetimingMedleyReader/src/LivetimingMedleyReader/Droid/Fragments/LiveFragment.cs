@@ -1152,13 +1152,13 @@ namespace LivetimingMedleyReader.Droid.Fragments
 
             if (lapTimesRecyclerView != null)
             {
-                var valTimesAdapter = item.GetRecyclerAdapter(BindViewHolderPresentingLapTime,
+                var lapTimesAdapter = item.GetRecyclerAdapter(BindViewHolderPresentingLapTime,
                 Resource.Layout.view_lap_time_item);
 
                 using (var layoutManager = new LinearLayoutManager(Activity))
                 {
                     lapTimesRecyclerView.SetLayoutManager(layoutManager);
-                    lapTimesRecyclerView.SetAdapter(valTimesAdapter);
+                    lapTimesRecyclerView.SetAdapter(lapTimesAdapter);
                 }
             }
         }

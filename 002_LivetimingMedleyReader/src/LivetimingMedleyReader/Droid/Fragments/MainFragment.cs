@@ -115,7 +115,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                     {
                         // True when the club list already holds items, so the counts can be shown
                         // at once instead of waiting for a change event.
-                        var _notAlreadyInitializedSwimclub = VmSwimmer.SwimClubs?.Count > 0;
+                        var _alreadyInitializedSwimclub = VmSwimmer.SwimClubs?.Count > 0;
                         _swimClubItemAdapter = VmSwimmer.SwimClubs.GetRecyclerAdapter(BindViewHolderRoot, Resource.Layout.item_root_view, OnItemClick);
 
                         var _recyclerViewSwimclub = view.FindViewById<RecyclerView>(Resource.Id.recyclerswimclubsview);
@@ -133,7 +133,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                         // The labels are filled right away only when swim clubs were already
                         // loaded before this view existed; otherwise they stay empty until one of
                         // the collection-changed handlers below fires.
-                        if (_notAlreadyInitializedSwimclub)
+                        if (_alreadyInitializedSwimclub)
                         {
                             MainThread.BeginInvokeOnMainThread(() =>
                             {

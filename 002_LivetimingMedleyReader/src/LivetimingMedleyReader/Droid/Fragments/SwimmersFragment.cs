@@ -188,10 +188,10 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 return;
             }
             inflater.Inflate(Resource.Menu.list_item_select_swimmers, menu);
-            IMenuItem mItem = menu.FindItem(Resource.Id.menu_search);
-            if (mItem != null)
+            IMenuItem searchMenuItem = menu.FindItem(Resource.Id.menu_search);
+            if (searchMenuItem != null)
             {
-                _searchView = mItem.ActionView as SearchView;
+                _searchView = searchMenuItem.ActionView as SearchView;
             }
             if (_searchView != null)
             {
@@ -639,18 +639,18 @@ namespace LivetimingMedleyReader.Droid.Fragments
                 // Show race list
                 if (!SupportFragmentManagerEx.ResurfaceFragment(Activity.SupportFragmentManager, "SwimmerRacesFragment", _twoPanes ? "SwimmersFragment" : string.Empty))
                 {
-                    var newListFramentArguments = new Bundle();
+                    var newListFragmentArguments = new Bundle();
                     // Swimmers are passed as camelCase JSON in the arguments bundle, because a
                     // bundle cannot carry the objects themselves.
-                    newListFramentArguments.PutString("_swimmers", JsonSerializer.Serialize(swimmersList, new JsonSerializerOptions() { PropertyNamingPolicy=JsonNamingPolicy.CamelCase }));
+                    newListFragmentArguments.PutString("_swimmers", JsonSerializer.Serialize(swimmersList, new JsonSerializerOptions() { PropertyNamingPolicy=JsonNamingPolicy.CamelCase }));
                     // Titles are set only for a single swimmer. With several swimmers the races
                     // fragment gets no title arguments.
                     if (swimmersList.Count == 1) 
                     {
-                        newListFramentArguments.PutString("title", clickedSwimmer.FullName);
-                        newListFramentArguments.PutString("subTitle", clickedSwimmer.SwimClubName);
+                        newListFragmentArguments.PutString("title", clickedSwimmer.FullName);
+                        newListFragmentArguments.PutString("subTitle", clickedSwimmer.SwimClubName);
                     }
-                    var newListFrament = new SwimmerRacesFragment { Arguments = newListFramentArguments };
+                    var newListFragment = new SwimmerRacesFragment { Arguments = newListFragmentArguments };
                     var transaction = Activity.SupportFragmentManager.BeginTransaction();
                     // Every fragment is hidden except, in two-pane mode, this list, which stays
                     // beside the races pane.
@@ -661,7 +661,7 @@ namespace LivetimingMedleyReader.Droid.Fragments
                             transaction.Hide(s);
                         }
                     }
-                    transaction.Add(_twoPanes ? Resource.Id.two_pane : Resource.Id.one_pane, newListFrament, "SwimmerRacesFragment");
+                    transaction.Add(_twoPanes ? Resource.Id.two_pane : Resource.Id.one_pane, newListFragment, "SwimmerRacesFragment");
                     // Added to the back stack so Back returns to the swimmer list.
                     transaction.AddToBackStack("SwimmerRacesFragment");
                     transaction.Commit();
