@@ -35,7 +35,7 @@ namespace SwimLaneLive.Client.Features.Favorites
 
         public IList<string> FavoriteSwimmerKeys { get; } = new List<string>();
 
-        private CancellationToken cts => CancellationToken.None;
+        private CancellationToken NoCancellation => CancellationToken.None;
 
         public FavoriteSwimmers(ISecureApiManager secureApiManager, ILogger<FavoriteSwimmers> logger)
         {
@@ -102,7 +102,7 @@ namespace SwimLaneLive.Client.Features.Favorites
 
             try
             {
-                var result = await SecureApiManager.GetFavoriteSwimmers(cts).ConfigureAwait(true);
+                var result = await SecureApiManager.GetFavoriteSwimmers(NoCancellation).ConfigureAwait(true);
                 if (result is not null)
                 {
                     // process adding only new favorite swimmers
@@ -145,14 +145,14 @@ namespace SwimLaneLive.Client.Features.Favorites
 
             try
             {
-                var result = await SecureApiManager.GetFavoriteSwimmers(cts).ConfigureAwait(true);
+                var result = await SecureApiManager.GetFavoriteSwimmers(NoCancellation).ConfigureAwait(true);
                 // Re-fetches the full list on every add, so a batch of n adds makes n extra GET
                 // calls.
                 if (result?.ToList().Contains(favoriteSwimmerKey.ToUpperInvariant()) != true)
                 {
                     try
                     {
-                        var addResult = await SecureApiManager.AddFavoriteSwimmer(favoriteSwimmerKey.ToUpperInvariant(), cts).ConfigureAwait(true);
+                        var addResult = await SecureApiManager.AddFavoriteSwimmer(favoriteSwimmerKey.ToUpperInvariant(), NoCancellation).ConfigureAwait(true);
                         return addResult.IsSuccessStatusCode;
                     }
                     catch (Exception e)
@@ -184,15 +184,15 @@ namespace SwimLaneLive.Client.Features.Favorites
 
             try
             {
-                var result = await SecureApiManager.GetFavoriteSwimmers(cts).ConfigureAwait(true);
+                var result = await SecureApiManager.GetFavoriteSwimmers(NoCancellation).ConfigureAwait(true);
                 // Only sends the delete when the service still holds the key, so a missing key
                 // returns false.
                 if (result?.ToList().Contains(favoriteSwimmerKey.ToUpperInvariant()) == true)
                 {
                     try
                     {
-                        var addResult = await SecureApiManager.RemoveFavoriteSwimmer(favoriteSwimmerKey.ToUpperInvariant(), cts).ConfigureAwait(true);
-                        return addResult.IsSuccessStatusCode;
+                        var removeResult = await SecureApiManager.RemoveFavoriteSwimmer(favoriteSwimmerKey.ToUpperInvariant(), NoCancellation).ConfigureAwait(true);
+                        return removeResult.IsSuccessStatusCode;
                     }
                     catch (Exception e)
                     {

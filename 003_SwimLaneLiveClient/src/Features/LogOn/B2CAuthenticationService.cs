@@ -16,7 +16,7 @@ namespace SwimLaneLive.Client.Features.LogOn
             var builder = PublicClientApplicationBuilder.Create(B2CConstants.ClientID)
                .WithB2CAuthority(B2CConstants.AuthoritySignInSignUp)
                .WithIosKeychainSecurityGroup(B2CConstants.IOSKeyChainGroup)
-               .WithRedirectUri($"msauth.com.example.ios.livetimingmedleyreader://auth");
+               .WithRedirectUri("msauth.com.example.ios.livetimingmedleyreader://auth");
 
             // The parent window is optional. Without the locator service, MSAL is built without a
             // parent activity or window.

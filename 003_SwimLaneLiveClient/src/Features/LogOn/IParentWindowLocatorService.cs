@@ -1,5 +1,3 @@
-using System;
-
 namespace SwimLaneLive.Client.Features.LogOn
 {
     public interface IParentWindowLocatorService
@@ -7,6 +5,6 @@ namespace SwimLaneLive.Client.Features.LogOn
         /// <summary>
         /// Returns object so each platform can supply its own window type.
         /// </summary>
-        Object GetCurrentParentWindow();
+        object GetCurrentParentWindow();
     }
 }
