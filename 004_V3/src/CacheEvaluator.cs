@@ -27,7 +27,7 @@ internal static class CacheEvaluator
         // Age equal to the timeout is still fresh; with cacheTimeout 300, refresh starts after 300
         // seconds.
         var age = DateTimeOffset.UtcNow - offset;
-        logger.LogTrace("{Module} Is cache out of date: {cacheTimeout}", module, age > TimeSpan.FromSeconds(cacheTimeout));
+        logger.LogTrace("{Module} Is cache out of date: {isOutOfDate}", module, age > TimeSpan.FromSeconds(cacheTimeout));
 
         return age > TimeSpan.FromSeconds(cacheTimeout);
     }

@@ -71,12 +71,12 @@ namespace DorriVia.Client.V3
                 {
                     AllowAutoRedirect = false,
                     ServerCertificateCustomValidationCallback
-                              = (HttpRequestMessage message, X509Certificate2 certificate2, X509Chain arg3, System.Net.Security.SslPolicyErrors arg4)
+                              = (HttpRequestMessage message, X509Certificate2 certificate, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
                               =>
                     {
                         // Accepts the server certificate only when the platform reported no SSL
                         // policy errors.
-                        return arg4 == System.Net.Security.SslPolicyErrors.None;
+                        return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                     },
                     SslProtocols = SslProtocols.None,
                     AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate

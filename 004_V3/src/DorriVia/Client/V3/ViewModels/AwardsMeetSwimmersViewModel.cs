@@ -95,7 +95,7 @@ namespace DorriVia.Client.V3.ViewModels
 			}
 		}
 
-		private string searchText { get; set; } = string.Empty;
+		private string searchText = string.Empty;
 
 		public string SearchText
 		{
@@ -108,7 +108,7 @@ namespace DorriVia.Client.V3.ViewModels
 			}
 		}
 
-		IEnumerable<SwimmerAwardsModel> topSwimmers { get; set; } = new HashSet<SwimmerAwardsModel>();
+		IEnumerable<SwimmerAwardsModel> topSwimmers = new HashSet<SwimmerAwardsModel>();
 
 		List<string> categories = new List<string>();
 
@@ -410,7 +410,7 @@ namespace DorriVia.Client.V3.ViewModels
 						LastLoaded = DateTime.MinValue;
 						break;
 					default:
-						Logger.LogCritical(ex, $"{nameof(AwardsMeetSwimmersService.GetAwardsMeetSwimmersObservable)}");
+						Logger.LogCritical(ex, nameof(AwardsMeetSwimmersService.GetAwardsMeetSwimmersObservable));
 						NetworkException?.Invoke(ex);
 						LastLoaded = DateTime.MinValue;
 						break;
