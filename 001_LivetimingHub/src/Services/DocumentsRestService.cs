@@ -13,7 +13,7 @@ namespace LivetimingHub.Services
     /// <summary>
     /// Only the API client is null-checked; the logger is stored as given and used right away.
     /// </summary>
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     public class DocumentsRestService : IDocumentsRestService
     {
         private ILogger<DocumentsRestService> Logger { get; }

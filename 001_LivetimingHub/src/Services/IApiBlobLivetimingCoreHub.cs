@@ -9,7 +9,7 @@ namespace LivetimingHub.Services
     /// Members are preserved from the Android linker because Refit builds the implementation at
     /// runtime and nothing refers to them directly.
     /// </summary>
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     [Headers("Accept: application/json")]
     public interface IApiBlobLivetimingCoreHub
     {

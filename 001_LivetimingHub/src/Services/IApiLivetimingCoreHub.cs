@@ -9,7 +9,7 @@ namespace LivetimingHub.Services
     /// The linker attribute keeps every member, so the proxy generated from this interface can
     /// still find them after linking.
     /// </summary>
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     [Headers("Accept: application/json")]
     public interface IApiLivetimingCoreHub
     {

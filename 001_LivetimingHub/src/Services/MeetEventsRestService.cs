@@ -9,7 +9,7 @@ using LoggerExtensions = LivetimingHub.Helpers.LoggerExtensions;
 
 namespace LivetimingHub.Services
 {
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     public class MeetEventsRestService : IMeetEventsRestService
     {
         private ILogger Logger { get; }

@@ -10,7 +10,7 @@ using LoggerExtensions = LivetimingHub.Helpers.LoggerExtensions;
 
 namespace LivetimingHub.Services
 {
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     public class MeetListRestService : IMeetListRestService
     {
         private ILogger Logger { get; }

@@ -17,7 +17,7 @@ using Xamarin.Essentials;
 
 namespace LivetimingHub.ViewModels
 {
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     public class DocumentViewModel : BaseViewModel, IDocumentViewModel
     {
         readonly IDocumentsRestService _documentRestService;

@@ -21,7 +21,7 @@ namespace LivetimingHub.ViewModels
     /// <summary>
     /// The races of one event, grouped as SwimmerRacesMeetViewModel groups a swimmer's races.
     /// </summary>
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     public class EventRacesViewModel : BaseViewModel, IEventRacesViewModel
     {
         readonly IRacesRestService _raceRestService;

@@ -13,7 +13,7 @@ using Plugin.InAppBilling;
 
 namespace LivetimingHub.ViewModels
 { 
-    [AndroidLinkerPreserve(AllMembers = true)]
+    [Preserve(AllMembers = true)]
     public class InAppPurchaseViewModel : BaseViewModel, IInAppPurchaseViewModel
     {
         private ILogger<InAppPurchaseViewModel> Logger { get; }

@@ -19,7 +19,7 @@ using Xamarin.Essentials;
 
 namespace LivetimingHub.ViewModels
 {
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     public class LiveEventRacesViewModel : MvvmHelpers.BaseViewModel, ILiveEventRacesViewModel
     {
         private ILogger<LiveEventRacesViewModel> Logger { get; }

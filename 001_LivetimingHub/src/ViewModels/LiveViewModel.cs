@@ -22,7 +22,7 @@ using Xamarin.Essentials;
 
 namespace LivetimingHub.ViewModels;
 
-[Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+[Android.Runtime.Preserve(AllMembers = true)]
 public class LiveViewModel : MvvmHelpers.BaseViewModel, ILiveViewModel
 {
     #region Fields

@@ -25,7 +25,7 @@ using SwimLaneLive.Client;
 
 namespace LivetimingHub.ViewModels
 {
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     public class MeetEventsViewModel : BaseViewModel, IMeetEventsViewModel
     {
         private ILogger<MeetEventsViewModel> Logger { get; }

@@ -19,7 +19,7 @@ namespace LivetimingHub.ViewModels
     /// <summary>
     /// The meets of a year by month. MeetObjectList holds each month's heading followed by its meets.
     /// </summary>
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     public class MeetListViewModel : BaseViewModel, IMeetListViewModel
     {
         /// <summary>

@@ -14,7 +14,7 @@ using Xamarin.Essentials;
 
 namespace LivetimingHub.ViewModels
 {
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     public class MeetScheduleViewModel : BaseViewModel, IMeetScheduleViewModel
     {
         readonly IMeetScheduleRestService _meetScheduleRestService;

@@ -20,7 +20,7 @@ using Xamarin.Essentials;
 
 namespace LivetimingHub.ViewModels
 {
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     public class SwimmerRacesMeetViewModel : BaseViewModel, ISwimmerRacesViewModel
     {
         private static readonly string TAG = typeof(SwimmerRacesMeetViewModel).Name;

@@ -20,7 +20,7 @@ using Xamarin.Essentials;
 
 namespace LivetimingHub.ViewModels
 {
-    [Android.Runtime.AndroidLinkerPreserve(AllMembers = true)]
+    [Android.Runtime.Preserve(AllMembers = true)]
     public class SwimmersViewModel : BaseViewModel, ISwimmersViewModel
     {
         readonly ISwimmerAwardsRestService swimmerAwardsRestService = (ISwimmerAwardsRestService)ServicesConfiguration.ServiceProvider.GetService(serviceType: typeof(ISwimmerAwardsRestService));
