@@ -58,8 +58,8 @@ namespace LivetimingMedleyReader.Tests
             ScreenWith("Ann Dahl (2008)");
 
             Run("item itemsListSwimmers 0");
-            var screen = ScreenWith("presenting_race_view_title \"Ann Dahl\"");
-            Assert.Contains("smAwardGold \"1\"", screen);
+            ScreenWith("presenting_race_view_title \"Ann Dahl\"");
+            var screen = ScreenWith("smAwardGold \"1\"");
             Assert.Contains("eventText \"100m fri kvinner\"", screen);
             Assert.Contains("eventText \"200m medley kvinner\"", screen);
 
