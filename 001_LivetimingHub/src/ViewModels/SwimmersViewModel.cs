@@ -348,8 +348,7 @@ namespace LivetimingHub.ViewModels
                     {
                         // A null or empty result clears the list, so a meet with no swimmers shows
                         // nothing instead of the previous meet's swimmers.
-                        if (swimmers == null || !swimmers.Any())
-                            Swimmers.Clear();
+                        Swimmers.Clear();
                     }
                 }
             }
